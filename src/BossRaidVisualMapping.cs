@@ -1,0 +1,28 @@
+/*
+ * Plain data holders: sprites for a boss's lobby icon and detail artwork, and a serializable
+ * reward slot whose root can be shown or hidden.
+ */
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+
+public class BossRaidVisualMapping
+{
+    public Sprite lobbyIcon;
+    public Sprite detailArtwork;
+}
+
+[Serializable]
+public class BossRaidRewardSlotView
+{
+    public GameObject root;
+    public Image frameImage;
+    public Image iconImage;
+    public TMP_Text quantityText;
+
+    public void SetVisible(bool visible)
+    {
+        if (root != null) root.SetActive(visible);
+    }
+}

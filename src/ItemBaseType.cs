@@ -1,0 +1,61 @@
+/// <summary>
+/// Item kinds with None at 0, the rest numbered by position in declaration order.
+/// </summary>
+public enum ItemBaseType
+{
+	None,
+	Icon,
+	IconCharm,
+	Shard,
+	AuthBadge,
+	AxpBooster,
+	ShardBooster,
+	ExpBooster,
+	AuthCharm,
+	TransCrystal,
+	EnergyPack,
+	PrimalChest,
+	PrimalChest2,
+	PrimalCore,
+	PrimalDust,
+	SummonStone,
+	ManaCore,
+	ManaDust,
+	ManaChest,
+	MetaCrystal,
+	FieryEssence,
+	GlacierEssence,
+	CresenceEssence,
+	MetaFragment,
+	SpiritStone,
+	SpiritScroll,
+	SpiritDust,
+	MorphScroll,
+	PrimeCrystal,
+	PrimeCrystal2,
+	PrimeCrystal3,
+	/// <summary>
+	/// SeasonPass0 is 31 and the ten passes run consecutively, so SeasonPass0 + 3 is SeasonPass3;
+	/// GrowthPass0 follows at 41.
+	/// </summary>
+	SeasonPass0,
+	SeasonPass1,
+	SeasonPass2,
+	SeasonPass3,
+	SeasonPass4,
+	SeasonPass5,
+	SeasonPass6,
+	SeasonPass7,
+	SeasonPass8,
+	SeasonPass9,
+	GrowthPass0,
+	GrowthPass1,
+	GrowthPass2,
+	GrowthPass3,
+	GrowthPass4,
+	GrowthPass5,
+	GrowthPass6,
+	GrowthPass7,
+	GrowthPass8,
+	GrowthPass9
+}

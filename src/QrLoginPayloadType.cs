@@ -1,0 +1,10 @@
+/// <summary>
+/// Kinds of login code payload; None is 0, the value when unset.
+/// </summary>
+public enum QrLoginPayloadType
+{
+	None,
+	AccountToken,
+	HandoffCode,
+	SkyMavisAccessToken
+}
