@@ -6,7 +6,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using SkyMavis.AxieMixer;
 
 /// <summary>
 /// Provides human-readable names and descriptions for meta traits derived from an axie's part set (also known as "Set bonus").

@@ -22,8 +22,9 @@ public class TipsController : MonoBehaviour
 
     public void RefreshTips()
     {
-        // When tipsKey is null nothing changes and the tip objects keep their current state.
-        if (tipsKey != null)
+        // When tipsKey is unset (null, or empty as the inspector leaves it) nothing changes and the
+        // tip objects keep their current state.
+        if (!string.IsNullOrEmpty(tipsKey))
         {
             bool shouldHideTips = false;
             if (PlayerPrefs.HasKey("HIDE_TIPS"))

@@ -1,7 +1,7 @@
 /// <summary>
 /// Kinds of login code payload; None is 0, the value when unset.
 /// </summary>
-public enum QrLoginPayloadType
+public enum QrLoginTokenKind
 {
 	None,
 	AccountToken,

@@ -1,0 +1,42 @@
+/*
+ * Stands in for the Unity engine's events: a UnityEvent calls the listeners added to it.
+ * Instantiate gives the copy an event of its own, without the listeners added at run time.
+ */
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public abstract class UnityEventBase
+    {
+        internal abstract UnityEventBase CopyWithoutListeners();
+    }
+
+    public class UnityEvent : UnityEventBase
+    {
+        private readonly List<UnityAction> runtime = new List<UnityAction>();
+
+        public void AddListener(UnityAction call)
+        {
+            runtime.Add(call);
+        }
+
+        public void RemoveAllListeners()
+        {
+            runtime.Clear();
+        }
+
+        public void Invoke()
+        {
+            foreach (UnityAction call in runtime.ToList())
+                call();
+        }
+
+        internal override UnityEventBase CopyWithoutListeners()
+        {
+            return (UnityEvent)System.Activator.CreateInstance(GetType());
+        }
+    }
+}

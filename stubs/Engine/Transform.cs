@@ -1,0 +1,141 @@
+/*
+ * Stands in for the Unity engine: the hierarchy (parent, children in sibling order, Find by path)
+ * and positions kept as plain values. Every game object carries a RectTransform, as UI objects do.
+ */
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Transform : Component, IEnumerable
+    {
+        private Transform parentTransform;
+        internal readonly List<Transform> Children = new List<Transform>();
+
+        public Vector3 localPosition;
+        public Vector3 localScale = Vector3.one;
+
+        public Transform parent
+        {
+            get { return parentTransform; }
+            set { SetParent(value); }
+        }
+
+        public Transform root
+        {
+            get { return parentTransform == null ? this : parentTransform.root; }
+        }
+
+        public int childCount
+        {
+            get { return Children.Count; }
+        }
+
+        public void SetParent(Transform newParent)
+        {
+            SetParent(newParent, true);
+        }
+
+        public void SetParent(Transform newParent, bool worldPositionStays)
+        {
+            if (parentTransform == newParent)
+                return;
+            bool wasActive = gameObject.activeInHierarchy;
+            if (parentTransform != null)
+                parentTransform.Children.Remove(this);
+            else
+                PlayerLoop.RemoveRoot(gameObject);
+            parentTransform = newParent;
+            if (newParent != null)
+                newParent.Children.Add(this);
+            else if (!destroyed)
+                PlayerLoop.AddRoot(gameObject);
+            if (wasActive != gameObject.activeInHierarchy)
+            {
+                foreach (Transform t in Subtree().ToList())
+                    t.gameObject.OnHierarchyActiveChanged(!wasActive);
+            }
+        }
+
+        public Transform GetChild(int index)
+        {
+            return Children[index];
+        }
+
+        public Transform Find(string path)
+        {
+            Transform current = this;
+            foreach (string part in path.Split('/'))
+            {
+                current = current.Children.FirstOrDefault(c => c.gameObject.name == part);
+                if (current == null)
+                    return null;
+            }
+            return current;
+        }
+
+        public int GetSiblingIndex()
+        {
+            return parentTransform == null ? 0 : parentTransform.Children.IndexOf(this);
+        }
+
+        public void SetSiblingIndex(int index)
+        {
+            if (parentTransform == null)
+                return;
+            parentTransform.Children.Remove(this);
+            parentTransform.Children.Insert(Mathf.Clamp(index, 0, parentTransform.Children.Count), this);
+        }
+
+        public void SetAsFirstSibling()
+        {
+            SetSiblingIndex(0);
+        }
+
+        public void SetAsLastSibling()
+        {
+            SetSiblingIndex(int.MaxValue);
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return Children.ToList().GetEnumerator();
+        }
+
+        internal IEnumerable<Transform> Subtree()
+        {
+            yield return this;
+            foreach (Transform child in Children.ToList())
+            {
+                foreach (Transform t in child.Subtree())
+                    yield return t;
+            }
+        }
+
+        internal virtual void CopyValuesFrom(Transform source)
+        {
+            localPosition = source.localPosition;
+            localScale = source.localScale;
+        }
+    }
+
+    public class RectTransform : Transform
+    {
+        public Vector2 anchoredPosition;
+        public Vector2 sizeDelta;
+
+        public Rect rect
+        {
+            get { return new Rect(0, 0, sizeDelta.x, sizeDelta.y); }
+        }
+
+        internal override void CopyValuesFrom(Transform source)
+        {
+            base.CopyValuesFrom(source);
+            RectTransform rectSource = (RectTransform)source;
+            anchoredPosition = rectSource.anchoredPosition;
+            sizeDelta = rectSource.sizeDelta;
+        }
+    }
+}

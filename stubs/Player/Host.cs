@@ -1,0 +1,148 @@
+/*
+ * Plays Unity's part at run time: it loads scenes built by SceneBuilder, runs the frame loop and
+ * carries out a person's commands, one a line:
+ *   click Type.Method [args]   invokes a public method on the active instance of that component
+ *   text Type                  prints the text of every TMP_Text under that component
+ *   wait SECONDS | frames N    advances the clock
+ *   scene NAME                 loads a scene
+ *   quit
+ * After each command it runs frames until no coroutine, Start call or scene load is waiting.
+ */
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Player
+{
+    public sealed class Host
+    {
+        /// <summary>The length of one frame, in seconds.</summary>
+        public const float FrameSeconds = 1f / 30f;
+
+        /// <summary>The most frames one command runs while work is waiting.</summary>
+        public const int SettleFrames = 600;
+
+        private readonly TextWriter output;
+
+        public Host(TextWriter output)
+        {
+            this.output = output;
+        }
+
+        /// <summary>Registers a scene of that name, built from the game's controller of the same or the given type name.</summary>
+        public void RegisterScene(string sceneName, string rootTypeName)
+        {
+            Type rootType = SceneBuilder.FindType(rootTypeName);
+            if (rootType != null)
+                SceneManager.RegisterSceneBuilder(sceneName, () => SceneBuilder.Build(rootType));
+        }
+
+        /// <summary>Carries out one command; false once the command is quit.</summary>
+        public bool Execute(string line)
+        {
+            string[] words = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+                return true;
+            try
+            {
+                switch (words[0])
+                {
+                    case "quit":
+                        return false;
+                    case "scene":
+                        SceneManager.LoadScene(words[1]);
+                        break;
+                    case "wait":
+                        RunFrames(Mathf.RoundToInt(float.Parse(words[1], CultureInfo.InvariantCulture) / FrameSeconds));
+                        break;
+                    case "frames":
+                        RunFrames(int.Parse(words[1], CultureInfo.InvariantCulture));
+                        break;
+                    case "click":
+                        Click(words[1], words.Skip(2).ToArray());
+                        break;
+                    case "text":
+                        PrintTexts(FindComponent(words[1]));
+                        break;
+                    default:
+                        output.WriteLine("unknown command: " + words[0]);
+                        break;
+                }
+            }
+            catch (Exception exception) when (exception is HostException || exception is FormatException || exception is IndexOutOfRangeException)
+            {
+                output.WriteLine("error: " + exception.Message);
+            }
+            Settle();
+            return true;
+        }
+
+        /// <summary>Runs frames until no work is waiting, at most SettleFrames of them.</summary>
+        public void Settle()
+        {
+            for (int i = 0; i < SettleFrames && PlayerLoop.HasPendingWork; i++)
+                PlayerLoop.RunFrame(FrameSeconds);
+        }
+
+        private static void RunFrames(int count)
+        {
+            for (int i = 0; i < count; i++)
+                PlayerLoop.RunFrame(FrameSeconds);
+        }
+
+        private void Click(string target, string[] arguments)
+        {
+            int dot = target.LastIndexOf('.');
+            if (dot < 0)
+                throw new HostException("click needs Type.Method");
+            Component component = FindComponent(target.Substring(0, dot));
+            string methodName = target.Substring(dot + 1);
+            MethodInfo method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == arguments.Length);
+            if (method == null)
+                throw new HostException("no public method " + target + " with " + arguments.Length + " arguments");
+            object[] values = method.GetParameters().Select((p, i) => Convert.ChangeType(arguments[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
+            try
+            {
+                object result = method.Invoke(component, values);
+                if (result is System.Collections.IEnumerator routine)
+                    ((MonoBehaviour)component).StartCoroutine(routine);
+            }
+            catch (TargetInvocationException exception)
+            {
+                Debug.LogException(exception.InnerException);
+            }
+        }
+
+        private void PrintTexts(Component component)
+        {
+            foreach (TMP_Text text in component.GetComponentsInChildren<TMP_Text>())
+                output.WriteLine(PathOf(text.transform, component.transform) + ": " + text.text);
+        }
+
+        private static string PathOf(Transform transform, Transform top)
+        {
+            return transform == top || transform.parent == null ? transform.gameObject.name : PathOf(transform.parent, top) + "/" + transform.gameObject.name;
+        }
+
+        private static Component FindComponent(string typeName)
+        {
+            Type type = SceneBuilder.FindType(typeName) ?? throw new HostException("no type " + typeName);
+            Component component = PlayerLoop.Roots.SelectMany(r => r.GetComponentsInChildren<Component>())
+                .FirstOrDefault(c => type.IsInstanceOfType(c));
+            return component ?? throw new HostException("no active " + typeName);
+        }
+
+        private sealed class HostException : Exception
+        {
+            public HostException(string message) : base(message)
+            {
+            }
+        }
+    }
+}

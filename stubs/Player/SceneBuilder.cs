@@ -1,0 +1,150 @@
+/*
+ * Plays the Unity editor's part for a scene: scenes are not written, so a scene is built from its
+ * root controller. The builder makes a game object with that controller and fills every serialized
+ * field that is null, as a scene would, before the object wakes.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace Player
+{
+    public static class SceneBuilder
+    {
+        /// <summary>How many elements a serialized array or list gets, the same for every field.</summary>
+        public const int ArrayLength = 3;
+
+        /// <summary>
+        /// For a GameObject-typed template field, the component that the code takes from its copies.
+        /// </summary>
+        private static readonly Dictionary<string, Type> prefabComponents = new Dictionary<string, Type>();
+
+        private static readonly Assembly gameAssembly = typeof(TipsController).Assembly;
+
+        /// <summary>Builds a scene whose root is a new object carrying the given controller.</summary>
+        public static MonoBehaviour Build(Type rootType)
+        {
+            Dictionary<Type, MonoBehaviour> controllers = new Dictionary<Type, MonoBehaviour>();
+            List<GameObject> created = new List<GameObject>();
+            MonoBehaviour root = GetController(rootType, controllers, created);
+            foreach (GameObject gameObject in created)
+                gameObject.SetActive(true);
+            return root;
+        }
+
+        /// <summary>Finds the game's type of that name.</summary>
+        public static Type FindType(string typeName)
+        {
+            return gameAssembly.GetType(typeName);
+        }
+
+        private static MonoBehaviour GetController(Type type, Dictionary<Type, MonoBehaviour> controllers, List<GameObject> created)
+        {
+            if (controllers.TryGetValue(type, out MonoBehaviour existing))
+                return existing;
+            GameObject gameObject = new GameObject(type.Name);
+            gameObject.SetActive(false);
+            created.Add(gameObject);
+            MonoBehaviour controller = (MonoBehaviour)gameObject.AddComponent(type);
+            controllers[type] = controller;
+            Fill(controller, gameObject.transform, controllers, created);
+            return controller;
+        }
+
+        private static void Fill(object target, Transform owner, Dictionary<Type, MonoBehaviour> controllers, List<GameObject> created)
+        {
+            foreach (FieldInfo field in SerializedFields(target.GetType()))
+            {
+                object value = field.GetValue(target);
+                if (value is UnityEngine.Object engineObject ? engineObject == null : value == null)
+                    field.SetValue(target, Make(field.FieldType, field.Name, owner, controllers, created));
+            }
+        }
+
+        private static object Make(Type type, string name, Transform owner, Dictionary<Type, MonoBehaviour> controllers, List<GameObject> created)
+        {
+            if (type == typeof(string))
+                return name;
+            if (type.IsArray)
+            {
+                Type elementType = type.GetElementType();
+                Array array = Array.CreateInstance(elementType, IsFilled(elementType) ? ArrayLength : 0);
+                for (int i = 0; i < array.Length; i++)
+                    array.SetValue(Make(elementType, name + i, owner, controllers, created), i);
+                return array;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                Type elementType = type.GetGenericArguments()[0];
+                IList list = (IList)Activator.CreateInstance(type);
+                for (int i = 0; IsFilled(elementType) && i < ArrayLength; i++)
+                    list.Add(Make(elementType, name + i, owner, controllers, created));
+                return list;
+            }
+            if (type == typeof(GameObject))
+            {
+                if (IsTemplate(name))
+                {
+                    prefabComponents.TryGetValue(name, out Type componentType);
+                    return MakeChild(name, owner, componentType, false).gameObject;
+                }
+                return MakeChild(name, owner, null, true).gameObject;
+            }
+            if (typeof(MonoBehaviour).IsAssignableFrom(type) && type.Assembly == gameAssembly && !IsTemplate(name))
+                return GetController(type, controllers, created);
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                Component component = MakeChild(name, owner, type, !IsTemplate(name));
+                if (type.Assembly == gameAssembly)
+                    Fill(component, component.transform, controllers, created);
+                return component;
+            }
+            if (typeof(UnityEventBase).IsAssignableFrom(type) || (type.IsClass && type.IsSerializable && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null))
+            {
+                object value = Activator.CreateInstance(type);
+                Fill(value, owner, controllers, created);
+                return value;
+            }
+            return null;
+        }
+
+        private static Component MakeChild(string name, Transform owner, Type componentType, bool active)
+        {
+            GameObject child = new GameObject(name);
+            child.SetActive(active);
+            child.transform.SetParent(owner, false);
+            if (componentType == null)
+                return child.transform;
+            if (componentType == typeof(Transform) || componentType == typeof(RectTransform))
+                return child.transform;
+            return child.AddComponent(componentType);
+        }
+
+        private static bool IsFilled(Type elementType)
+        {
+            return elementType == typeof(GameObject) || typeof(Component).IsAssignableFrom(elementType);
+        }
+
+        private static bool IsTemplate(string fieldName)
+        {
+            return fieldName.EndsWith("Prefab") || fieldName.EndsWith("Template") || prefabComponents.ContainsKey(fieldName);
+        }
+
+        private static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if ((field.IsPublic || field.IsDefined(typeof(SerializeField))) && !field.IsInitOnly
+                        && !field.IsDefined(typeof(NonSerializedAttribute)) && !field.IsDefined(typeof(HideInInspector)))
+                        yield return field;
+                }
+            }
+        }
+    }
+}
