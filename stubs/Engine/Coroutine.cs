@@ -30,10 +30,10 @@ namespace UnityEngine
 
         internal bool IsReady()
         {
+            if (Time.frameCount <= yieldFrame)
+                return false;
             switch (waitingOn)
             {
-                case null:
-                    return Time.frameCount > yieldFrame;
                 case WaitForSeconds _:
                     return Time.time >= resumeTime;
                 case WaitForSecondsRealtime _:
@@ -45,7 +45,7 @@ namespace UnityEngine
                 case AsyncOperation operation:
                     return operation.isDone;
                 default:
-                    return Time.frameCount > yieldFrame;
+                    return true;
             }
         }
 

@@ -61,6 +61,21 @@ namespace UnityEngine
             Values[key] = value;
         }
 
+        public static string GetString(string key, string defaultValue = "")
+        {
+            return Values.TryGetValue(key, out object value) && value is string text ? text : defaultValue;
+        }
+
+        public static void SetString(string key, string value)
+        {
+            Values[key] = value;
+        }
+
+        public static void DeleteKey(string key)
+        {
+            Values.Remove(key);
+        }
+
         public static void Save()
         {
             if (values == null)

@@ -13,8 +13,26 @@ namespace UnityEngine
         public bool blocksRaycasts = true;
     }
 
+    public enum SpriteMeshType
+    {
+        FullRect,
+        Tight
+    }
+
     public class Sprite : Object
     {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+        {
+            return new Sprite { texture = texture, rect = rect, name = texture.name };
+        }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType)
+        {
+            return Create(texture, rect, pivot);
+        }
     }
 }
 
