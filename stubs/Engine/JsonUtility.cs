@@ -15,6 +15,11 @@ namespace UnityEngine
     {
         private static readonly JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new FieldResolver() };
 
+        public static string ToJson(object obj)
+        {
+            return JsonConvert.SerializeObject(obj, settings);
+        }
+
         public static T FromJson<T>(string json)
         {
             return JsonConvert.DeserializeObject<T>(json, settings);
