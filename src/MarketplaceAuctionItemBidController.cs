@@ -883,7 +883,7 @@ public class MarketplaceAuctionItemBidController : MonoBehaviour {
 			var effect = skillBase.triggerEffects[i];
 			// A trigger needs both its event and its effect set. Its text is the event
 			// description, a space, then the effect description.
-			if (effect == null || effect.triggerEventType == TriggerSkillEventType.None || effect.triggerEffectType == ActiveSkillEffectType.None)
+			if (effect == null || effect.triggerEventType == TriggerEventType.None || effect.triggerEffectType == ActiveSkillEffectType.None)
 			{
 				continue;
 			}

@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
-using SkyMavis.AxieMixer;
 
 public class MarketplaceHelper : MonoBehaviour
 {

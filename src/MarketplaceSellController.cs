@@ -1478,7 +1478,7 @@ public class MarketplaceSellController : MonoBehaviour
         for (int i = 0; i < skillBase.activeEffects.Count; i++)
         {
             ActiveSkillEffectBase effectBase = skillBase.activeEffects[i];
-            if (effectBase == null || effectBase.activeEffectType == AxieActiveSkillType.None)
+            if (effectBase == null || effectBase.activeEffectType == ActiveSkillEffectType.None)
             {
                 continue;
             }
@@ -1501,7 +1501,7 @@ public class MarketplaceSellController : MonoBehaviour
         for (int i = 0; i < skillBase.passiveEffects.Count; i++)
         {
             PassiveSkillEffectBase effectBase = skillBase.passiveEffects[i];
-            if (effectBase == null || effectBase.passiveEffectType == AxiePassiveSkillType.None)
+            if (effectBase == null || effectBase.passiveEffectType == PassiveSkillEffectType.None)
             {
                 continue;
             }
@@ -1525,7 +1525,7 @@ public class MarketplaceSellController : MonoBehaviour
         for (int i = 0; i < skillBase.triggerEffects.Count; i++)
         {
             TriggerSkillEffectBase effectBase = skillBase.triggerEffects[i];
-            if (effectBase == null || effectBase.triggerEventType == AxieTriggerSkillEventType.None || effectBase.triggerEffectType == AxieActiveSkillType.None)
+            if (effectBase == null || effectBase.triggerEventType == TriggerEventType.None || effectBase.triggerEffectType == ActiveSkillEffectType.None)
             {
                 continue;
             }

@@ -52,7 +52,7 @@ public class MetaSelectNodeController : MonoBehaviour
     public bool isUsed;
 
     //refs
-    public Meta metaRef;
+    public MetaObj metaRef;
     public MetaSelectController metaSelectController;
 
     public void SetMeta(MetaSelectController metaSelectController, MetaObj meta, int metaIndex)

@@ -743,7 +743,7 @@ public class SpiritMorphController : MonoBehaviour
 
             AccountItemObj accountItemObj = pendingMorphScroll;
 
-            ItemMetadata itemMetadata = accountItemObj.ItemMetadatas.GetMetadataByName(ItemMetadataName.Part.ToString());
+            AccountItemMetadataObj itemMetadata = accountItemObj.ItemMetadatas.GetMetadataByName(ItemMetadataName.Part.ToString());
 
             string partId = itemMetadata.value;
             PartBase partBase = AxieDatabaseHelper.GetPartBase(partId);

@@ -150,7 +150,7 @@ public class TrainingHelper
 	/// </summary>
 	public static Part GetPartByType(string type, Axie axie)
 	{
-		for (int i = 0; i < axie.parts.Count; i++)
+		for (int i = 0; i < axie.parts.Length; i++)
 		{
 			Part part = axie.parts[i];
 			if (!part.type.Equals(type))

@@ -1,5 +1,6 @@
 /*
- * Stands in for the Unity engine's Debug and Application: log lines go to the console.
+ * Stands in for the Unity engine's Debug, StackTraceUtility and Application: log lines go to the
+ * console.
  */
 using System;
 
@@ -25,6 +26,14 @@ namespace UnityEngine
         public static void LogException(Exception exception)
         {
             Console.WriteLine("[exception] " + exception);
+        }
+    }
+
+    public static class StackTraceUtility
+    {
+        public static string ExtractStackTrace()
+        {
+            return Environment.StackTrace;
         }
     }
 

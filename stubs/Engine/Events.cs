@@ -9,6 +9,8 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
 
+    public delegate void UnityAction<T0>(T0 arg0);
+
     public abstract class UnityEventBase
     {
         internal abstract UnityEventBase CopyWithoutListeners();

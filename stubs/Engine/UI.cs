@@ -40,6 +40,7 @@ namespace UnityEngine.UI
 {
     public class Graphic : Behaviour
     {
+        public Color color = Color.white;
     }
 
     public class Image : Graphic

@@ -1,0 +1,10 @@
+/*
+ * One stage of the adventure, by its number.
+ */
+using System;
+
+[Serializable]
+public class AxieStage
+{
+	public int stageNo;
+}
