@@ -1,0 +1,10 @@
+/*
+ * Request body for choosing the account's profile icon.
+ */
+using System;
+
+[Serializable]
+public class UpdateProfileIconIdRequest
+{
+	public UpdateProfileIconIdRequestData data;
+}
