@@ -28,7 +28,7 @@ public class AxieSettingController : MonoBehaviour
     public CanvasGroup starterAxieToggleGroup;
 
     public List<AxieSettingButtonController> settingButtonControllers;
-    public AxieTransitionController axieTransitionController;
+    public TransitionHelper axieTransitionController;
     public GameObject qrCodePanel;
     public Image qrCodeImage;
     /// <summary>
@@ -200,7 +200,7 @@ public class AxieSettingController : MonoBehaviour
 
         if (axieTransitionController != null)
         {
-            axieTransitionController.LoadScene("MainMenu");
+            TransitionHelper.LoadScene("MainMenu");
         }
     }
 
@@ -294,6 +294,6 @@ public class AxieSettingController : MonoBehaviour
         // path, axieTransitionController must be assigned here.
         AxieSessionHelper.RemoveAccessToken();
         AxieSessionHelper.SetLoggedIn(false);
-        axieTransitionController.LoadScene("MainMenu");
+        TransitionHelper.LoadScene("MainMenu");
     }
 }

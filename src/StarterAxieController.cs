@@ -6,7 +6,7 @@ using UnityEngine;
 
 public class StarterAxieController : MonoBehaviour
 {
-    private AxieLobbyController axieLobbyController;
+    public AxieLobbyController axieLobbyController;
 
     // Start is called before the first frame update
     private void Start()

@@ -105,7 +105,6 @@ namespace UnityEngine
         {
             Component component = (Component)Activator.CreateInstance(type, true);
             component.gameObject = this;
-            component.name = name;
             components.Add(component);
             if (component is Behaviour behaviour && activeInHierarchy)
                 behaviour.Activate();
@@ -161,7 +160,6 @@ namespace UnityEngine
             {
                 Component clone = (Component)Activator.CreateInstance(component.GetType(), true);
                 clone.gameObject = copy;
-                clone.name = name;
                 copy.components.Add(clone);
                 map[component] = clone;
             }
@@ -198,7 +196,7 @@ namespace UnityEngine
                 return map.TryGetValue(engineObject, out Object mapped) ? mapped : value;
             if (value is Events.UnityEventBase unityEvent)
                 return unityEvent.CopyWithoutListeners();
-            if (value != null && !(value is string) && value.GetType().IsClass && value.GetType().IsSerializable && !(value is Array) && !(value is System.Collections.IList) && !(value is Delegate))
+            if (value != null && !(value is string) && value.GetType().IsClass && value.GetType().IsDefined(typeof(SerializableAttribute), false) && !(value is Array) && !(value is System.Collections.IList) && !(value is Delegate))
             {
                 object copy = Activator.CreateInstance(value.GetType(), true);
                 CopyFieldsOf(value.GetType(), value, copy, map);

@@ -14,7 +14,7 @@ namespace UnityEngine
         private string objectName;
         internal bool destroyed;
 
-        public string name
+        public virtual string name
         {
             get { return objectName; }
             set { objectName = value; }
@@ -93,6 +93,15 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object
         {
             return Instantiate(original, null);
+        }
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+        {
+            T copy = Instantiate(original, parent);
+            Transform transform = (copy as GameObject)?.transform ?? (copy as Component).transform;
+            transform.position = position;
+            transform.rotation = rotation;
+            return copy;
         }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object

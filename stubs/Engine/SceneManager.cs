@@ -22,6 +22,12 @@ namespace UnityEngine.SceneManagement
             builders[sceneName] = build;
         }
 
+        /// <summary>Whether a builder is registered for that scene name.</summary>
+        public static bool HasScene(string sceneName)
+        {
+            return builders.ContainsKey(sceneName);
+        }
+
         public static void LoadScene(string sceneName)
         {
             if (!builders.ContainsKey(sceneName))

@@ -12,6 +12,19 @@ namespace UnityEngine
         RGBA32 = 4
     }
 
+    public enum FilterMode
+    {
+        Point,
+        Bilinear,
+        Trilinear
+    }
+
+    public enum TextureWrapMode
+    {
+        Repeat,
+        Clamp
+    }
+
     public class Texture2D : Object
     {
         internal Color32[] pixels;
@@ -23,6 +36,19 @@ namespace UnityEngine
 
         public int width { get; private set; }
         public int height { get; private set; }
+        public FilterMode filterMode { get; set; }
+        public TextureWrapMode wrapMode { get; set; }
+
+        /// <summary>Takes four bytes a pixel, in the texture's order: bottom row first.</summary>
+        public void LoadRawTextureData(byte[] data)
+        {
+            for (int i = 0; i < pixels.Length; i++)
+                pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]);
+        }
+
+        public void Apply()
+        {
+        }
 
         public Color32[] GetPixels32()
         {

@@ -13,6 +13,8 @@ namespace UnityEngine
         private Transform parentTransform;
         internal readonly List<Transform> Children = new List<Transform>();
 
+        public Vector3 position;
+        public Quaternion rotation = Quaternion.identity;
         public Vector3 localPosition;
         public Vector3 localScale = Vector3.one;
 
@@ -115,6 +117,8 @@ namespace UnityEngine
 
         internal virtual void CopyValuesFrom(Transform source)
         {
+            position = source.position;
+            rotation = source.rotation;
             localPosition = source.localPosition;
             localScale = source.localScale;
         }

@@ -29,6 +29,11 @@ namespace UnityEngine
             return new Sprite { texture = texture, rect = rect, name = texture.name };
         }
 
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+        {
+            return Create(texture, rect, pivot);
+        }
+
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType)
         {
             return Create(texture, rect, pivot);
@@ -47,6 +52,7 @@ namespace UnityEngine.UI
     {
         public Sprite sprite;
         public float fillAmount = 1f;
+        public bool preserveAspect;
     }
 
     public class Selectable : Behaviour
@@ -67,5 +73,7 @@ namespace UnityEngine.UI
     {
         public RectTransform content;
         public RectTransform viewport;
+        public float horizontalNormalizedPosition;
+        public float verticalNormalizedPosition;
     }
 }

@@ -34,6 +34,16 @@ namespace UnityEngine
         }
     }
 
+    public struct Quaternion
+    {
+        public static readonly Quaternion identity = new Quaternion { w = 1f };
+
+        public float x;
+        public float y;
+        public float z;
+        public float w;
+    }
+
     public struct Rect
     {
         public float x;

@@ -1,6 +1,7 @@
 /*
- * Plays Unity's part at run time: it loads scenes built by SceneBuilder, runs the frame loop and
- * carries out a person's commands, one a line:
+ * Plays Unity's part at run time: it loads the game's scenes (MainMenu, the start, and Lobby),
+ * built by SceneBuilder from their root controllers, runs the frame loop and carries out a
+ * person's commands, one a line:
  *   click Type.Method [args]   invokes a public method on the active instance of that component
  *   text Type                  prints the text of every TMP_Text under that component
  *   wait SECONDS | frames N    advances the clock
@@ -32,14 +33,17 @@ namespace Player
         public Host(TextWriter output)
         {
             this.output = output;
+            RegisterScene("MainMenu", "LoginController", "TransitionHelper");
+            RegisterScene("Lobby", "AxieLobbyController", "AxieSettingController", "ObtainedController", "StarterAxieController",
+                "SpeedController", "ResourceHelper", "TransitionHelper");
         }
 
-        /// <summary>Registers a scene of that name, built from the game's controller of the same or the given type name.</summary>
-        public void RegisterScene(string sceneName, string rootTypeName)
+        /// <summary>Registers a scene of that name, built from the game's controllers of the given type names.</summary>
+        public void RegisterScene(string sceneName, params string[] rootTypeNames)
         {
-            Type rootType = SceneBuilder.FindType(rootTypeName);
-            if (rootType != null)
-                SceneManager.RegisterSceneBuilder(sceneName, () => SceneBuilder.Build(rootType));
+            Type[] rootTypes = rootTypeNames.Select(SceneBuilder.FindType).ToArray();
+            if (rootTypes.All(t => t != null))
+                SceneManager.RegisterSceneBuilder(sceneName, () => SceneBuilder.Build(rootTypes));
         }
 
         /// <summary>Carries out one command; false once the command is quit.</summary>

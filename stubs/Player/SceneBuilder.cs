@@ -10,6 +10,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.UI;
 
 namespace Player
 {
@@ -21,19 +22,42 @@ namespace Player
         /// <summary>
         /// For a GameObject-typed template field, the component that the code takes from its copies.
         /// </summary>
-        private static readonly Dictionary<string, Type> prefabComponents = new Dictionary<string, Type>();
+        private static readonly Dictionary<string, Type> prefabComponents = new Dictionary<string, Type>
+        {
+            ["profileSelectPrefab"] = typeof(ProfileSelectController),
+            ["obtainedNodePrefab"] = typeof(ObtainedNodeController),
+        };
+
+        /// <summary>
+        /// The layout group that the content of a controller's scroll view carries; every content
+        /// also carries a ContentSizeFitter.
+        /// </summary>
+        private static readonly Dictionary<Type, Type> scrollContentLayouts = new Dictionary<Type, Type>
+        {
+            [typeof(ProfileController)] = typeof(GridLayoutGroup),
+            [typeof(ObtainedController)] = typeof(HorizontalLayoutGroup),
+        };
 
         private static readonly Assembly gameAssembly = typeof(TipsController).Assembly;
 
-        /// <summary>Builds a scene whose root is a new object carrying the given controller.</summary>
-        public static MonoBehaviour Build(Type rootType)
+        /// <summary>
+        /// Objects that the code finds by name rather than through a field, created under the
+        /// controller that looks for them.
+        /// </summary>
+        private static readonly Dictionary<Type, (string, Type)> namedObjects = new Dictionary<Type, (string, Type)>
+        {
+            [typeof(TransitionHelper)] = ("ScreenLoader", typeof(Animator)),
+        };
+
+        /// <summary>Builds a scene whose root objects are new objects carrying the given controllers.</summary>
+        public static void Build(params Type[] rootTypes)
         {
             Dictionary<Type, MonoBehaviour> controllers = new Dictionary<Type, MonoBehaviour>();
             List<GameObject> created = new List<GameObject>();
-            MonoBehaviour root = GetController(rootType, controllers, created);
+            foreach (Type rootType in rootTypes)
+                GetController(rootType, controllers, created);
             foreach (GameObject gameObject in created)
                 gameObject.SetActive(true);
-            return root;
         }
 
         /// <summary>Finds the game's type of that name.</summary>
@@ -51,6 +75,8 @@ namespace Player
             created.Add(gameObject);
             MonoBehaviour controller = (MonoBehaviour)gameObject.AddComponent(type);
             controllers[type] = controller;
+            if (namedObjects.TryGetValue(type, out (string, Type) named))
+                MakeChild(named.Item1, gameObject.transform, named.Item2, true);
             Fill(controller, gameObject.transform, controllers, created);
             return controller;
         }
@@ -90,7 +116,10 @@ namespace Player
                 if (IsTemplate(name))
                 {
                     prefabComponents.TryGetValue(name, out Type componentType);
-                    return MakeChild(name, owner, componentType, false).gameObject;
+                    Component template = MakeChild(name, owner, componentType, false);
+                    if (componentType != null)
+                        Fill(template, template.transform, controllers, created);
+                    return template.gameObject;
                 }
                 return MakeChild(name, owner, null, true).gameObject;
             }
@@ -101,15 +130,26 @@ namespace Player
                 Component component = MakeChild(name, owner, type, !IsTemplate(name));
                 if (type.Assembly == gameAssembly)
                     Fill(component, component.transform, controllers, created);
+                if (component is ScrollRect scrollRect)
+                    MakeScrollParts(scrollRect, owner);
                 return component;
             }
-            if (typeof(UnityEventBase).IsAssignableFrom(type) || (type.IsClass && type.IsSerializable && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null))
+            if (typeof(UnityEventBase).IsAssignableFrom(type) || (type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null))
             {
                 object value = Activator.CreateInstance(type);
                 Fill(value, owner, controllers, created);
                 return value;
             }
             return null;
+        }
+
+        private static void MakeScrollParts(ScrollRect scrollRect, Transform owner)
+        {
+            scrollRect.viewport = (RectTransform)MakeChild("Viewport", scrollRect.transform, null, true);
+            scrollRect.content = (RectTransform)MakeChild("Content", scrollRect.viewport, typeof(ContentSizeFitter), true).transform;
+            MonoBehaviour controller = owner.gameObject.GetComponent<MonoBehaviour>();
+            if (controller != null && scrollContentLayouts.TryGetValue(controller.GetType(), out Type layout))
+                scrollRect.content.gameObject.AddComponent(layout);
         }
 
         private static Component MakeChild(string name, Transform owner, Type componentType, bool active)

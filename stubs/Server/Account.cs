@@ -81,8 +81,9 @@ namespace Server
 
         public JObject Handle(string endpoint, JObject body, string accessToken, string sessionId)
         {
-            bool signedIn = accessToken == (string) state["accessToken"] && sessionId == (string) state["sessionId"]
-                && (bool) state["sessionActive"];
+            // A device that logged in with the Login QR holds the token alone, without a session id.
+            bool signedIn = accessToken == (string) state["accessToken"]
+                && (string.IsNullOrEmpty(sessionId) || sessionId == (string) state["sessionId"]) && (bool) state["sessionActive"];
             if (endpoint == "session-check")
             {
                 return new JObject

@@ -1,15 +1,44 @@
 /*
  * Writes RGBA pixels, top row first, as a PNG file, so that tests can hand the game a real
- * screenshot.
+ * screenshot, such as one of a QR code made with ZXing's writer.
  */
 using System.IO;
 using System.IO.Compression;
 using System.Text;
+using ZXing;
+using ZXing.QrCode;
 
 namespace Game.Tests
 {
     internal static class PngFile
     {
+        /// <summary>Writes the bytes to a file of that name in the tests' folder and gives its path.</summary>
+        public static string Save(string name, byte[] bytes)
+        {
+            string path = Path.Combine(TestSettings.Folder, name);
+            File.WriteAllBytes(path, bytes);
+            return path;
+        }
+
+        public static byte[] QrCode(string text)
+        {
+            BarcodeWriterPixelData writer = new BarcodeWriterPixelData
+            {
+                Format = BarcodeFormat.QR_CODE,
+                Options = new QrCodeEncodingOptions { Width = 300, Height = 300, Margin = 2 }
+            };
+            ZXing.Rendering.PixelData code = writer.Write(text);
+            byte[] rgba = new byte[code.Pixels.Length];
+            for (int i = 0; i < rgba.Length; i += 4)
+            {
+                rgba[i] = code.Pixels[i + 2];
+                rgba[i + 1] = code.Pixels[i + 1];
+                rgba[i + 2] = code.Pixels[i];
+                rgba[i + 3] = code.Pixels[i + 3];
+            }
+            return Encode(rgba, code.Width, code.Height);
+        }
+
         public static byte[] Encode(byte[] rgba, int width, int height)
         {
             MemoryStream raw = new MemoryStream();
