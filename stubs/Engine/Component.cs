@@ -158,7 +158,7 @@ namespace UnityEngine
             }
         }
 
-        public void StopAllCoroutines()
+        internal void StopAllCoroutines()
         {
             foreach (Coroutine coroutine in coroutines.ToList())
                 StopCoroutine(coroutine);

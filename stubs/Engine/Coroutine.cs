@@ -134,9 +134,8 @@ namespace UnityEngine
 
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
-        public static int frameCount { get; private set; }
+        internal static float unscaledTime { get; private set; }
+        internal static int frameCount { get; private set; }
 
         public static float timeScale
         {
@@ -147,7 +146,6 @@ namespace UnityEngine
         internal static void Advance(float seconds)
         {
             frameCount++;
-            unscaledDeltaTime = seconds;
             unscaledTime += seconds;
             deltaTime = seconds * scale;
             time += deltaTime;

@@ -13,9 +13,6 @@ namespace UnityEngine.SceneManagement
         private static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
         private static string pendingScene;
 
-        /// <summary>The name of the scene last loaded.</summary>
-        public static string ActiveSceneName { get; private set; }
-
         /// <summary>Registers what builds the scene of that name when it is loaded.</summary>
         public static void RegisterSceneBuilder(string sceneName, Action build)
         {
@@ -50,7 +47,6 @@ namespace UnityEngine.SceneManagement
             string sceneName = pendingScene;
             pendingScene = null;
             PlayerLoop.UnloadScene();
-            ActiveSceneName = sceneName;
             builders[sceneName]();
         }
     }

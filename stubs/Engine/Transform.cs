@@ -2,13 +2,12 @@
  * Stands in for the Unity engine: the hierarchy (parent, children in sibling order, Find by path)
  * and positions kept as plain values. Every game object carries a RectTransform, as UI objects do.
  */
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         private Transform parentTransform;
         internal readonly List<Transform> Children = new List<Transform>();
@@ -77,32 +76,12 @@ namespace UnityEngine
             return current;
         }
 
-        public int GetSiblingIndex()
-        {
-            return parentTransform == null ? 0 : parentTransform.Children.IndexOf(this);
-        }
-
-        public void SetSiblingIndex(int index)
+        public void SetAsLastSibling()
         {
             if (parentTransform == null)
                 return;
             parentTransform.Children.Remove(this);
-            parentTransform.Children.Insert(Mathf.Clamp(index, 0, parentTransform.Children.Count), this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return Children.ToList().GetEnumerator();
+            parentTransform.Children.Add(this);
         }
 
         internal IEnumerable<Transform> Subtree()

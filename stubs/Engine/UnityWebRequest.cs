@@ -51,7 +51,6 @@ namespace UnityEngine.Networking
         public int timeout { get; set; }
         public Result result { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public DownloadHandler downloadHandler { get; private set; }
 
         public void SetRequestHeader(string name, string value)
@@ -74,10 +73,9 @@ namespace UnityEngine.Networking
                 using (System.Threading.CancellationTokenSource cancel = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(timeout > 0 ? timeout : 30)))
                 using (HttpResponseMessage response = client.Send(message, cancel.Token))
                 {
-                    responseCode = (long)response.StatusCode;
                     downloadHandler.data = response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
                     result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
-                    error = response.IsSuccessStatusCode ? null : "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
+                    error = response.IsSuccessStatusCode ? null : "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;
                 }
             }
             catch (Exception exception) when (exception is HttpRequestException || exception is OperationCanceledException)
