@@ -520,11 +520,6 @@ public class AxieSessionHelper
     /// <summary>
     /// The team that the team editor changes; the slot setters below write into it.
     /// </summary>
-    public static void SetCurrentEditTeam(TeamObj team)
-    {
-        instance.currentEditTeam = team;
-    }
-
     /// <summary>
     /// One creature id per slot of the team being edited; empty when no team is being edited.
     /// </summary>
@@ -747,22 +742,12 @@ public class AxieSessionHelper
         return instance.battleType;
     }
 
-    public static void SetBattleType(BattleType battleType)
-    {
-        instance.battleType = battleType;
-    }
-
     /// <summary>
     /// Null outside a boss raid.
     /// </summary>
     public static BossRaidData GetBossRaidContext()
     {
         return instance.bossRaidContext;
-    }
-
-    public static void SetBossRaidContext(BossRaidData bossRaidContext)
-    {
-        instance.bossRaidContext = bossRaidContext;
     }
 
     #endregion
