@@ -3,7 +3,9 @@
  * built by SceneBuilder from their root controllers, runs the frame loop and carries out a
  * person's commands, one a line:
  *   click Type.Method [args]   invokes a public method on the active instance of that component
- *   text Type                  prints the text of every TMP_Text under that component
+ *                              (Type[N]: the N-th active instance, 0-based, in hierarchy order)
+ *   text Type | text Type[N]   prints the text of every TMP_Text under that component and the
+ *                              sprite of every Image that shows one
  *   wait SECONDS | frames N    advances the clock
  *   scene NAME                 loads a scene
  *   quit
@@ -17,6 +19,7 @@ using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace Player
 {
@@ -35,7 +38,7 @@ namespace Player
             this.output = output;
             RegisterScene("MainMenu", "LoginController", "TransitionHelper");
             RegisterScene("Lobby", "AxieLobbyController", "AxieSettingController", "ObtainedController", "StarterAxieController",
-                "SpeedController", "ResourceHelper", "TransitionHelper");
+                "SpeedController", "ResourceHelper", "TransitionHelper", "TipsController", "PanelController", "LeaderboardSelectController");
         }
 
         /// <summary>Registers a scene of that name, built from the game's controllers of the given type names.</summary>
@@ -125,8 +128,8 @@ namespace Player
 
         private void PrintTexts(Component component)
         {
-            foreach (TMP_Text text in component.GetComponentsInChildren<TMP_Text>())
-                output.WriteLine(PathOf(text.transform, component.transform) + ": " + text.text);
+            foreach (Component part in component.GetComponentsInChildren<Component>().Where(c => c is TMP_Text || (c is Image image && image.sprite != null)))
+                output.WriteLine(PathOf(part.transform, component.transform) + ": " + (part is TMP_Text text ? text.text : "[sprite " + ((Image)part).sprite.name + "]"));
         }
 
         private static string PathOf(Transform transform, Transform top)
@@ -134,12 +137,15 @@ namespace Player
             return transform == top || transform.parent == null ? transform.gameObject.name : PathOf(transform.parent, top) + "/" + transform.gameObject.name;
         }
 
-        private static Component FindComponent(string typeName)
+        private static Component FindComponent(string target)
         {
+            int bracket = target.IndexOf('[');
+            string typeName = bracket < 0 ? target : target.Substring(0, bracket);
+            int index = bracket < 0 ? 0 : int.Parse(target.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
             Type type = SceneBuilder.FindType(typeName) ?? throw new HostException("no type " + typeName);
             Component component = PlayerLoop.Roots.SelectMany(r => r.GetComponentsInChildren<Component>())
-                .FirstOrDefault(c => type.IsInstanceOfType(c));
-            return component ?? throw new HostException("no active " + typeName);
+                .Where(c => type.IsInstanceOfType(c)).ElementAtOrDefault(index);
+            return component ?? throw new HostException("no active " + target);
         }
 
         private sealed class HostException : Exception

@@ -49,6 +49,17 @@ namespace Player
             [typeof(TransitionHelper)] = ("ScreenLoader", typeof(Animator)),
         };
 
+        /// <summary>
+        /// Values that the scene's inspector sets on the object of that name, given the scene's
+        /// controller of a type, applied before the scene wakes.
+        /// </summary>
+        private static readonly Dictionary<string, Action<Component, Func<Type, MonoBehaviour>>> sceneValues = new Dictionary<string, Action<Component, Func<Type, MonoBehaviour>>>
+        {
+            ["settingButtonControllers0"] = (c, find) => Toggle(c, "FASTMODE", false, ((SpeedController)find(typeof(SpeedController))).Reload),
+            ["settingButtonControllers1"] = (c, find) => Toggle(c, "STARTERAXIE", true, ((StarterAxieController)find(typeof(StarterAxieController))).Reload),
+            ["settingButtonControllers2"] = (c, find) => Toggle(c, "HIDE_TIPS", false, ((TipsController)find(typeof(TipsController))).RefreshTips),
+        };
+
         /// <summary>Builds a scene whose root objects are new objects carrying the given controllers.</summary>
         public static void Build(params Type[] rootTypes)
         {
@@ -56,6 +67,11 @@ namespace Player
             List<GameObject> created = new List<GameObject>();
             foreach (Type rootType in rootTypes)
                 GetController(rootType, controllers, created);
+            foreach (Component component in created.ToList().SelectMany(g => g.GetComponentsInChildren<Component>(true)))
+            {
+                if (sceneValues.TryGetValue(component.gameObject.name, out Action<Component, Func<Type, MonoBehaviour>> apply) && component is MonoBehaviour)
+                    apply(component, type => GetController(type, controllers, created));
+            }
             foreach (GameObject gameObject in created)
                 gameObject.SetActive(true);
         }
@@ -100,7 +116,7 @@ namespace Player
                 Type elementType = type.GetElementType();
                 Array array = Array.CreateInstance(elementType, IsFilled(elementType) ? ArrayLength : 0);
                 for (int i = 0; i < array.Length; i++)
-                    array.SetValue(Make(elementType, name + i, owner, controllers, created), i);
+                    array.SetValue(MakeElement(elementType, name + i, owner, controllers, created), i);
                 return array;
             }
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
@@ -108,7 +124,7 @@ namespace Player
                 Type elementType = type.GetGenericArguments()[0];
                 IList list = (IList)Activator.CreateInstance(type);
                 for (int i = 0; IsFilled(elementType) && i < ArrayLength; i++)
-                    list.Add(Make(elementType, name + i, owner, controllers, created));
+                    list.Add(MakeElement(elementType, name + i, owner, controllers, created));
                 return list;
             }
             if (type == typeof(GameObject))
@@ -116,7 +132,7 @@ namespace Player
                 if (IsTemplate(name))
                 {
                     prefabComponents.TryGetValue(name, out Type componentType);
-                    Component template = MakeChild(name, owner, componentType, false);
+                    Component template = MakeChild(name, Prefabs(owner), componentType, true);
                     if (componentType != null)
                         Fill(template, template.transform, controllers, created);
                     return template.gameObject;
@@ -127,7 +143,7 @@ namespace Player
                 return GetController(type, controllers, created);
             if (typeof(Component).IsAssignableFrom(type))
             {
-                Component component = MakeChild(name, owner, type, !IsTemplate(name));
+                Component component = IsTemplate(name) ? MakeChild(name, Prefabs(owner), type, true) : MakeChild(name, owner, type, true);
                 if (type.Assembly == gameAssembly)
                     Fill(component, component.transform, controllers, created);
                 if (component is ScrollRect scrollRect)
@@ -143,6 +159,24 @@ namespace Player
             return null;
         }
 
+        /// <summary>An element of an array or list: a controller type gets an instance of its own.</summary>
+        private static object MakeElement(Type type, string name, Transform owner, Dictionary<Type, MonoBehaviour> controllers, List<GameObject> created)
+        {
+            if (!typeof(MonoBehaviour).IsAssignableFrom(type) || type.Assembly != gameAssembly)
+                return Make(type, name, owner, controllers, created);
+            Component component = MakeChild(name, owner, type, true);
+            Fill(component, component.transform, controllers, created);
+            return component;
+        }
+
+        private static void Toggle(Component component, string key, bool defaultToTrue, UnityAction afterToggle)
+        {
+            AxieSettingButtonController toggle = (AxieSettingButtonController)component;
+            toggle.key = key;
+            toggle.defaultToTrue = defaultToTrue;
+            toggle.afterToggleEvent.AddListener(afterToggle);
+        }
+
         private static void MakeScrollParts(ScrollRect scrollRect, Transform owner)
         {
             scrollRect.viewport = (RectTransform)MakeChild("Viewport", scrollRect.transform, null, true);
@@ -150,6 +184,15 @@ namespace Player
             MonoBehaviour controller = owner.gameObject.GetComponent<MonoBehaviour>();
             if (controller != null && scrollContentLayouts.TryGetValue(controller.GetType(), out Type layout))
                 scrollRect.content.gameObject.AddComponent(layout);
+        }
+
+        /// <summary>
+        /// Where the templates of an owner live: active themselves, as prefab assets are, so that
+        /// their copies start active, under an inactive holder, so that they never run.
+        /// </summary>
+        private static Transform Prefabs(Transform owner)
+        {
+            return owner.Find("Prefabs") ?? MakeChild("Prefabs", owner, null, false).transform;
         }
 
         private static Component MakeChild(string name, Transform owner, Type componentType, bool active)

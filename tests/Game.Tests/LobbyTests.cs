@@ -94,16 +94,31 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SettingsTogglesPersistAndLogoutReturnsToMainMenu()
+        public void SettingsTogglesDriveFastModeStarterCreaturesAndTips()
         {
+            PlayerPrefs.SetInt("FASTMODE", 0);
+            PlayerPrefs.SetInt("STARTERAXIE", 1);
+            PlayerPrefs.SetInt("HIDE_TIPS", 0);
             SignIn();
-            AxieSettingButtonController toggle = Object.FindObjectOfType<AxieSettingController>().settingButtonControllers[0];
-            bool before = toggle.isOn;
+            host.Execute("click AxieSettingController.OpenSettingsPopup");
+            float normal = TimerConstants.SHORT_BATTLE_EVENT_DURATION;
 
-            toggle.ToggleValue();
+            host.Execute("click AxieSettingButtonController[0].ToggleValue");
+            Assert.True(AxieSessionHelper.GetFastMode());
+            Assert.Equal(normal / 2, TimerConstants.SHORT_BATTLE_EVENT_DURATION);
 
-            Assert.Equal(!before, toggle.isOn);
-            Assert.Contains("\"" + toggle.key + "\": " + (before ? 0 : 1), File.ReadAllText(Environment.GetEnvironmentVariable("GAME_PREFS_PATH")));
+            AxieSessionHelper.GetAccountWallet().gemAmount = 7;
+            host.Execute("click AxieSettingButtonController[1].ToggleValue");
+            Assert.False(AxieSessionHelper.GetShowStarterAxies());
+            Assert.Equal("7", Object.FindObjectOfType<AxieLobbyController>().gemText.text);
+
+            TipsController tips = Object.FindObjectOfType<TipsController>();
+            tips.ShowTips();
+            host.Execute("click AxieSettingButtonController[2].ToggleValue");
+            Assert.False(tips.tipsObjects[0].activeSelf);
+            Assert.Contains("\"HIDE_TIPS\": 1", File.ReadAllText(Environment.GetEnvironmentVariable("GAME_PREFS_PATH")));
+            host.Execute("click AxieSettingButtonController[0].ToggleValue");
+            Assert.Equal(normal, TimerConstants.SHORT_BATTLE_EVENT_DURATION);
 
             host.Execute("click AxieSettingController.CloseLoginQr");
             Assert.NotNull(Object.FindObjectOfType<AxieLobbyController>());
