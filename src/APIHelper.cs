@@ -52,6 +52,8 @@ public class APIHelper : MonoBehaviour
     [NonSerialized] public GenericItemResponse refineSpiritResponse;
     [NonSerialized] public TransferExpResponse transferExpResponse;
     [NonSerialized] public GenericItemResponse updateProfileIconIdResponse;
+    [NonSerialized] public TeamResponse updateTeamResponse;
+    [NonSerialized] public TeamResponse createTeamResponse;
 
     private void Awake()
     {
@@ -233,6 +235,17 @@ public class APIHelper : MonoBehaviour
     public static void TransferExp(TransferExpRequest request, Action callback)
     {
         Send<TransferExpResponse>("transfer-exp", request, response => instance.transferExpResponse = response, callback);
+    }
+
+    //------------- Teams ------------------------
+    public static void UpdateTeam(TeamRequest request, Action callback)
+    {
+        Send<TeamResponse>("update-team", request, response => instance.updateTeamResponse = response, callback);
+    }
+
+    public static void CreateTeam(TeamRequest request, Action callback)
+    {
+        Send<TeamResponse>("create-team", request, response => instance.createTeamResponse = response, callback);
     }
 
     //------------- Sending ------------------------

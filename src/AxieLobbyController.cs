@@ -19,6 +19,7 @@ public class AxieLobbyController : MonoBehaviour
     public LandExploreController landExploreController;
     public PartSelectController partSelectController;
     public ProfileController profileController;
+    public TeamSelectController teamSelectController;
 
     [Header("Header")]
     public TMP_Text nicknameText;
@@ -138,6 +139,12 @@ public class AxieLobbyController : MonoBehaviour
         {
             RefreshHeader();
             dirtyScopes &= ~LobbyUiScope.Header;
+        }
+
+        if ((scope & LobbyUiScope.Team) != LobbyUiScope.None && teamSelectController != null)
+        {
+            teamSelectController.InitializeTeamSelection();
+            dirtyScopes &= ~LobbyUiScope.Team;
         }
 
         if ((scope & LobbyUiScope.Profile) != LobbyUiScope.None && profileController != null)

@@ -158,6 +158,7 @@ public class AxieSelectedController : MonoBehaviour
                 // "30%".
                 primalCoreFactorTexts[0].text = string.Format("{0:0%}", 0.3f);
                 primalCoreEffectRoots[0].SetActive(true);
+                enchantRoot.SetActive(false);
             }
         }
     }

@@ -518,8 +518,29 @@ public class AxieSessionHelper
     }
 
     /// <summary>
+    /// The held list itself, never null.
+    /// </summary>
+    public static List<TeamObj> GetTeamList()
+    {
+        return instance.teamList;
+    }
+
+    /// <summary>
     /// The team that the team editor changes; the slot setters below write into it.
     /// </summary>
+    public static void SetCurrentEditTeam(TeamObj team)
+    {
+        instance.currentEditTeam = team;
+    }
+
+    /// <summary>
+    /// The team chosen in the lobby, null before one is chosen.
+    /// </summary>
+    public static TeamObj GetCurrentEditTeam()
+    {
+        return instance.currentEditTeam;
+    }
+
     /// <summary>
     /// One creature id per slot of the team being edited; empty when no team is being edited.
     /// </summary>
@@ -542,6 +563,58 @@ public class AxieSessionHelper
     public static List<string> GetCurrentEditTeamPrimalCoreIds()
     {
         return GetCurrentEditTeamIds(instance.currentEditTeam != null ? instance.currentEditTeam.primalCoreIds : null);
+    }
+
+    /// <summary>
+    /// One mana core id per slot of the team being edited, "null" (or null) for an empty slot.
+    /// </summary>
+    public static List<string> GetCurrentEditTeamManaCoreIds()
+    {
+        return GetCurrentEditTeamIds(instance.currentEditTeam != null ? instance.currentEditTeam.manaCoreIds : null);
+    }
+
+    /// <summary>
+    /// The held creature in that slot of the team being edited; null for an empty slot.
+    /// </summary>
+    public static Axie GetCurrentEditTeamAxie(int slotIndex)
+    {
+        return FindAxieById(GetSlotId(GetCurrentEditTeamAxieIds(), slotIndex));
+    }
+
+    public static MetaObj GetCurrentEditTeamMeta(int slotIndex)
+    {
+        string metaId = GetSlotId(GetCurrentEditTeamMetaIds(), slotIndex);
+        return GetMetaList().Find(meta => meta.accountItemObj.id == metaId);
+    }
+
+    public static PrimalCoreObj GetCurrentEditTeamPrimalCore(int slotIndex)
+    {
+        string primalCoreId = GetSlotId(GetCurrentEditTeamPrimalCoreIds(), slotIndex);
+        return GetPrimalCoreList().Find(primalCore => primalCore.accountItemObj.id == primalCoreId);
+    }
+
+    public static ManaCoreObj GetCurrentEditTeamManaCore(int slotIndex)
+    {
+        string manaCoreId = GetSlotId(GetCurrentEditTeamManaCoreIds(), slotIndex);
+        return GetManaCoreList().Find(manaCore => manaCore.accountItemObj.id == manaCoreId);
+    }
+
+    /// <summary>
+    /// Puts the creature in that slot of the team being edited; "null" empties the slot.
+    /// </summary>
+    public static void SetCurrentEditTeamAxie(int slotIndex, string axieId)
+    {
+        if (instance.currentEditTeam == null)
+        {
+            return;
+        }
+
+        if (instance.currentEditTeam.axieIds == null)
+        {
+            instance.currentEditTeam.axieIds = new List<string>();
+        }
+
+        SetSlot(instance.currentEditTeam.axieIds, slotIndex, axieId);
     }
 
     /// <summary>
@@ -601,6 +674,14 @@ public class AxieSessionHelper
     private static List<string> GetCurrentEditTeamIds(List<string> ids)
     {
         return ids != null ? ids : new List<string>();
+    }
+
+    /// <summary>
+    /// Null for a slot past the end of the list.
+    /// </summary>
+    private static string GetSlotId(List<string> slotIds, int slotIndex)
+    {
+        return slotIndex >= 0 && slotIndex < slotIds.Count ? slotIds[slotIndex] : null;
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 /*
- * Stands in for the Unity engine's events: a UnityEvent calls the listeners added to it.
+ * Stands in for the Unity engine's events: a UnityEvent calls the listeners added to it, and has
+ * no listeners set in an inspector.
  * Instantiate gives the copy an event of its own, without the listeners added at run time.
  */
 using System.Collections.Generic;
@@ -13,6 +14,25 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
+        /// <summary>
+        /// Listeners set in a scene's inspector; the host builds its scenes from code, so an event
+        /// has none.
+        /// </summary>
+        public int GetPersistentEventCount()
+        {
+            return 0;
+        }
+
+        public string GetPersistentMethodName(int index)
+        {
+            throw new System.ArgumentOutOfRangeException(nameof(index));
+        }
+
+        public Object GetPersistentTarget(int index)
+        {
+            throw new System.ArgumentOutOfRangeException(nameof(index));
+        }
+
         internal abstract UnityEventBase CopyWithoutListeners();
     }
 

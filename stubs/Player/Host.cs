@@ -38,7 +38,8 @@ namespace Player
             this.output = output;
             RegisterScene("MainMenu", "LoginController", "TransitionHelper");
             RegisterScene("Lobby", "AxieLobbyController", "AxieSettingController", "ObtainedController", "StarterAxieController",
-                "SpeedController", "ResourceHelper", "TransitionHelper", "TipsController", "PanelController", "LeaderboardSelectController");
+                "SpeedController", "ResourceHelper", "TransitionHelper", "TipsController", "PanelController", "LeaderboardSelectController",
+                "EditTeamController", "TeamSelectController", "AxieEquipmentController", "MetaSelectController", "PrimalCoreSelectController");
         }
 
         /// <summary>Registers a scene of that name, built from the game's controllers of the given type names.</summary>

@@ -26,6 +26,9 @@ namespace Player
         {
             ["profileSelectPrefab"] = typeof(ProfileSelectController),
             ["obtainedNodePrefab"] = typeof(ObtainedNodeController),
+            ["axieSelectionPrefab"] = typeof(AxieSelectionController),
+            ["metaSelectPrefab"] = typeof(MetaSelectNodeController),
+            ["primalCoreSelectPrefab"] = typeof(PrimalCoreSelectNodeController),
         };
 
         /// <summary>

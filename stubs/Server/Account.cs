@@ -31,6 +31,7 @@ namespace Server
         private const int DefaultSalvageDust = 5;
         private const long ListingSeconds = 24 * 60 * 60;
         private static readonly string[] SlotLists = { "primalCoreIds", "metaIds", "manaCoreIds" };
+        private const int TeamSlots = 3;
 
         private JObject state;
         private readonly JObject data;
@@ -73,6 +74,8 @@ namespace Server
                 ["refine-spirit"] = RefineSpirit,
                 ["transfer-exp"] = r => Transfuse(r, false),
                 ["preview-extreme-transfusion"] = r => Transfuse(r, true),
+                ["update-team"] = UpdateTeam,
+                ["create-team"] = CreateTeam,
             };
         }
 
@@ -624,6 +627,37 @@ namespace Server
         }
 
         private int StonesUpTo(int spiritGrade, int tier) => Enumerable.Range(0, Math.Max(0, spiritGrade)).Sum(g => StoneRequired(g, tier));
+
+        //------------- Teams ------------------------
+        /// <summary>
+        /// Stores the slots of the team sent; each creature and item it names must be the account's.
+        /// </summary>
+        private JToken UpdateTeam(JObject r)
+        {
+            JObject sent = Found(r["team"] as JObject, "400", "No team given.");
+            JObject team = Found(state["teams"].Children<JObject>().FirstOrDefault(t => (string) t["id"] == (string) sent["id"]),
+                "404", "Unknown team: " + sent["id"]);
+            team["axieIds"] = new JArray(SlotIds(sent["axieIds"]).Select(id => id == null ? JValue.CreateNull() : Axie(id)["id"]));
+            foreach (string list in SlotLists)
+                team[list] = new JArray(SlotIds(sent[list]).Select(id => id == null ? JValue.CreateNull() : Item(id)["id"]));
+            return team.DeepClone();
+        }
+
+        private JToken CreateTeam(JObject r)
+        {
+            JArray teams = (JArray) state["teams"];
+            JObject team = new JObject { ["id"] = NewId("team"), ["name"] = "Team " + (teams.Count + 1) };
+            foreach (string list in SlotLists.Prepend("axieIds"))
+                team[list] = new JArray(Enumerable.Range(0, TeamSlots).Select(i => JValue.CreateNull()));
+            teams.Add(team);
+            return team.DeepClone();
+        }
+
+        /// <summary>
+        /// A slot's id, null for an empty slot (null or "null").
+        /// </summary>
+        private static IEnumerable<string> SlotIds(JToken slots) =>
+            (slots as JArray ?? new JArray()).Select(v => (string) v).Select(id => string.IsNullOrEmpty(id) || id == "null" ? null : id);
 
         //------------- Shared helpers ------------------------
         private JObject Wallet => (JObject) state["accountWallet"];
