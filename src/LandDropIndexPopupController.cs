@@ -433,7 +433,7 @@ public class LandDropIndexPopupController : MonoBehaviour
             return "Boss Ghost";
         }
 
-        return string.IsNullOrEmpty(dropType) ? UnknownLabel : NormalizeLabel(dropType);
+        return string.IsNullOrEmpty(dropType) ? UnknownLabel : NormalizeLabel(dropRate.dropType);
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 /*
- * Stands in for the Unity engine's events: a UnityEvent calls the listeners added to it.
+ * Stands in for the Unity engine's events: a UnityEvent calls the listeners added to it; one with
+ * an argument keeps them.
  * Instantiate gives the copy an event of its own, without the listeners added at run time.
  */
 using System.Collections.Generic;
@@ -39,6 +40,21 @@ namespace UnityEngine.Events
         internal override UnityEventBase CopyWithoutListeners()
         {
             return (UnityEvent)System.Activator.CreateInstance(GetType());
+        }
+    }
+
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        private readonly List<UnityAction<T0>> runtime = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call)
+        {
+            runtime.Add(call);
+        }
+
+        internal override UnityEventBase CopyWithoutListeners()
+        {
+            return (UnityEventBase)System.Activator.CreateInstance(GetType());
         }
     }
 }

@@ -36,6 +36,11 @@ namespace UnityEngine
             get { return this; }
         }
 
+        public SceneManagement.Scene scene
+        {
+            get { return new SceneManagement.Scene(!destroyed); }
+        }
+
         public bool activeSelf
         {
             get { return active; }

@@ -43,4 +43,11 @@ namespace UnityEngine.UI
         {
         }
     }
+
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+        }
+    }
 }

@@ -2,7 +2,7 @@
  * Stands in for the Unity engine's Resources: Load reads the Resources folder (the
  * GAME_RESOURCES_PATH setting, by default the Resources folder beside Game.sln). A .json or .txt
  * file loads as a TextAsset, a .png or .jpg as a Texture2D (or a Sprite over the whole of it); a
- * missing file gives null, as in Unity.
+ * missing file gives null, as in Unity. FindObjectsOfTypeAll finds the live objects of the scenes.
  */
 using System;
 using System.IO;
@@ -38,6 +38,12 @@ namespace UnityEngine
             if (typeof(T) == typeof(Sprite))
                 return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f)) as T;
             return texture as T;
+        }
+
+        /// <summary>Every live object of that type, inactive ones included.</summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object
+        {
+            return PlayerLoop.AllGameObjects().SelectMany(g => g.components.Cast<Object>().Prepend(g)).OfType<T>().Where(o => !o.destroyed).ToArray();
         }
 
         internal static string Folder()

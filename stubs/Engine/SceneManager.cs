@@ -1,7 +1,8 @@
 /*
  * Stands in for the Unity engine's scene manager. Scenes are not files here: the host registers a
  * builder for each scene name. LoadScene takes effect at the end of the frame: it destroys what is
- * not kept by DontDestroyOnLoad and runs the builder of the new scene.
+ * not kept by DontDestroyOnLoad and runs the builder of the new scene. A live object's scene is
+ * valid.
  */
 using System;
 using System.Collections.Generic;
@@ -48,6 +49,21 @@ namespace UnityEngine.SceneManagement
             pendingScene = null;
             PlayerLoop.UnloadScene();
             builders[sceneName]();
+        }
+    }
+
+    public struct Scene
+    {
+        private readonly bool valid;
+
+        internal Scene(bool valid)
+        {
+            this.valid = valid;
+        }
+
+        public bool IsValid()
+        {
+            return valid;
         }
     }
 }

@@ -3,7 +3,8 @@
  * built by SceneBuilder from their root controllers, runs the frame loop and carries out a
  * person's commands, one a line:
  *   click Type.Method [args]   invokes a public method on the active instance of that component
- *                              (Type[N]: the N-th active instance, 0-based, in hierarchy order)
+ *                              (Type[N]: the N-th active instance, 0-based, in hierarchy order;
+ *                              Type/Button[N]: the N-th under it), or a UnityEvent field: onClick
  *   text Type | text Type[N]   prints the text of every TMP_Text under that component and the
  *                              sprite of every Image that shows one
  *   wait SECONDS | frames N    advances the clock
@@ -18,6 +19,7 @@ using System.Linq;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -38,7 +40,8 @@ namespace Player
             this.output = output;
             RegisterScene("MainMenu", "LoginController", "TransitionHelper");
             RegisterScene("Lobby", "AxieLobbyController", "AxieSettingController", "ObtainedController", "StarterAxieController",
-                "SpeedController", "ResourceHelper", "TransitionHelper", "TipsController", "PanelController", "LeaderboardSelectController");
+                "SpeedController", "ResourceHelper", "TransitionHelper", "TipsController", "PanelController", "LeaderboardSelectController",
+                "LandScoutIndexPopupController", "LandDropIndexPopupController");
         }
 
         /// <summary>Registers a scene of that name, built from the game's controllers of the given type names.</summary>
@@ -109,14 +112,20 @@ namespace Player
                 throw new HostException("click needs Type.Method");
             Component component = FindComponent(target.Substring(0, dot));
             string methodName = target.Substring(dot + 1);
+            object receiver = component;
             MethodInfo method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
                 .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == arguments.Length);
+            if (method == null && arguments.Length == 0 && component.GetType().GetField(methodName)?.GetValue(component) is UnityEvent unityEvent)
+            {
+                receiver = unityEvent;
+                method = typeof(UnityEvent).GetMethod("Invoke");
+            }
             if (method == null)
                 throw new HostException("no public method " + target + " with " + arguments.Length + " arguments");
             object[] values = method.GetParameters().Select((p, i) => Convert.ChangeType(arguments[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
             try
             {
-                object result = method.Invoke(component, values);
+                object result = method.Invoke(receiver, values);
                 if (result is System.Collections.IEnumerator routine)
                     ((MonoBehaviour)component).StartCoroutine(routine);
             }
@@ -139,13 +148,18 @@ namespace Player
 
         private static Component FindComponent(string target)
         {
-            int bracket = target.IndexOf('[');
-            string typeName = bracket < 0 ? target : target.Substring(0, bracket);
-            int index = bracket < 0 ? 0 : int.Parse(target.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
-            Type type = SceneBuilder.FindType(typeName) ?? throw new HostException("no type " + typeName);
-            Component component = PlayerLoop.Roots.SelectMany(r => r.GetComponentsInChildren<Component>())
-                .Where(c => type.IsInstanceOfType(c)).ElementAtOrDefault(index);
-            return component ?? throw new HostException("no active " + target);
+            Component component = null;
+            foreach (string part in target.Split('/'))
+            {
+                int bracket = part.IndexOf('[');
+                string typeName = bracket < 0 ? part : part.Substring(0, bracket);
+                int index = bracket < 0 ? 0 : int.Parse(part.Substring(bracket + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
+                Type type = SceneBuilder.FindType(typeName) ?? typeof(Button).Assembly.GetType("UnityEngine.UI." + typeName) ?? throw new HostException("no type " + typeName);
+                GameObject[] roots = component == null ? PlayerLoop.Roots.ToArray() : new[] { component.gameObject };
+                component = roots.SelectMany(r => r.GetComponentsInChildren<Component>())
+                    .Where(c => type.IsInstanceOfType(c)).ElementAtOrDefault(index) ?? throw new HostException("no active " + target);
+            }
+            return component;
         }
 
         private sealed class HostException : Exception

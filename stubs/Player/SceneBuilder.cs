@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -41,12 +42,55 @@ namespace Player
         private static readonly Assembly gameAssembly = typeof(TipsController).Assembly;
 
         /// <summary>
-        /// Objects that the code finds by name rather than through a field, created under the
-        /// controller that looks for them.
+        /// Objects that the code finds by name rather than through a field, each with its component,
+        /// created under the controller that looks for them, after its fields, at a path whose
+        /// missing parents are made as plain objects (a scroll view gets its viewport and content).
         /// </summary>
-        private static readonly Dictionary<Type, (string, Type)> namedObjects = new Dictionary<Type, (string, Type)>
+        private static readonly Dictionary<Type, (string, Type)[]> namedObjects = new Dictionary<Type, (string, Type)[]>
         {
-            [typeof(TransitionHelper)] = ("ScreenLoader", typeof(Animator)),
+            [typeof(TransitionHelper)] = new[] { ("ScreenLoader", typeof(Animator)) },
+            [typeof(LandScoutIndexPopupController)] = new[]
+            {
+                ("popupRoot/PopupPanel", typeof(Image)),
+                ("popupRoot/PopupPanel/Text_Title", typeof(TextMeshProUGUI)),
+                ("popupRoot/PopupPanel/ScrollView", typeof(ScrollRect)),
+                (LandRow + "LandImage", typeof(Image)),
+                (LandRow + "LandName", typeof(TextMeshProUGUI)),
+                (LandRow + "StatGroup/MapSizeStat/MapSize", typeof(Image)),
+                (LandRow + "StatGroup/MapSizeStat/Count", typeof(TextMeshProUGUI)),
+                (LandRow + "StatGroup/RateStat/Rate", typeof(Image)),
+                (LandRow + "StatGroup/RateStat/Count", typeof(TextMeshProUGUI)),
+                (LandRow + "StatGroup/PremiumStat/Premium", typeof(Image)),
+                (LandRow + "Info", typeof(Button)),
+                ("popupRoot/PopupPanel/Button_Close", typeof(Button)),
+            },
+            [typeof(LandDropIndexPopupController)] = new[]
+            {
+                ("popupRoot/PopupPanel", typeof(Image)),
+                ("popupRoot/PopupPanel/Text_Title", typeof(TextMeshProUGUI)),
+                ("popupRoot/PopupPanel/ScrollView", typeof(ScrollRect)),
+                (DropRow + "RarityFrame", typeof(Image)),
+                (DropRow + "DropImage", typeof(Image)),
+                (DropRow + "DropName", typeof(TextMeshProUGUI)),
+                (DropRow + "Quantity", typeof(TextMeshProUGUI)),
+                (DropRow + "StatRate/Image", typeof(Image)),
+                (DropRow + "StatRate/Text_Value", typeof(TextMeshProUGUI)),
+                (DropRow + "Stat/Image", typeof(Image)),
+                (DropRow + "Stat/Text_Value", typeof(TextMeshProUGUI)),
+                ("popupRoot/PopupPanel/Button_Close", typeof(Button)),
+            },
+        };
+
+        private const string LandRow = "popupRoot/PopupPanel/ScrollView/Viewport/Content/LandNode/";
+        private const string DropRow = "popupRoot/PopupPanel/ScrollView/Viewport/Content/LandDropNode/";
+
+        /// <summary>Fields that the scene leaves unassigned, for the code to find their objects by name.</summary>
+        private static readonly HashSet<string> unassignedFields = new HashSet<string>
+        {
+            "LandScoutIndexPopupController.titleText", "LandScoutIndexPopupController.scrollRect",
+            "LandScoutIndexPopupController.contentRoot", "LandScoutIndexPopupController.landNodeTemplate",
+            "LandDropIndexPopupController.titleText", "LandDropIndexPopupController.scrollRect",
+            "LandDropIndexPopupController.contentRoot", "LandDropIndexPopupController.landDropNodeTemplate",
         };
 
         /// <summary>
@@ -91,9 +135,12 @@ namespace Player
             created.Add(gameObject);
             MonoBehaviour controller = (MonoBehaviour)gameObject.AddComponent(type);
             controllers[type] = controller;
-            if (namedObjects.TryGetValue(type, out (string, Type) named))
-                MakeChild(named.Item1, gameObject.transform, named.Item2, true);
             Fill(controller, gameObject.transform, controllers, created);
+            if (namedObjects.TryGetValue(type, out (string, Type)[] namedChildren))
+            {
+                foreach ((string path, Type componentType) in namedChildren)
+                    MakeNamed(path, componentType, gameObject.transform);
+            }
             return controller;
         }
 
@@ -102,6 +149,8 @@ namespace Player
             foreach (FieldInfo field in SerializedFields(target.GetType()))
             {
                 object value = field.GetValue(target);
+                if (unassignedFields.Contains(target.GetType().Name + "." + field.Name))
+                    continue;
                 if (value is UnityEngine.Object engineObject ? engineObject == null : value == null)
                     field.SetValue(target, Make(field.FieldType, field.Name, owner, controllers, created));
             }
@@ -175,6 +224,16 @@ namespace Player
             toggle.key = key;
             toggle.defaultToTrue = defaultToTrue;
             toggle.afterToggleEvent.AddListener(afterToggle);
+        }
+
+        private static void MakeNamed(string path, Type componentType, Transform owner)
+        {
+            Transform parent = owner;
+            string[] names = path.Split('/');
+            for (int i = 0; i < names.Length - 1; i++)
+                parent = parent.Find(names[i]) ?? MakeChild(names[i], parent, null, true).transform;
+            if (MakeChild(names[names.Length - 1], parent, componentType, true) is ScrollRect scrollRect)
+                MakeScrollParts(scrollRect, owner);
         }
 
         private static void MakeScrollParts(ScrollRect scrollRect, Transform owner)
