@@ -4,7 +4,8 @@
  * person's commands, one a line:
  *   click Type.Method [args]   invokes a public method on the active instance of that component
  *                              (Type[N]: the N-th active instance, 0-based, in hierarchy order;
- *                              Type/Button[N]: the N-th under it), or a UnityEvent field: onClick
+ *                              Type/Other[N]: the N-th Other under it), or invokes a UnityEvent
+ *                              field of it (Button[N].onClick presses that button)
  *   text Type | text Type[N]   prints the text of every TMP_Text under that component and the
  *                              sprite of every Image that shows one
  *   wait SECONDS | frames N    advances the clock

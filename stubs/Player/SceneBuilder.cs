@@ -60,7 +60,7 @@ namespace Player
                 (LandRow + "StatGroup/MapSizeStat/Count", typeof(TextMeshProUGUI)),
                 (LandRow + "StatGroup/RateStat/Rate", typeof(Image)),
                 (LandRow + "StatGroup/RateStat/Count", typeof(TextMeshProUGUI)),
-                (LandRow + "StatGroup/PremiumStat/Premium", typeof(Image)),
+                (LandRow + "StatGroup/PremiumStat/Premium", typeof(TextMeshProUGUI)),
                 (LandRow + "Info", typeof(Button)),
                 ("popupRoot/PopupPanel/Button_Close", typeof(Button)),
             },
