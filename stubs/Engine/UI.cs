@@ -46,6 +46,11 @@ namespace UnityEngine.UI
     public class Graphic : Behaviour
     {
         public Color color = Color.white;
+
+        public RectTransform rectTransform
+        {
+            get { return (RectTransform)transform; }
+        }
     }
 
     public class Image : Graphic
