@@ -19,6 +19,7 @@ public class AxieLobbyController : MonoBehaviour
     public LandExploreController landExploreController;
     public PartSelectController partSelectController;
     public ProfileController profileController;
+    public ManaForgeController manaForgeController;
 
     [Header("Header")]
     public TMP_Text nicknameText;
@@ -151,6 +152,12 @@ public class AxieLobbyController : MonoBehaviour
             {
                 MarkDirty(LobbyUiScope.Profile);
             }
+        }
+
+        if ((scope & LobbyUiScope.Forge) != LobbyUiScope.None && manaForgeController != null
+            && (force || manaForgeController.forgePanel.activeInHierarchy))
+        {
+            manaForgeController.RefreshManaList();
         }
     }
 

@@ -767,9 +767,9 @@ public class ManaForgeController : MonoBehaviour
             RestoreManaColorIconSceneLayout();
         }
 
+        RefreshDetailBadges(GetActiveSelectedManaCoreEffectBases().Count);
         if ((manaColorIconRoots == null || manaColorIconRoots.Count <= 0) && manaColorIconImage == null)
         {
-            RefreshDetailBadges(GetActiveSelectedManaCoreEffectBases().Count);
             return;
         }
 

@@ -6,6 +6,8 @@
  *                              (Type[N]: the N-th active instance, 0-based, in hierarchy order)
  *   text Type | text Type[N]   prints the text of every TMP_Text under that component and the
  *                              sprite of every Image that shows one
+ *   press PATH                 presses the button at that path of the scene, as a person's tap
+ *                              would (PATH: a root object's name, then child names, / between)
  *   wait SECONDS | frames N    advances the clock
  *   scene NAME                 loads a scene
  *   quit
@@ -76,6 +78,9 @@ namespace Player
                     case "text":
                         PrintTexts(FindComponent(words[1]));
                         break;
+                    case "press":
+                        Press(words[1]);
+                        break;
                     default:
                         output.WriteLine("unknown command: " + words[0]);
                         break;
@@ -123,6 +128,24 @@ namespace Player
             catch (TargetInvocationException exception)
             {
                 Debug.LogException(exception.InnerException);
+            }
+        }
+
+        private static void Press(string path)
+        {
+            int slash = path.IndexOf('/');
+            GameObject root = PlayerLoop.Roots.FirstOrDefault(r => r.activeInHierarchy && r.name == (slash < 0 ? path : path.Substring(0, slash)));
+            Transform found = root == null ? null : slash < 0 ? root.transform : root.transform.Find(path.Substring(slash + 1));
+            Button button = found != null && found.gameObject.activeInHierarchy ? found.GetComponent<Button>() : null;
+            if (button == null || !button.interactable)
+                throw new HostException("no active button to press at " + path);
+            try
+            {
+                button.onClick.Invoke();
+            }
+            catch (Exception exception)
+            {
+                Debug.LogException(exception);
             }
         }
 

@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -26,6 +27,7 @@ namespace Player
         {
             ["profileSelectPrefab"] = typeof(ProfileSelectController),
             ["obtainedNodePrefab"] = typeof(ObtainedNodeController),
+            ["manaCoreNodePrefab"] = typeof(ManaForgeNodeController),
         };
 
         /// <summary>
@@ -42,11 +44,49 @@ namespace Player
 
         /// <summary>
         /// Objects that the code finds by name rather than through a field, created under the
-        /// controller that looks for them.
+        /// controller that looks for them once its fields are filled, by a path from it (the
+        /// parts of the path that are missing become plain objects), with a component or none.
         /// </summary>
-        private static readonly Dictionary<Type, (string, Type)> namedObjects = new Dictionary<Type, (string, Type)>
+        private static readonly Dictionary<Type, (string, Type)[]> namedObjects = new Dictionary<Type, (string, Type)[]>
         {
-            [typeof(TransitionHelper)] = ("ScreenLoader", typeof(Animator)),
+            [typeof(TransitionHelper)] = new[] { ("ScreenLoader", typeof(Animator)) },
+            [typeof(ManaForgeController)] = new[]
+            {
+                ("forgePanel/ManaFilterGroup/ManaEffectFilter/EffectText", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaFilterGroup/ManaEffectFilter/Button_Stage_Arrow_L", typeof(Button)),
+                ("forgePanel/ManaFilterGroup/ManaEffectFilter/Button_Stage_Arrow_R", typeof(Button)),
+                ("forgePanel/ManaFilterGroup/ManaFilter/ManaTypeText", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaFilterGroup/ManaFilter/Button_Stage_Arrow_L", typeof(Button)),
+                ("forgePanel/ManaFilterGroup/ManaFilter/Button_Stage_Arrow_R", typeof(Button)),
+                ("forgePanel/ManaFilterGroup/GradeFilter/GradeText", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaFilterGroup/GradeFilter/Button_Stage_Arrow_L", typeof(Button)),
+                ("forgePanel/ManaFilterGroup/GradeFilter/Button_Stage_Arrow_R", typeof(Button)),
+                ("forgePanel/Button_Info", typeof(Button)),
+                ("forgePanel/ManaGroupRight/ManaCoreNode/Frame", typeof(Image)),
+                ("forgePanel/ManaGroupRight/ManaCoreNode/ManaCore", typeof(Image)),
+                ("forgePanel/ManaGroupRight/ManaCoreNode/Name", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaGroupRight/ManaCoreNode/Grade/TextGrade", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaGroupRight/ManaCoreNode/Badge_ChargeTiers/Text_ChargeTiers", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaGroupRight/ManaCoreNode/Badge_ActiveTiers/Text_ActiveTiers", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaGroupRight/ManaCoreNode/Badge_ManaColor/Mana", typeof(Image)),
+                ("forgePanel/ManaGroupRight/ManaCoreNode/Badge_ManaColor/Text_ManaColor", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaGroupRight/ManaCoreNode/FavouriteButton", typeof(Button)),
+                ("forgePanel/ManaGroupRight/ManaCoreNode/FavouriteButton/StarOn", null),
+                ("forgePanel/ManaGroupRight/ManaCoreNode/FavouriteButton/StarOff", null),
+                ("forgePanel/ManaGroupRight/ManaTierPanel/Mana Tier 1/BaseFactor", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaGroupRight/ManaTierPanel/Mana Tier 2/BaseFactor", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaGroupRight/ManaTierPanel/Mana Tier 3/BaseFactor", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaGroupRight/ManaTierPanel/Mana Tier 4/BaseFactor", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaGroupRight/ManageButtonGroup/Text_SlotCount", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaGroupRight/ManageButtonGroup/QuantityCount/Text_Qty", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaGroupRight/ManageButtonGroup/Button_Upgrade", typeof(Button)),
+                ("forgePanel/ManaGroupRight/ManageButtonGroup/Button_Upgrade/Text_Upgrade", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaGroupRight/ManageButtonGroup/Button_Reset", typeof(Button)),
+                ("forgePanel/ManaGroupRight/ManageButtonGroup/Button_Reset/ResetGain", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaGroupRight/ManageButtonGroup/Button_Salvage", typeof(Button)),
+                ("forgePanel/ManaGroupRight/ManageButtonGroup/Button_Salvage/SalvageGain", typeof(TextMeshProUGUI)),
+                ("forgePanel/ManaGroupRight/ManageButtonGroup/Button_Unequip", typeof(Button)),
+            },
         };
 
         /// <summary>
@@ -91,9 +131,12 @@ namespace Player
             created.Add(gameObject);
             MonoBehaviour controller = (MonoBehaviour)gameObject.AddComponent(type);
             controllers[type] = controller;
-            if (namedObjects.TryGetValue(type, out (string, Type) named))
-                MakeChild(named.Item1, gameObject.transform, named.Item2, true);
             Fill(controller, gameObject.transform, controllers, created);
+            if (namedObjects.TryGetValue(type, out (string, Type)[] named))
+            {
+                foreach ((string path, Type componentType) in named)
+                    MakeChild(path, gameObject.transform, componentType, true);
+            }
             return controller;
         }
 
@@ -197,6 +240,13 @@ namespace Player
 
         private static Component MakeChild(string name, Transform owner, Type componentType, bool active)
         {
+            int slash = name.LastIndexOf('/');
+            if (slash >= 0)
+            {
+                foreach (string part in name.Substring(0, slash).Split('/'))
+                    owner = owner.Find(part) ?? MakeChild(part, owner, null, true).transform;
+                name = name.Substring(slash + 1);
+            }
             GameObject child = new GameObject(name);
             child.SetActive(active);
             child.transform.SetParent(owner, false);
