@@ -29,6 +29,8 @@ namespace Server
         private const int EnchantCrystalRequired = 3;
         private const int FragmentsPerEssence = 10;
         private const int DefaultSalvageDust = 5;
+        /// <summary>The most cores that one salvage-core-batch request commits; the game sends the rest again.</summary>
+        private const int CoreSalvageChunk = 2;
         private const long ListingSeconds = 24 * 60 * 60;
         private static readonly string[] SlotLists = { "primalCoreIds", "metaIds", "manaCoreIds" };
 
@@ -54,7 +56,7 @@ namespace Server
                 ["upgrade-item"] = UpgradeItem,
                 ["reset-item"] = ResetItem,
                 ["salvage-item"] = r => Batch(Ids(r["accountItemId"]), false, SalvageItem),
-                ["salvage-core-batch"] = r => Batch(Ids(r["accountItemIds"]), true, SalvageItem),
+                ["salvage-core-batch"] = r => Batch(Ids(r["accountItemIds"]).Take(CoreSalvageChunk).ToList(), true, SalvageItem),
                 ["enchant-item"] = EnchantItem,
                 ["disenchant-item"] = DisenchantItem,
                 ["remove-equip"] = RemoveEquip,
@@ -236,6 +238,7 @@ namespace Server
             string kind = CoreKind(item);
             int grade = Grade(item);
             Check(grade > 0, "409", "The item is already at grade 0.");
+            Check(!Equipped((string) item["id"]), "409", BaseOf(item)["name"] + " is in a team; remove it first.");
             int dust = At(kind == "PrimalCore" ? "primalResetDust" : "manaResetDust", grade);
             SetMeta(item, "Grade", "0", 0);
             string dustType = kind == "PrimalCore" ? "PrimalDust" : "ManaDust";
@@ -249,6 +252,7 @@ namespace Server
                 return SalvageMeta(id);
             string kind = CoreKind(item);
             CheckFree(item);
+            Check(Grade(item) == 0, "409", BaseOf(item)["name"] + " must be reset to grade 0 before it is salvaged.");
             JObject coreBase = Table(kind == "PrimalCore" ? "primalCoreBases" : "manaCoreBases")
                 .First(b => (string) b["id"] == (string) item["itemBaseID"]);
             int dust = (int) coreBase["salvageDustQuantity"] > 0 ? (int) coreBase["salvageDustQuantity"] : DefaultSalvageDust;
