@@ -20,6 +20,7 @@ public class AxieLobbyController : MonoBehaviour
     public PartSelectController partSelectController;
     public ProfileController profileController;
     public TeamSelectController teamSelectController;
+    public ManaForgeController manaForgeController;
 
     [Header("Header")]
     public TMP_Text nicknameText;
@@ -158,6 +159,12 @@ public class AxieLobbyController : MonoBehaviour
             {
                 MarkDirty(LobbyUiScope.Profile);
             }
+        }
+
+        if ((scope & LobbyUiScope.Forge) != LobbyUiScope.None && manaForgeController != null
+            && (force || manaForgeController.forgePanel.activeInHierarchy))
+        {
+            manaForgeController.RefreshManaList();
         }
     }
 

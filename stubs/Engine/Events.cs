@@ -1,6 +1,6 @@
 /*
  * Stands in for the Unity engine's events: a UnityEvent calls the listeners added to it, and has
- * no listeners set in an inspector; one with an argument keeps them.
+ * no listeners set in an inspector (none to read or switch off); one with an argument keeps them.
  * Instantiate gives the copy an event of its own, without the listeners added at run time.
  */
 using System.Collections.Generic;
@@ -8,6 +8,12 @@ using System.Linq;
 
 namespace UnityEngine.Events
 {
+    public enum UnityEventCallState
+    {
+        Off = 0,
+        RuntimeOnly = 2
+    }
+
     public delegate void UnityAction();
 
     public delegate void UnityAction<T0>(T0 arg0);
@@ -29,6 +35,11 @@ namespace UnityEngine.Events
         }
 
         public Object GetPersistentTarget(int index)
+        {
+            throw new System.ArgumentOutOfRangeException(nameof(index));
+        }
+
+        public void SetPersistentListenerState(int index, UnityEventCallState state)
         {
             throw new System.ArgumentOutOfRangeException(nameof(index));
         }

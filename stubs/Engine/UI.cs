@@ -47,6 +47,11 @@ namespace UnityEngine.UI
     {
         public Color color = Color.white;
         public bool raycastTarget = true;
+
+        public RectTransform rectTransform
+        {
+            get { return (RectTransform)transform; }
+        }
     }
 
     public class Image : Graphic
