@@ -19,6 +19,7 @@ public class AxieLobbyController : MonoBehaviour
     public LandExploreController landExploreController;
     public PartSelectController partSelectController;
     public ProfileController profileController;
+    public ForgeController forgeController;
 
     [Header("Header")]
     public TMP_Text nicknameText;
@@ -150,6 +151,19 @@ public class AxieLobbyController : MonoBehaviour
             else
             {
                 MarkDirty(LobbyUiScope.Profile);
+            }
+        }
+
+        if ((scope & LobbyUiScope.Forge) != LobbyUiScope.None && forgeController != null)
+        {
+            if (force || forgeController.forgePanel.activeInHierarchy)
+            {
+                forgeController.InitializeForge();
+                dirtyScopes &= ~LobbyUiScope.Forge;
+            }
+            else
+            {
+                MarkDirty(LobbyUiScope.Forge);
             }
         }
     }

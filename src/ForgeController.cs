@@ -1450,6 +1450,7 @@ public class ForgeController : MonoBehaviour {
     /// only hides the details panel.
     /// </summary>
     public void SelectMeta(MetaBaseObj metaBase) {
+    MetaBaseObj previousMetaBase = selectedMetaBaseRef;
     DeselectAllNodes();
 
     if (metaBase != null) {
@@ -1501,7 +1502,7 @@ public class ForgeController : MonoBehaviour {
     }
     }
 
-    if (selectedMetaBaseRef != metaBase) {
+    if (previousMetaBase != metaBase) {
     craftQuantity = 1;
     }
 

@@ -105,8 +105,22 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
+        public enum Axis
+        {
+            Horizontal,
+            Vertical
+        }
+
         public Vector2 anchoredPosition;
         public Vector2 sizeDelta;
+
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            if (axis == Axis.Horizontal)
+                sizeDelta.x = size;
+            else
+                sizeDelta.y = size;
+        }
 
         public Rect rect
         {

@@ -26,6 +26,8 @@ namespace Player
         {
             ["profileSelectPrefab"] = typeof(ProfileSelectController),
             ["obtainedNodePrefab"] = typeof(ObtainedNodeController),
+            ["metaNodePrefab"] = typeof(MetaForgeNodeController),
+            ["metaCraftNodePrefab"] = typeof(MetaForgeNodeController),
         };
 
         /// <summary>
@@ -58,6 +60,7 @@ namespace Player
             ["settingButtonControllers0"] = (c, find) => Toggle(c, "FASTMODE", false, ((SpeedController)find(typeof(SpeedController))).Reload),
             ["settingButtonControllers1"] = (c, find) => Toggle(c, "STARTERAXIE", true, ((StarterAxieController)find(typeof(StarterAxieController))).Reload),
             ["settingButtonControllers2"] = (c, find) => Toggle(c, "HIDE_TIPS", false, ((TipsController)find(typeof(TipsController))).RefreshTips),
+            ["ForgeController"] = (c, find) => ForgeScene((ForgeController)c),
         };
 
         /// <summary>Builds a scene whose root objects are new objects carrying the given controllers.</summary>
@@ -143,6 +146,9 @@ namespace Player
                 return GetController(type, controllers, created);
             if (typeof(Component).IsAssignableFrom(type))
             {
+                // A field of the abstract layout group gets a concrete one.
+                if (type == typeof(LayoutGroup))
+                    type = typeof(GridLayoutGroup);
                 Component component = IsTemplate(name) ? MakeChild(name, Prefabs(owner), type, true) : MakeChild(name, owner, type, true);
                 if (type.Assembly == gameAssembly)
                     Fill(component, component.transform, controllers, created);
@@ -175,6 +181,58 @@ namespace Player
             toggle.key = key;
             toggle.defaultToTrue = defaultToTrue;
             toggle.afterToggleEvent.AddListener(afterToggle);
+        }
+
+        /// <summary>
+        /// The forge's screen: its grid cells are recorded as they are bound, so its cell list
+        /// starts empty; it marks one grade of each grade filter, "All Grades" included; each part
+        /// sits under the part that shows and hides it, and the whole screen under its closed
+        /// panel.
+        /// </summary>
+        private static void ForgeScene(ForgeController forge)
+        {
+            forge.metaForgeNodeControllers.ForEach(node => UnityEngine.Object.DestroyImmediate(node.gameObject));
+            forge.metaForgeNodeControllers.Clear();
+            forge.gradeSelectedRoots = Enumerable.Range(0, AxieDatabaseHelper.GetMaxMetaGrade() + 1)
+                .Select(i => i < forge.gradeSelectedRoots.Length ? forge.gradeSelectedRoots[i] : MakeChild("gradeSelectedRoots" + i, forge.transform, null, true).gameObject).ToArray();
+            Nest(forge, "traitRoots", "traitBorderImages", "traitTypeTexts", "traitValueTexts", "traitUpgradeRoots");
+            Nest(forge, "specialRoots", "specialBorderImages", "specialTypeTexts", "specialValueTexts", "specialUpgradeRoots");
+            Nest(forge, "upgradeStatsRoot", "upgradeEssenceImage", "upgradeEssenceCostText", "upgradeShardCostText", "upgradeSuccessRateText", "upgradeOldMetaImage", "upgradeNewMetaImage");
+            Nest(forge, "upgradeButtonRoot", "upgradeButton", "upgradeButtonCanvasGroup");
+            Nest(forge, "salvageButtonRoot", "salvageButtonCanvasGroup", "salvageGainText", "salvageEssenceImage");
+            Nest(forge, "craftButtonRoot", "essenceImage", "essenceCostText", "shardCostText", "craftButton", "craftButtonCanvasGroup", "crystalQuantityLabel", "crystalCraftLabel");
+            Nest(forge, "craftEssenceButtonRoot", "fragmentCostText", "fragmentShardCostText", "fragmentCraftButton", "craftEssenceButtonCanvasGroup", "itemQuantityText");
+            Nest(forge, "favouriteButtonRoot", "starOnRoot", "starOffRoot");
+            Nest(forge, "manageButtonRoot", "upgradeStatsRoot", "upgradeButtonRoot", "salvageButtonRoot", "unequipButton");
+            Nest(forge, "metaDetailsPanel", "metaImage", "affinityImage", "metaRankText", "metaNameText", "traitRoots", "specialRoots", "manageButtonRoot",
+                "craftButtonRoot", "craftEssenceButtonRoot", "favouriteButtonRoot");
+            Nest(forge, "filterPanel", "effectFilterText", "typeFilterText", "gradeSelectedRoots");
+            foreach (Transform part in Enumerable.Range(0, forge.transform.childCount).Select(forge.transform.GetChild).ToList())
+            {
+                if (part.gameObject != forge.forgePanel && part.name != "Prefabs")
+                    part.SetParent(forge.forgePanel.transform, false);
+            }
+            forge.forgePanel.SetActive(false);
+        }
+
+        /// <summary>
+        /// Puts the objects of the child fields under the object of the parent field, as a scene
+        /// nests them; a list parent takes the elements of each list child one by one.
+        /// </summary>
+        private static void Nest(Component owner, string parent, params string[] children)
+        {
+            object parentValue = owner.GetType().GetField(parent).GetValue(owner);
+            foreach (object childValue in children.Select(child => owner.GetType().GetField(child).GetValue(owner)))
+            {
+                IList childList = childValue as IList ?? new[] { childValue };
+                for (int i = 0; i < childList.Count; i++)
+                    TransformOf(childList[i]).SetParent(TransformOf(parentValue is IList parents ? parents[i] : parentValue), false);
+            }
+        }
+
+        private static Transform TransformOf(object part)
+        {
+            return part is GameObject gameObject ? gameObject.transform : ((Component)part).transform;
         }
 
         private static void MakeScrollParts(ScrollRect scrollRect, Transform owner)

@@ -30,6 +30,7 @@ namespace Server
         private const int FragmentsPerEssence = 10;
         private const int DefaultSalvageDust = 5;
         private const long ListingSeconds = 24 * 60 * 60;
+        private const int BatchChunk = 2;
         private static readonly string[] SlotLists = { "primalCoreIds", "metaIds", "manaCoreIds" };
 
         private JObject state;
@@ -655,15 +656,16 @@ namespace Server
         }
 
         /// <summary>
-        /// Runs one step per id. A batch commits the steps up to the first refused one and reports
-        /// how many it committed; otherwise a refused step refuses the whole request.
+        /// Runs one step per id. A batch commits at most BatchChunk steps, up to the first refused
+        /// one, and reports how many it committed, so that the game sends the rest again; otherwise
+        /// a refused step refuses the whole request.
         /// </summary>
         private JObject Batch(List<string> ids, bool batch, Func<string, IEnumerable<JObject>> step, bool reportIds = true)
         {
             Check(ids.Count > 0, "400", "No item given.");
             List<JObject> obtained = new List<JObject>();
             int committed = 0;
-            foreach (string id in ids)
+            foreach (string id in batch ? ids.Take(BatchChunk) : ids)
             {
                 JObject before = (JObject) state.DeepClone();
                 try
