@@ -21,6 +21,7 @@ public class AxieLobbyController : MonoBehaviour
     public ProfileController profileController;
     public TeamSelectController teamSelectController;
     public ManaForgeController manaForgeController;
+    public ForgeController forgeController;
 
     [Header("Header")]
     public TMP_Text nicknameText;
@@ -165,6 +166,19 @@ public class AxieLobbyController : MonoBehaviour
             && (force || manaForgeController.forgePanel.activeInHierarchy))
         {
             manaForgeController.RefreshManaList();
+        }
+
+        if ((scope & LobbyUiScope.Forge) != LobbyUiScope.None && forgeController != null)
+        {
+            if (force || forgeController.forgePanel.activeInHierarchy)
+            {
+                forgeController.InitializeForge();
+                dirtyScopes &= ~LobbyUiScope.Forge;
+            }
+            else
+            {
+                MarkDirty(LobbyUiScope.Forge);
+            }
         }
     }
 
