@@ -1,6 +1,7 @@
 /*
  * Stands in for the Unity engine's event system: an EventTrigger keeps its entries, each an event
- * type with a callback. There are no pointer events here, so nothing calls them.
+ * type with a callback. There are no pointer events here, so nothing calls them. The EventSystem
+ * that is enabled last is the current one; with no pointer, nothing becomes selected.
  */
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -16,6 +17,18 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
+    }
+
+    public class EventSystem : MonoBehaviour
+    {
+        public static EventSystem current { get; private set; }
+
+        public GameObject currentSelectedGameObject { get; private set; }
+
+        private void OnEnable()
+        {
+            current = this;
+        }
     }
 
     public class EventTrigger : MonoBehaviour
