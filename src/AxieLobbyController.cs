@@ -21,6 +21,7 @@ public class AxieLobbyController : MonoBehaviour
     public ProfileController profileController;
     public TeamSelectController teamSelectController;
     public ManaForgeController manaForgeController;
+    public PrimalForgeController primalForgeController;
 
     [Header("Header")]
     public TMP_Text nicknameText;
@@ -165,6 +166,12 @@ public class AxieLobbyController : MonoBehaviour
             && (force || manaForgeController.forgePanel.activeInHierarchy))
         {
             manaForgeController.RefreshManaList();
+        }
+
+        if ((scope & LobbyUiScope.Forge) != LobbyUiScope.None && primalForgeController != null
+            && (force || primalForgeController.forgePanel.activeInHierarchy))
+        {
+            primalForgeController.InitializeForge();
         }
     }
 

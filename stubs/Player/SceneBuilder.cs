@@ -31,6 +31,8 @@ namespace Player
             ["metaSelectPrefab"] = typeof(MetaSelectNodeController),
             ["primalCoreSelectPrefab"] = typeof(PrimalCoreSelectNodeController),
             ["manaCoreNodePrefab"] = typeof(ManaForgeNodeController),
+            ["primalNodePrefab"] = typeof(PrimalForgeNodeController),
+            ["primalEnchantNodePrefab"] = typeof(PrimalEnchantNodeController),
         };
 
         /// <summary>
@@ -125,13 +127,14 @@ namespace Player
         private const string LandRow = "popupRoot/PopupPanel/ScrollView/Viewport/Content/LandNode/";
         private const string DropRow = "popupRoot/PopupPanel/ScrollView/Viewport/Content/LandDropNode/";
 
-        /// <summary>Fields that the scene leaves unassigned, for the code to find their objects by name.</summary>
+        /// <summary>Fields that the scene leaves unassigned, for the code to find their objects by name or fill as it runs.</summary>
         private static readonly HashSet<string> unassignedFields = new HashSet<string>
         {
             "LandScoutIndexPopupController.titleText", "LandScoutIndexPopupController.scrollRect",
             "LandScoutIndexPopupController.contentRoot", "LandScoutIndexPopupController.landNodeTemplate",
             "LandDropIndexPopupController.titleText", "LandDropIndexPopupController.scrollRect",
             "LandDropIndexPopupController.contentRoot", "LandDropIndexPopupController.landDropNodeTemplate",
+            "PrimalForgeController.primalForgeNodeControllers", "PrimalEnchantController.primalEnchantNodeControllers",
         };
 
         /// <summary>
@@ -231,6 +234,8 @@ namespace Player
             }
             if (typeof(MonoBehaviour).IsAssignableFrom(type) && type.Assembly == gameAssembly && !IsTemplate(name))
                 return GetController(type, controllers, created);
+            if (type == typeof(LayoutGroup))
+                type = typeof(GridLayoutGroup);
             if (typeof(Component).IsAssignableFrom(type))
             {
                 Component component = IsTemplate(name) ? MakeChild(name, Prefabs(owner), type, true) : MakeChild(name, owner, type, true);
