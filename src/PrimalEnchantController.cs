@@ -308,6 +308,7 @@ public class PrimalEnchantController : MonoBehaviour
 				// Only the first obtained item is applied and shown.
 				AccountItemObj accountItemObj = obtainedItems[0];
 				AxieSessionHelper.UpdateAccountItem(accountItemObj);
+				primalCoreRef.ConvertFromAccountItem(accountItemObj);
 				obtainedController.ResetObtainedList();
 
 				ItemBaseObj itemBase = AxieDatabaseHelper.GetItemBaseById(accountItemObj.accountItemItemBaseId);

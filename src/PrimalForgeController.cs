@@ -1438,8 +1438,8 @@ public class PrimalForgeController : MonoBehaviour
             AxieSessionHelper.AddAccountItemQuantity(obtainedItemList);
             AxieSessionHelper.RemoveAccountItemFromAccountItemList(itemId);
             RefreshAfterPrimalSalvage(itemId, previousSalvageCount);
-            obtainedController.SetTitle("Salvaged");
             obtainedController.SetObtainedList(response.data);
+            obtainedController.SetTitle("Salvaged");
             obtainedController.DisplayObtainedPanel();
             lobbyController.RefreshUi(LobbyUiScope.Header
                 | LobbyUiScope.Quests
@@ -1951,9 +1951,6 @@ public class PrimalForgeController : MonoBehaviour
                 | LobbyUiScope.Items, () =>
                 {
                     lobbyController.MarkDirty(LobbyUiScope.Forge);
-                    InitializeForge();
-
-                    obtainedController.SetObtainedList(responseData);
                     if (responseData != null && responseData.obtainedItems != null
                         && responseData.obtainedItems.Count > 0)
                     {
@@ -1961,6 +1958,9 @@ public class PrimalForgeController : MonoBehaviour
                         // rebuild uses whatever sticky item was already set.
                         upgradedAccountItemRef = responseData.obtainedItems[0];
                     }
+                    InitializeForge();
+
+                    obtainedController.SetObtainedList(responseData);
                     obtainedController.SetTitle("REMOVED FROM TEAMS");
                     obtainedController.DisplayObtainedPanel();
                     pendingUnequipItemRef = null;
