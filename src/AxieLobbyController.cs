@@ -22,6 +22,7 @@ public class AxieLobbyController : MonoBehaviour
     public TeamSelectController teamSelectController;
     public ManaForgeController manaForgeController;
     public ForgeController forgeController;
+    public PrimalForgeController primalForgeController;
 
     [Header("Header")]
     public TMP_Text nicknameText;
@@ -179,6 +180,12 @@ public class AxieLobbyController : MonoBehaviour
             {
                 MarkDirty(LobbyUiScope.Forge);
             }
+        }
+
+        if ((scope & LobbyUiScope.Forge) != LobbyUiScope.None && primalForgeController != null
+            && (force || primalForgeController.forgePanel.activeInHierarchy))
+        {
+            primalForgeController.InitializeForge();
         }
     }
 

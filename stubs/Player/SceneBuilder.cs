@@ -33,6 +33,8 @@ namespace Player
             ["manaCoreNodePrefab"] = typeof(ManaForgeNodeController),
             ["metaNodePrefab"] = typeof(MetaForgeNodeController),
             ["metaCraftNodePrefab"] = typeof(MetaForgeNodeController),
+            ["primalNodePrefab"] = typeof(PrimalForgeNodeController),
+            ["primalEnchantNodePrefab"] = typeof(PrimalEnchantNodeController),
         };
 
         /// <summary>
@@ -127,13 +129,14 @@ namespace Player
         private const string LandRow = "popupRoot/PopupPanel/ScrollView/Viewport/Content/LandNode/";
         private const string DropRow = "popupRoot/PopupPanel/ScrollView/Viewport/Content/LandDropNode/";
 
-        /// <summary>Fields that the scene leaves unassigned, for the code to find their objects by name.</summary>
+        /// <summary>Fields that the scene leaves unassigned, for the code to find their objects by name or fill as it runs.</summary>
         private static readonly HashSet<string> unassignedFields = new HashSet<string>
         {
             "LandScoutIndexPopupController.titleText", "LandScoutIndexPopupController.scrollRect",
             "LandScoutIndexPopupController.contentRoot", "LandScoutIndexPopupController.landNodeTemplate",
             "LandDropIndexPopupController.titleText", "LandDropIndexPopupController.scrollRect",
             "LandDropIndexPopupController.contentRoot", "LandDropIndexPopupController.landDropNodeTemplate",
+            "PrimalForgeController.primalForgeNodeControllers", "PrimalEnchantController.primalEnchantNodeControllers",
         };
 
         /// <summary>
