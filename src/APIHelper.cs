@@ -48,6 +48,10 @@ public class APIHelper : MonoBehaviour
     [NonSerialized] public GenericItemResponse collectMarketplaceItemReturnResponse;
     [NonSerialized] public GetMarketplaceItemsResponse getMarketplaceItemsResponse;
     [NonSerialized] public GetMarketplaceItemBidsResponse getMarketplaceItemBidsResponse;
+    [NonSerialized] public GetMarketplaceItemsResponse getOpenMarketplaceItemsResponse;
+    [NonSerialized] public GetMarketplaceItemBidsResponse getBidsByAccountResponse;
+    [NonSerialized] public MarketplaceItemResponse bidItemResponse;
+    [NonSerialized] public GenericItemResponse collectBidResponse;
     [NonSerialized] public GenericItemResponse morphPartResponse;
     [NonSerialized] public GenericItemResponse refineSpiritResponse;
     [NonSerialized] public TransferExpResponse transferExpResponse;
@@ -219,6 +223,35 @@ public class APIHelper : MonoBehaviour
     public static void GetBidsByItem(Action callback, string marketplaceItemId)
     {
         Send<GetMarketplaceItemBidsResponse>("get-bids-by-item", MarketplaceItemRequest(null, marketplaceItemId), response => instance.getMarketplaceItemBidsResponse = response, callback);
+    }
+
+    /// <summary>
+    /// The auctions of the other sellers that have not ended.
+    /// </summary>
+    public static void GetOpenMarketplaceItems(Action callback)
+    {
+        Send<GetMarketplaceItemsResponse>("get-open-marketplace-items", null, response => instance.getOpenMarketplaceItemsResponse = response, callback);
+    }
+
+    public static void GetBidsByAccount(Action callback, string accountWalletId)
+    {
+        Send<GetMarketplaceItemBidsResponse>("get-bids-by-account", MarketplaceItemRequest(accountWalletId, null), response => instance.getBidsByAccountResponse = response, callback);
+    }
+
+    /// <summary>
+    /// On success the bid's gems have left the wallet; the reply holds the listing with the bid.
+    /// </summary>
+    public static void BidItem(MarketplaceBidRequest request, Action callback)
+    {
+        Send<MarketplaceItemResponse>("bid-item", request, response => instance.bidItemResponse = response, callback);
+    }
+
+    /// <summary>
+    /// A won bid obtains the listed item; a lost one gives its gems back.
+    /// </summary>
+    public static void CollectBid(MarketplaceBidRequest request, Action callback)
+    {
+        Send<GenericItemResponse>("collect-bid", request, response => instance.collectBidResponse = response, callback);
     }
 
     //------------- Creatures ------------------------

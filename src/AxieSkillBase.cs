@@ -1,6 +1,6 @@
 /*
- * A part's skill at one level: its name, the moon, star and sun it costs, and its active, passive
- * and trigger effects.
+ * A part's skill at one level: its name, the moon, star, sun and power it costs, and its active,
+ * passive and trigger effects.
  */
 using System;
 using System.Collections.Generic;
@@ -13,16 +13,17 @@ public class AxieSkillBase
 	public int moonRequired;
 	public int starRequired;
 	public int sunRequired;
+	public int powerRequired;
 	public List<ActiveSkillEffectBase> activeEffects;
 	public List<PassiveSkillEffectBase> passiveEffects;
 	public List<TriggerSkillEffectBase> triggerEffects;
 
 	/// <summary>
-	/// A new modifier each call, with the costs at indexes 0 to 2 and no power.
+	/// A new modifier each call, with the moon, star, sun and power costs at indexes 0 to 3.
 	/// </summary>
 	public BoardModifier GetSkillRequirement()
 	{
-		return new BoardModifier(moonRequired, starRequired, sunRequired);
+		return new BoardModifier(moonRequired, starRequired, sunRequired, powerRequired);
 	}
 
 	/// <summary>

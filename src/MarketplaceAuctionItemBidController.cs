@@ -757,9 +757,9 @@ public class MarketplaceAuctionItemBidController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Checks gem modifier slots 0, 1 and 2 in order, mapped to the moon, star and sun sprites, and
-	/// the first positive slot wins. If none is positive, the requirement is hidden. Needs at least
-	/// three entries.
+	/// Checks gem modifier slots 0, 1, 2 and 3 in order, mapped to the moon, star, sun and Power gem
+	/// sprites, and the first positive slot wins. If none is positive, the requirement is hidden.
+	/// Needs at least three entries.
 	/// </summary>
 	private void SetSkillRequirementDisplay(BoardModifier skillReq)
 	{
@@ -783,6 +783,12 @@ public class MarketplaceAuctionItemBidController : MonoBehaviour {
 		if (skillReq.gemModifiers[2] > 0)
 		{
 			SetSkillRequirementDisplay(sunSprite, skillReq.gemModifiers[2].ToString());
+			return;
+		}
+
+		if (skillReq.gemModifiers.Length > 3 && skillReq.gemModifiers[3] > 0)
+		{
+			SetSkillRequirementDisplay(ResourceHelper.LoadGemSprite(AxieGemType.Power.ToString()), skillReq.gemModifiers[3].ToString());
 			return;
 		}
 

@@ -7,7 +7,6 @@
  */
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
-using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -4,7 +4,6 @@
  * and the price text.
  */
 using DarkTonic.MasterAudio;
-using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;

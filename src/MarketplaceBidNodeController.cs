@@ -8,7 +8,6 @@
  */
 using System;
 using DarkTonic.MasterAudio;
-using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;

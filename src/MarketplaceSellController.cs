@@ -7,7 +7,6 @@
  * key and runs a completion step that refreshes listings and shows the obtained panel.
  */
 using DarkTonic.MasterAudio;
-using Spine.Unity;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
@@ -726,17 +725,17 @@ public class MarketplaceSellController : MonoBehaviour
     }
 
     /// <summary>
-    /// The item is stored before the request begins, because the response handler removes it from
+    /// The item is stored once the request has begun, because the response handler removes it from
     /// the local list by that id.
     /// </summary>
     public void CollectMarketplaceItemSales(MarketplaceItemObj marketplaceItemRef, InlineBusyTarget busyTarget = null)
     {
         MasterAudio.PlaySoundAndForget("ButtonClick");
-        selectedMarketplaceItemRef = marketplaceItemRef;
         if (!lobbyController.TryBeginInlineRequest(MarketplaceSellMutationRequestKey, busyTarget))
         {
             return;
         }
+        selectedMarketplaceItemRef = marketplaceItemRef;
 
         GenericMarketplaceItemRequest request = new GenericMarketplaceItemRequest();
         GenericMarketplaceItemRequestData data = new GenericMarketplaceItemRequestData(AxieSessionHelper.GetAccountWallet().id, marketplaceItemRef.id);
@@ -779,11 +778,11 @@ public class MarketplaceSellController : MonoBehaviour
     public void CollectMarketplaceItemReturn(MarketplaceItemObj marketplaceItemRef, InlineBusyTarget busyTarget = null)
     {
         MasterAudio.PlaySoundAndForget("ButtonClick");
-        selectedMarketplaceItemRef = marketplaceItemRef;
         if (!lobbyController.TryBeginInlineRequest(MarketplaceSellMutationRequestKey, busyTarget))
         {
             return;
         }
+        selectedMarketplaceItemRef = marketplaceItemRef;
 
         GenericMarketplaceItemRequest request = new GenericMarketplaceItemRequest();
         GenericMarketplaceItemRequestData data = new GenericMarketplaceItemRequestData(AxieSessionHelper.GetAccountWallet().id, marketplaceItemRef.id);

@@ -23,6 +23,14 @@ namespace UnityEngine.UI
         public void CalculateLayoutInputVertical()
         {
         }
+
+        public void SetLayoutHorizontal()
+        {
+        }
+
+        public void SetLayoutVertical()
+        {
+        }
     }
 
     public class HorizontalLayoutGroup : LayoutGroup

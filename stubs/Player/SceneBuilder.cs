@@ -31,6 +31,11 @@ namespace Player
             ["metaSelectPrefab"] = typeof(MetaSelectNodeController),
             ["primalCoreSelectPrefab"] = typeof(PrimalCoreSelectNodeController),
             ["manaCoreNodePrefab"] = typeof(ManaForgeNodeController),
+            ["marketplaceSellItemNodePrefab"] = typeof(MarketplaceSellItemNodeController),
+            ["marketplaceListingItemNodePrefab"] = typeof(MarketplaceListingItemNodeController),
+            ["bidHistoryNodePrefab"] = typeof(MarketplaceBidHistoryNodeController),
+            ["marketplaceAuctionItemNodePrefab"] = typeof(MarketplaceAuctionItemNodeController),
+            ["marketplaceBidNodePrefab"] = typeof(MarketplaceBidNodeController),
         };
 
         /// <summary>
@@ -125,13 +130,18 @@ namespace Player
         private const string LandRow = "popupRoot/PopupPanel/ScrollView/Viewport/Content/LandNode/";
         private const string DropRow = "popupRoot/PopupPanel/ScrollView/Viewport/Content/LandDropNode/";
 
-        /// <summary>Fields that the scene leaves unassigned, for the code to find their objects by name.</summary>
+        /// <summary>
+        /// Fields that the scene leaves unassigned, for the code to find their objects by name or to
+        /// fill with the cells it makes.
+        /// </summary>
         private static readonly HashSet<string> unassignedFields = new HashSet<string>
         {
             "LandScoutIndexPopupController.titleText", "LandScoutIndexPopupController.scrollRect",
             "LandScoutIndexPopupController.contentRoot", "LandScoutIndexPopupController.landNodeTemplate",
             "LandDropIndexPopupController.titleText", "LandDropIndexPopupController.scrollRect",
             "LandDropIndexPopupController.contentRoot", "LandDropIndexPopupController.landDropNodeTemplate",
+            "MarketplaceSellController.marketplaceListingItemNodeControllers", "MarketplaceSellController.marketplaceSellItemNodeControllers",
+            "MarketplaceBidHistoryController.controllers",
         };
 
         /// <summary>
@@ -233,6 +243,9 @@ namespace Player
                 return GetController(type, controllers, created);
             if (typeof(Component).IsAssignableFrom(type))
             {
+                Type declared = type;
+                if (declared.IsAbstract)
+                    type = declared.Assembly.GetTypes().First(t => declared.IsAssignableFrom(t) && !t.IsAbstract);
                 Component component = IsTemplate(name) ? MakeChild(name, Prefabs(owner), type, true) : MakeChild(name, owner, type, true);
                 if (type.Assembly == gameAssembly)
                     Fill(component, component.transform, controllers, created);

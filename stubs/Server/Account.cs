@@ -72,6 +72,10 @@ namespace Server
                 ["collect-marketplace-item-return"] = r => CollectListing(r, false),
                 ["get-items-by-account"] = GetItemsByAccount,
                 ["get-bids-by-item"] = GetBidsByItem,
+                ["get-open-marketplace-items"] = GetOpenMarketplaceItems,
+                ["get-bids-by-account"] = GetBidsByAccount,
+                ["bid-item"] = BidItem,
+                ["collect-bid"] = CollectBid,
                 ["morph-part"] = MorphPart,
                 ["refine-spirit"] = RefineSpirit,
                 ["transfer-exp"] = r => Transfuse(r, false),
@@ -421,6 +425,65 @@ namespace Server
             JObject listing = Listing((string) r["marketplaceItemId"]);
             return new JArray(listing["bids"].Children<JObject>().OrderByDescending(b => (int) b["price"]).Select(b => ShowBid(b, listing)));
         }
+
+        private JToken GetOpenMarketplaceItems(JObject r) =>
+            new JArray(Listings.Children<JObject>().Where(l => (string) l["sellerWalletId"] != WalletId && (int) l["status"] == 1
+                && Now() < (long) l["endDate"]).Select(ShowListing));
+
+        private JToken GetBidsByAccount(JObject r) =>
+            new JArray(Listings.Children<JObject>().SelectMany(l => l["bids"].Children<JObject>()
+                .Where(b => (string) b["accountWalletId"] == WalletId).Select(b => ShowBid(b, l))));
+
+        /// <summary>
+        /// The gems of the bid leave the wallet; the bid it beats is lost, its gems returned when
+        /// its bidder collects it.
+        /// </summary>
+        private JToken BidItem(JObject r)
+        {
+            JObject listing = Listing((string) r["marketplaceItemId"]);
+            JObject top = TopBid(listing);
+            int price = (int?) r["price"] ?? 0, held = (int) Wallet["gemAmount"];
+            Check((string) listing["sellerWalletId"] != WalletId, "403", "You cannot bid on your own listing.");
+            Check((int) listing["status"] == 1 && Now() < (long) listing["endDate"], "409", "The auction has ended.");
+            Check(top == null || (string) top["accountWalletId"] != WalletId, "409", "You already hold the top bid.");
+            int least = top == null ? (int) listing["price"] : (int) top["price"] + (int) data["minPriceDelta"];
+            Check(price >= least, "400", "The bid must be at least " + least + " gems.");
+            Check(price <= held, "402", "Not enough gems: " + held + " of " + price + ".");
+            Wallet["gemAmount"] = held - price;
+            if (top != null)
+                top["status"] = 2;
+            ((JArray) listing["bids"]).Add(new JObject { ["id"] = NewId("bid"), ["price"] = price, ["accountWalletId"] = WalletId, ["status"] = 1 });
+            return new JObject { ["marketplaceItem"] = ShowListing(listing) };
+        }
+
+        /// <summary>
+        /// The top bid of an ended auction obtains the listed item; any other bid gives its gems back.
+        /// </summary>
+        private JToken CollectBid(JObject r)
+        {
+            string id = (string) r["marketplaceItemBidId"];
+            JObject listing = Found(Listings.Children<JObject>().FirstOrDefault(l => l["bids"].Any(b => (string) b["id"] == id)), "404", "Unknown bid: " + id);
+            JObject bid = listing["bids"].Children<JObject>().First(b => (string) b["id"] == id);
+            Check((string) bid["accountWalletId"] == WalletId, "403", "The bid is not this account's.");
+            Check((int) bid["status"] != 3, "409", "The bid was collected already.");
+            bool won = (int) bid["status"] != 2 && TopBid(listing) == bid;
+            Check(!won || Now() >= (long) listing["endDate"], "409", "The auction has not ended yet.");
+            bid["status"] = 3;
+            if (!won)
+            {
+                Wallet["gemAmount"] = (int) Wallet["gemAmount"] + (int) bid["price"];
+                JObject refund = Obtained();
+                refund["gemObtained"] = bid["price"];
+                return refund;
+            }
+            JObject item = (JObject) ((listing["accountItem"] as JObject) ?? Item((string) listing["accountItemId"])).DeepClone();
+            (string, string, float)[] metadata = Metas(item).Children<JObject>()
+                .Select(m => ((string) m["name"], (string) m["value"], (float) m["factor"])).ToArray();
+            return Obtained(Grant((string) item["itemBaseID"], (int) listing["quantity"], metadata));
+        }
+
+        private static JObject TopBid(JObject listing) =>
+            listing["bids"].Children<JObject>().OrderByDescending(b => (int) b["price"]).FirstOrDefault();
 
         private JObject OwnEndedListing(JObject r)
         {
