@@ -35,6 +35,11 @@ namespace Player
             ["metaCraftNodePrefab"] = typeof(MetaForgeNodeController),
             ["primalNodePrefab"] = typeof(PrimalForgeNodeController),
             ["primalEnchantNodePrefab"] = typeof(PrimalEnchantNodeController),
+            ["marketplaceSellItemNodePrefab"] = typeof(MarketplaceSellItemNodeController),
+            ["marketplaceListingItemNodePrefab"] = typeof(MarketplaceListingItemNodeController),
+            ["bidHistoryNodePrefab"] = typeof(MarketplaceBidHistoryNodeController),
+            ["marketplaceAuctionItemNodePrefab"] = typeof(MarketplaceAuctionItemNodeController),
+            ["marketplaceBidNodePrefab"] = typeof(MarketplaceBidNodeController),
         };
 
         /// <summary>
@@ -137,6 +142,8 @@ namespace Player
             "LandDropIndexPopupController.titleText", "LandDropIndexPopupController.scrollRect",
             "LandDropIndexPopupController.contentRoot", "LandDropIndexPopupController.landDropNodeTemplate",
             "PrimalForgeController.primalForgeNodeControllers", "PrimalEnchantController.primalEnchantNodeControllers",
+            "MarketplaceSellController.marketplaceListingItemNodeControllers", "MarketplaceSellController.marketplaceSellItemNodeControllers",
+            "MarketplaceBidHistoryController.controllers",
         };
 
         /// <summary>
