@@ -20,6 +20,7 @@ public class AxieLobbyController : MonoBehaviour
     public PartSelectController partSelectController;
     public ProfileController profileController;
     public TeamSelectController teamSelectController;
+    public SpiritMorphController spiritMorphController;
 
     [Header("Header")]
     public TMP_Text nicknameText;

@@ -34,7 +34,7 @@ public class TransfusionController : MonoBehaviour
     public EditTeamController editTeamController;
     public AxieLobbyController lobbyController;
     public ObtainedController obtainedController;
-    public AxieTransitionController transitionController;
+    public TransitionHelper transitionController;
 
     public Image fromAxieImage;
     public AxieMixerController fromAxieMixer;
@@ -391,7 +391,10 @@ public class TransfusionController : MonoBehaviour
     private void OpenExtraction(Axie donor) {
         // The preview is ephemeral; remember the pair so the player lands back
         // on a fresh preview when the flow returns (the token is single-use).
-        var pair = extremeRequest.data;
+        // With no preview open yet, the pair is the current selection.
+        var pair = extremeRequest?.data ?? new TransferExpRequestData {
+            accountWalletId = AxieSessionHelper.GetAccountWallet().id, fromAxieId = selectedFromAxie.id,
+            toAxieId = selectedToAxie.id, itemBaseId = transCrystalList[selectedTransCrystalIndex].id };
         // The request data was captured above, before this call clears extremeRequest, so the
         // return callback can still rebuild the pair and the crystal.
         CloseExtremePreview();

@@ -33,6 +33,10 @@ namespace UnityEngine.UI
     {
     }
 
+    public class VerticalLayoutGroup : LayoutGroup
+    {
+    }
+
     public class ContentSizeFitter : Behaviour
     {
         public void SetLayoutHorizontal()
@@ -40,6 +44,13 @@ namespace UnityEngine.UI
         }
 
         public void SetLayoutVertical()
+        {
+        }
+    }
+
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
         }
     }

@@ -39,7 +39,8 @@ namespace Player
             RegisterScene("MainMenu", "LoginController", "TransitionHelper");
             RegisterScene("Lobby", "AxieLobbyController", "AxieSettingController", "ObtainedController", "StarterAxieController",
                 "SpeedController", "ResourceHelper", "TransitionHelper", "TipsController", "PanelController", "LeaderboardSelectController",
-                "EditTeamController", "TeamSelectController", "AxieEquipmentController", "MetaSelectController", "PrimalCoreSelectController");
+                "EditTeamController", "TeamSelectController", "AxieEquipmentController", "MetaSelectController", "PrimalCoreSelectController",
+                "SpiritMorphController", "TransfusionController");
         }
 
         /// <summary>Registers a scene of that name, built from the game's controllers of the given type names.</summary>

@@ -41,6 +41,18 @@ namespace Player
             [typeof(ObtainedController)] = typeof(HorizontalLayoutGroup),
         };
 
+        /// <summary>
+        /// Controllers whose arrays and lists hold one element a part slot rather than the usual
+        /// number.
+        /// </summary>
+        private static readonly Dictionary<Type, int> arrayLengths = new Dictionary<Type, int>
+        {
+            [typeof(SpiritMorphController)] = 6,
+        };
+
+        /// <summary>Objects that the code lays out as a vertical group that fits its content.</summary>
+        private static readonly HashSet<string> verticalLayoutRoots = new HashSet<string> { "skillScrollRoot", "manageMorphRoot" };
+
         private static readonly Assembly gameAssembly = typeof(TipsController).Assembly;
 
         /// <summary>
@@ -106,18 +118,20 @@ namespace Player
             {
                 object value = field.GetValue(target);
                 if (value is UnityEngine.Object engineObject ? engineObject == null : value == null)
-                    field.SetValue(target, Make(field.FieldType, field.Name, owner, controllers, created));
+                    field.SetValue(target, Make(field.FieldType, field.Name, owner, controllers, created,
+                        arrayLengths.TryGetValue(target.GetType(), out int length) ? length : ArrayLength));
             }
         }
 
-        private static object Make(Type type, string name, Transform owner, Dictionary<Type, MonoBehaviour> controllers, List<GameObject> created)
+        private static object Make(Type type, string name, Transform owner, Dictionary<Type, MonoBehaviour> controllers, List<GameObject> created,
+            int length = ArrayLength)
         {
             if (type == typeof(string))
                 return name;
             if (type.IsArray)
             {
                 Type elementType = type.GetElementType();
-                Array array = Array.CreateInstance(elementType, IsFilled(elementType) ? ArrayLength : 0);
+                Array array = Array.CreateInstance(elementType, IsFilled(elementType) ? length : 0);
                 for (int i = 0; i < array.Length; i++)
                     array.SetValue(MakeElement(elementType, name + i, owner, controllers, created), i);
                 return array;
@@ -126,7 +140,7 @@ namespace Player
             {
                 Type elementType = type.GetGenericArguments()[0];
                 IList list = (IList)Activator.CreateInstance(type);
-                for (int i = 0; IsFilled(elementType) && i < ArrayLength; i++)
+                for (int i = 0; IsFilled(elementType) && i < length; i++)
                     list.Add(MakeElement(elementType, name + i, owner, controllers, created));
                 return list;
             }
@@ -140,7 +154,13 @@ namespace Player
                         Fill(template, template.transform, controllers, created);
                     return template.gameObject;
                 }
-                return MakeChild(name, owner, null, true).gameObject;
+                GameObject made = MakeChild(name, owner, null, true).gameObject;
+                if (verticalLayoutRoots.Contains(name))
+                {
+                    made.AddComponent<VerticalLayoutGroup>();
+                    made.AddComponent<ContentSizeFitter>();
+                }
+                return made;
             }
             if (typeof(MonoBehaviour).IsAssignableFrom(type) && type.Assembly == gameAssembly && !IsTemplate(name))
                 return GetController(type, controllers, created);
