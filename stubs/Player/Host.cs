@@ -40,7 +40,7 @@ namespace Player
             RegisterScene("Lobby", "AxieLobbyController", "AxieSettingController", "ObtainedController", "StarterAxieController",
                 "SpeedController", "ResourceHelper", "TransitionHelper", "TipsController", "PanelController", "LeaderboardSelectController",
                 "EditTeamController", "TeamSelectController", "AxieEquipmentController", "MetaSelectController", "PrimalCoreSelectController",
-                "SpiritMorphController", "TransfusionController");
+                "SpiritMorphController", "SpiritTempleController", "TransfusionController");
         }
 
         /// <summary>Registers a scene of that name, built from the game's controllers of the given type names.</summary>

@@ -240,6 +240,16 @@ namespace Player
             return fieldName.EndsWith("Prefab") || fieldName.EndsWith("Template") || prefabComponents.ContainsKey(fieldName);
         }
 
+        /// <summary>
+        /// A [Serializable] class of the game's own: a scene holds an instance of it even in a field
+        /// hidden from the inspector.
+        /// </summary>
+        private static bool IsPlainSerializable(Type type)
+        {
+            return type.IsClass && type.Assembly == gameAssembly && !typeof(UnityEngine.Object).IsAssignableFrom(type)
+                && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null;
+        }
+
         private static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
@@ -247,7 +257,7 @@ namespace Player
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if ((field.IsPublic || field.IsDefined(typeof(SerializeField))) && !field.IsInitOnly
-                        && !field.IsDefined(typeof(NonSerializedAttribute)) && !field.IsDefined(typeof(HideInInspector)))
+                        && !field.IsDefined(typeof(NonSerializedAttribute)) && (!field.IsDefined(typeof(HideInInspector)) || IsPlainSerializable(field.FieldType)))
                         yield return field;
                 }
             }

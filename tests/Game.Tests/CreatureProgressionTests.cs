@@ -55,6 +55,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ALevel50CreatureIsRebornAtTheNextGradeAndALowerOneIsNot()
+        {
+            SignIn();
+            host.Execute("click SpiritTempleController.InitiateAndDisplaySpiritTemple");
+            SpiritTempleController temple = Object.FindObjectOfType<SpiritTempleController>();
+            Assert.Equal("101", temple.selectedAxie.id);
+            Assert.Equal("REBORN", temple.rebornButtonText.text);
+            Assert.Equal("+19", temple.toHealthText.text);
+            int shards = Server().accountWallet.shardAmount;
+
+            host.Execute("click SpiritTempleController.RefineSpirit");
+
+            Assert.Equal("SPIRIT UPGRADED", Object.FindObjectOfType<ObtainedController>().obtainedTitleText.text);
+            Assert.Equal(2, ServerAxie("101").spiritGrade);
+            Assert.Equal(1, ServerAxie("101").level);
+            Assert.Equal(shards - 2000, Server().accountWallet.shardAmount);
+            Assert.Equal("101", temple.selectedAxie.id);
+            Assert.Equal("2", temple.axieSpiritGradeText.text);
+
+            host.Execute("click SpiritTempleController.PrevAxie");
+            Assert.Equal("104", temple.selectedAxie.id);
+            Assert.Equal("Lv 50 Required", temple.rebornButtonText.text);
+            host.Execute("click SpiritTempleController.RefineSpirit");
+            Assert.Equal("The creature must reach level 50.", Object.FindObjectOfType<AxieLobbyController>().errorText.text);
+            Assert.Equal(0, ServerAxie("104").spiritGrade);
+        }
+
+        [Fact]
         public void AnOrdinaryTransfusionSwapsTheLevelsFromTheReplyAndUsesOneCrystal()
         {
             OpenTransfusionOn102And104(host);
