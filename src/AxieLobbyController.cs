@@ -23,6 +23,7 @@ public class AxieLobbyController : MonoBehaviour
     public ManaForgeController manaForgeController;
     public ForgeController forgeController;
     public PrimalForgeController primalForgeController;
+    public SpiritMorphController spiritMorphController;
 
     [Header("Header")]
     public TMP_Text nicknameText;

@@ -41,6 +41,10 @@ namespace UnityEngine.UI
     {
     }
 
+    public class VerticalLayoutGroup : LayoutGroup
+    {
+    }
+
     public class ContentSizeFitter : Behaviour
     {
         public void SetLayoutHorizontal()

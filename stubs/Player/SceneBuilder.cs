@@ -52,6 +52,18 @@ namespace Player
             [typeof(ObtainedController)] = typeof(HorizontalLayoutGroup),
         };
 
+        /// <summary>
+        /// Controllers whose arrays and lists hold one element a part slot rather than the usual
+        /// number.
+        /// </summary>
+        private static readonly Dictionary<Type, int> arrayLengths = new Dictionary<Type, int>
+        {
+            [typeof(SpiritMorphController)] = 6,
+        };
+
+        /// <summary>Objects that the code lays out as a vertical group that fits its content.</summary>
+        private static readonly HashSet<string> verticalLayoutRoots = new HashSet<string> { "skillScrollRoot", "manageMorphRoot" };
+
         private static readonly Assembly gameAssembly = typeof(TipsController).Assembly;
 
         /// <summary>
@@ -206,18 +218,20 @@ namespace Player
                 if (unassignedFields.Contains(target.GetType().Name + "." + field.Name))
                     continue;
                 if (value is UnityEngine.Object engineObject ? engineObject == null : value == null)
-                    field.SetValue(target, Make(field.FieldType, field.Name, owner, controllers, created));
+                    field.SetValue(target, Make(field.FieldType, field.Name, owner, controllers, created,
+                        arrayLengths.TryGetValue(target.GetType(), out int length) ? length : ArrayLength));
             }
         }
 
-        private static object Make(Type type, string name, Transform owner, Dictionary<Type, MonoBehaviour> controllers, List<GameObject> created)
+        private static object Make(Type type, string name, Transform owner, Dictionary<Type, MonoBehaviour> controllers, List<GameObject> created,
+            int length = ArrayLength)
         {
             if (type == typeof(string))
                 return name;
             if (type.IsArray)
             {
                 Type elementType = type.GetElementType();
-                Array array = Array.CreateInstance(elementType, IsFilled(elementType) ? ArrayLength : 0);
+                Array array = Array.CreateInstance(elementType, IsFilled(elementType) ? length : 0);
                 for (int i = 0; i < array.Length; i++)
                     array.SetValue(MakeElement(elementType, name + i, owner, controllers, created), i);
                 return array;
@@ -226,7 +240,7 @@ namespace Player
             {
                 Type elementType = type.GetGenericArguments()[0];
                 IList list = (IList)Activator.CreateInstance(type);
-                for (int i = 0; IsFilled(elementType) && i < ArrayLength; i++)
+                for (int i = 0; IsFilled(elementType) && i < length; i++)
                     list.Add(MakeElement(elementType, name + i, owner, controllers, created));
                 return list;
             }
@@ -240,7 +254,13 @@ namespace Player
                         Fill(template, template.transform, controllers, created);
                     return template.gameObject;
                 }
-                return MakeChild(name, owner, null, true).gameObject;
+                GameObject made = MakeChild(name, owner, null, true).gameObject;
+                if (verticalLayoutRoots.Contains(name))
+                {
+                    made.AddComponent<VerticalLayoutGroup>();
+                    made.AddComponent<ContentSizeFitter>();
+                }
+                return made;
             }
             if (typeof(MonoBehaviour).IsAssignableFrom(type) && type.Assembly == gameAssembly && !IsTemplate(name))
                 return GetController(type, controllers, created);
@@ -385,6 +405,16 @@ namespace Player
             return fieldName.EndsWith("Prefab") || fieldName.EndsWith("Template") || prefabComponents.ContainsKey(fieldName);
         }
 
+        /// <summary>
+        /// A [Serializable] class of the game's own: a scene holds an instance of it even in a field
+        /// hidden from the inspector.
+        /// </summary>
+        private static bool IsPlainSerializable(Type type)
+        {
+            return type.IsClass && type.Assembly == gameAssembly && !typeof(UnityEngine.Object).IsAssignableFrom(type)
+                && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null;
+        }
+
         private static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
@@ -392,7 +422,7 @@ namespace Player
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if ((field.IsPublic || field.IsDefined(typeof(SerializeField))) && !field.IsInitOnly
-                        && !field.IsDefined(typeof(NonSerializedAttribute)) && !field.IsDefined(typeof(HideInInspector)))
+                        && !field.IsDefined(typeof(NonSerializedAttribute)) && (!field.IsDefined(typeof(HideInInspector)) || IsPlainSerializable(field.FieldType)))
                         yield return field;
                 }
             }
