@@ -621,8 +621,8 @@ public class StealResourcesEvent : BattleEvent
                 return new EventStateLog()
                 {
                     eventType = BattleEventType.StealResources.ToString(),
-                    sourcePlayerIndex = controller.battleState.currentPlayer.playerIndex,
-                    targetPlayerIndex = controller.battleState.targetPlayer.playerIndex,
+                    sourcePlayerIndex = actionResult.sourcePlayer.playerIndex,
+                    targetPlayerIndex = actionResult.targetPlayer.playerIndex,
                     resultPositiveSource = totalResourceGain.gemModifiers,
                     resultNegativeTarget = totalResourceReduce.gemModifiers
                 };
@@ -732,6 +732,10 @@ public class TriggerEvent : BattleEvent
 
         foreach (var axie in sourcePlayerState.axies)
         {
+            if (!axie.hasAxie)
+            {
+                continue;
+            }
             List<TriggerSkillEffectBase> triggers = new List<TriggerSkillEffectBase>();
             foreach (Part part in axie.axie.parts)
             {
@@ -745,8 +749,8 @@ public class TriggerEvent : BattleEvent
                         if (TriggerEvaluateHelper.EvaluateTrigger(triggerEventType, triggerEffect))
                         {
                             part.axieSkill.onCooldown = true;
-                            // The attack animation needs both hasAxie and a mixerController;
-                            // matching and cooldown happen either way.
+                            // The attack animation needs a mixerController; matching and
+                            // cooldown happen either way.
                             if (axie.hasAxie && axie.mixerController != null)
                             {
                                 axie.mixerController.PlayAttack();

@@ -758,7 +758,7 @@ public class DestroyResourcesEvent : BattleEvent
         {
             return new EventStateLog
             {
-                eventType = BattleEventType.ConsumeResources.ToString(),
+                eventType = BattleEventType.DestroyResources.ToString(),
                 sourcePlayerIndex = actionResult.sourcePlayer.playerIndex,
                 targetPlayerIndex = actionResult.targetPlayer.playerIndex,
                 resultNegativeTarget = actionResult.destroyResources.gemModifiers

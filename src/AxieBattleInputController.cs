@@ -556,15 +556,15 @@ public class AxieBattleInputController : MonoBehaviour
                     GemState rGem = gemStates[xPos + 1, yPos];
                     AxieGemType rGemType = rGem.gemObject.gemType;
                     // For types A A B the right gem is tried, for A B A the middle gem, and for B
-                    // A A the left gem.
-                    if (lGemType == gemType)
+                    // A A the left gem; a Rainbow counts as any type, as on the board.
+                    if (lGemType == gemType || lGemType == AxieGemType.Rainbow || gemType == AxieGemType.Rainbow)
                     {
                         if (CheckGemMoves(rGem, gemStates))
                         {
                             return;
                         }
                     }
-                    else if (lGemType == rGemType)
+                    else if (lGemType == rGemType || lGemType == AxieGemType.Rainbow || rGemType == AxieGemType.Rainbow)
                     {
                         if (CheckGemMoves(gem, gemStates))
                         {
@@ -572,7 +572,7 @@ public class AxieBattleInputController : MonoBehaviour
                         }
                     }
                     else
-                    if (gemType == rGemType)
+                    if (gemType == rGemType || gemType == AxieGemType.Rainbow || rGemType == AxieGemType.Rainbow)
                     {
                         if (CheckGemMoves(lGem, gemStates))
                         {
@@ -591,7 +591,7 @@ public class AxieBattleInputController : MonoBehaviour
                     AxieGemType dGemType = dGem.gemObject.gemType;
 
 
-                    if (uGemType == gemType)
+                    if (uGemType == gemType || uGemType == AxieGemType.Rainbow || gemType == AxieGemType.Rainbow)
                     {
 
                         if (CheckGemMoves(dGem, gemStates))
@@ -599,7 +599,7 @@ public class AxieBattleInputController : MonoBehaviour
                             return;
                         }
                     }
-                    else if (uGemType == dGemType)
+                    else if (uGemType == dGemType || uGemType == AxieGemType.Rainbow || dGemType == AxieGemType.Rainbow)
                     {
                         if (CheckGemMoves(gem, gemStates))
                         {
@@ -607,7 +607,7 @@ public class AxieBattleInputController : MonoBehaviour
                         }
                     }
                     else
-                    if (gemType == dGemType)
+                    if (gemType == dGemType || gemType == AxieGemType.Rainbow || dGemType == AxieGemType.Rainbow)
                     {
                         if (CheckGemMoves(uGem, gemStates))
                         {

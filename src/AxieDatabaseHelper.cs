@@ -71,6 +71,7 @@ public static class AxieDatabaseHelper
         public string defaultConfig;
         public int defaultBlockAITypeIndex;
         public int defaultSkillAITypeIndex;
+        public BattleFactorObj battleFactors = new BattleFactorObj();
     }
 
     [Serializable]
@@ -811,6 +812,11 @@ public static class AxieDatabaseHelper
     public static List<LandBaseObj> GetLandBaseList()
     {
         return new List<LandBaseObj>(Data.landBases);
+    }
+
+    public static BattleFactorObj GetBattleFactors()
+    {
+        return Data.battleFactors;
     }
 
     // Battle AI: the configuration is "block:block:block:block:skill", each an index into the

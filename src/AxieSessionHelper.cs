@@ -35,6 +35,7 @@ public class AxieSessionHelper
     public string iconCharmSellerWalletId;
     public BattleType battleType;
     public BossRaidData bossRaidContext;
+    public int selectedStageNo;
 
     #region Sign-in and preferences
 
@@ -545,6 +546,14 @@ public class AxieSessionHelper
     }
 
     /// <summary>
+    /// One mana core id per slot of the team being edited, "null" (or null) for an empty slot.
+    /// </summary>
+    public static List<string> GetCurrentEditTeamManaCoreIds()
+    {
+        return GetCurrentEditTeamIds(instance.currentEditTeam != null ? instance.currentEditTeam.manaCoreIds : null);
+    }
+
+    /// <summary>
     /// Puts the crystal in that slot of the team being edited; "null" empties the slot.
     /// </summary>
     public static void SetCurrentEditTeamMeta(int slotIndex, string metaId)
@@ -748,6 +757,14 @@ public class AxieSessionHelper
     public static BossRaidData GetBossRaidContext()
     {
         return instance.bossRaidContext;
+    }
+
+    /// <summary>
+    /// The stage the next battle is fought at; stage 1 when none is chosen.
+    /// </summary>
+    public static int GetSelectedStageNo()
+    {
+        return instance.selectedStageNo > 0 ? instance.selectedStageNo : 1;
     }
 
     #endregion

@@ -450,7 +450,7 @@ public class BattleState : MonoBehaviour
         battleData.player1 = player1.ConvertToStateData();
         battleData.player2 = player2.ConvertToStateData();
         battleData.turnSequence = ConvertTurnSequenceToAxieIds();
-        battleData.gemStats = board.gemStats;
+        battleData.gemStats = this.board.gemStats;
         // This local shadows the board field, which is reached through this.board.
         BoardModifier board = this.board.boardModifier;
         // Copies the first four gem modifier values of the board.

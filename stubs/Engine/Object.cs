@@ -104,6 +104,11 @@ namespace UnityEngine
             return copy;
         }
 
+        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
+        {
+            return Instantiate(original, parent);
+        }
+
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             GameObject source = original as GameObject ?? (original as Component).gameObject;

@@ -1,7 +1,7 @@
 /*
- * Stands in for the Unity engine's player loop. The host advances it a frame at a time: pending
- * Start calls, Update, coroutines, then the objects destroyed during the frame. It also keeps the
- * scene's root objects and those kept across scene loads.
+ * Stands in for the Unity engine's player loop. The host advances it a frame at a time: the physics
+ * step, pending Start calls, Update, coroutines, then the objects destroyed during the frame. It
+ * also keeps the scene's root objects and those kept across scene loads.
  */
 using System;
 using System.Collections.Generic;
@@ -29,6 +29,7 @@ namespace UnityEngine
         public static void RunFrame(float seconds)
         {
             Time.Advance(seconds);
+            Physics2D.Step(Time.deltaTime);
             foreach (MonoBehaviour behaviour in behaviours.ToList())
                 StartIfNeeded(behaviour);
             foreach (MonoBehaviour behaviour in behaviours.ToList())

@@ -69,11 +69,22 @@ namespace UnityEngine.UI
         }
     }
 
+    public class GraphicRaycaster : Behaviour
+    {
+    }
+
     public class ScrollRect : Behaviour
     {
         public RectTransform content;
         public RectTransform viewport;
         public float horizontalNormalizedPosition;
         public float verticalNormalizedPosition;
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public class EventSystem : Behaviour
+    {
     }
 }

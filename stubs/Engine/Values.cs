@@ -8,6 +8,8 @@ namespace UnityEngine
 {
     public struct Vector2
     {
+        public static readonly Vector2 zero = new Vector2(0f, 0f);
+
         public float x;
         public float y;
 
@@ -124,6 +126,11 @@ namespace UnityEngine
         public static float Max(float a, float b)
         {
             return Math.Max(a, b);
+        }
+
+        public static float Abs(float value)
+        {
+            return Math.Abs(value);
         }
 
         public static int RoundToInt(float value)

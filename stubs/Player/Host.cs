@@ -1,5 +1,5 @@
 /*
- * Plays Unity's part at run time: it loads the game's scenes (MainMenu, the start, and Lobby),
+ * Plays Unity's part at run time: it loads the game's scenes (MainMenu, the start, Lobby and Battle),
  * built by SceneBuilder from their root controllers, runs the frame loop and carries out a
  * person's commands, one a line:
  *   click Type.Method [args]   invokes a public method on the active instance of that component
@@ -8,6 +8,8 @@
  *                              sprite of every Image that shows one
  *   wait SECONDS | frames N    advances the clock
  *   scene NAME                 loads a scene
+ *   pointer X Y down|up        moves the mouse to world point (X, Y) and presses or releases it
+ *   board                      prints the battle board's landed gems, top row first
  *   quit
  * After each command it runs frames until no coroutine, Start call or scene load is waiting.
  */
@@ -39,6 +41,7 @@ namespace Player
             RegisterScene("MainMenu", "LoginController", "TransitionHelper");
             RegisterScene("Lobby", "AxieLobbyController", "AxieSettingController", "ObtainedController", "StarterAxieController",
                 "SpeedController", "ResourceHelper", "TransitionHelper", "TipsController", "PanelController", "LeaderboardSelectController");
+            RegisterScene("Battle", "AxieBattleController", "TransitionHelper");
         }
 
         /// <summary>Registers a scene of that name, built from the game's controllers of the given type names.</summary>
@@ -75,6 +78,15 @@ namespace Player
                         break;
                     case "text":
                         PrintTexts(FindComponent(words[1]));
+                        break;
+                    case "pointer":
+                        if (words[3] != "down" && words[3] != "up")
+                            throw new HostException("pointer needs X Y down|up");
+                        Input.SetMouse(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture), words[3] == "down");
+                        RunFrames(1);
+                        break;
+                    case "board":
+                        PrintBoard();
                         break;
                     default:
                         output.WriteLine("unknown command: " + words[0]);
@@ -130,6 +142,27 @@ namespace Player
         {
             foreach (Component part in component.GetComponentsInChildren<Component>().Where(c => c is TMP_Text || (c is Image image && image.sprite != null)))
                 output.WriteLine(PathOf(part.transform, component.transform) + ": " + (part is TMP_Text text ? text.text : "[sprite " + ((Image)part).sprite.name + "]"));
+        }
+
+        /// <summary>
+        /// The landed gems by cell, top row first, one letter a gem: Moon, Star, sUn, Power, Rainbow;
+        /// "." for a cell with no landed gem.
+        /// </summary>
+        private void PrintBoard()
+        {
+            BoardState board = UnityEngine.Object.FindObjectOfType<BoardState>() ?? throw new HostException("no active BoardState");
+            char[,] cells = new char[board.xCount, board.yCount];
+            for (int x = 0; x < board.xCount; x++)
+                for (int y = 0; y < board.yCount; y++)
+                    cells[x, y] = '.';
+            foreach (GemState gem in board.gems ?? new System.Collections.Generic.List<GemState>())
+            {
+                AxieGemObject cell = gem != null && gem.isFloored ? gem.gemObject : null;
+                if (cell != null && cell.xPos >= 0 && cell.xPos < board.xCount && cell.yPos >= 0 && cell.yPos < board.yCount)
+                    cells[cell.xPos, cell.yPos] = "PMSUR"[(int)cell.gemType];
+            }
+            for (int y = board.yCount - 1; y >= 0; y--)
+                output.WriteLine(new string(Enumerable.Range(0, board.xCount).Select(x => cells[x, y]).ToArray()));
         }
 
         private static string PathOf(Transform transform, Transform top)

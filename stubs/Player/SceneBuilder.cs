@@ -26,6 +26,20 @@ namespace Player
         {
             ["profileSelectPrefab"] = typeof(ProfileSelectController),
             ["obtainedNodePrefab"] = typeof(ObtainedNodeController),
+            ["selectedBoxRef"] = null,
+        };
+
+        /// <summary>
+        /// Fields (Type.field) that only the running scene fills, left empty by the scene: null, or an
+        /// empty list.
+        /// </summary>
+        private static readonly HashSet<string> emptyFields = new HashSet<string>
+        {
+            "BattleState.currentPlayer", "BattleState.targetPlayer", "BattleState.currentAxie", "BattleState.player2",
+            "BoardState.gems", "BoardState.gemsToResetList", "BoardState.gemsExplosionList", "BoardState.explodedSpecialGemList",
+            "BoardState.postSwapGem", "BoardState.gemPrefabs", "BoardState.specialGemPrefabs",
+            "AxieBattleInputController.selectedBox", "AxieBattleInputController.selectedGem",
+            "AxieBattleInputController.fromGem", "AxieBattleInputController.targetGem",
         };
 
         /// <summary>
@@ -58,13 +72,17 @@ namespace Player
             ["settingButtonControllers0"] = (c, find) => Toggle(c, "FASTMODE", false, ((SpeedController)find(typeof(SpeedController))).Reload),
             ["settingButtonControllers1"] = (c, find) => Toggle(c, "STARTERAXIE", true, ((StarterAxieController)find(typeof(StarterAxieController))).Reload),
             ["settingButtonControllers2"] = (c, find) => Toggle(c, "HIDE_TIPS", false, ((TipsController)find(typeof(TipsController))).RefreshTips),
+            ["AxieBattleController"] = (c, find) => BattleScene((AxieBattleController)c),
         };
+
+        private static Dictionary<Type, MonoBehaviour> buildingControllers;
+        private static List<GameObject> buildingCreated;
 
         /// <summary>Builds a scene whose root objects are new objects carrying the given controllers.</summary>
         public static void Build(params Type[] rootTypes)
         {
-            Dictionary<Type, MonoBehaviour> controllers = new Dictionary<Type, MonoBehaviour>();
-            List<GameObject> created = new List<GameObject>();
+            Dictionary<Type, MonoBehaviour> controllers = buildingControllers = new Dictionary<Type, MonoBehaviour>();
+            List<GameObject> created = buildingCreated = new List<GameObject>();
             foreach (Type rootType in rootTypes)
                 GetController(rootType, controllers, created);
             foreach (Component component in created.ToList().SelectMany(g => g.GetComponentsInChildren<Component>(true)))
@@ -102,7 +120,9 @@ namespace Player
             foreach (FieldInfo field in SerializedFields(target.GetType()))
             {
                 object value = field.GetValue(target);
-                if (value is UnityEngine.Object engineObject ? engineObject == null : value == null)
+                if (emptyFields.Contains(target.GetType().Name + "." + field.Name))
+                    field.SetValue(target, typeof(IList).IsAssignableFrom(field.FieldType) && !field.FieldType.IsArray ? Activator.CreateInstance(field.FieldType) : null);
+                else if (value is UnityEngine.Object engineObject ? engineObject == null : value == null)
                     field.SetValue(target, Make(field.FieldType, field.Name, owner, controllers, created));
             }
         }
@@ -175,6 +195,41 @@ namespace Player
             toggle.key = key;
             toggle.defaultToTrue = defaultToTrue;
             toggle.afterToggleEvent.AddListener(afterToggle);
+        }
+
+        /// <summary>
+        /// The Battle scene: the enemy side with an input of its own, both inputs' blockers closed,
+        /// the board's floor under row 0 and its gem templates (Moon, Star, Sun, Power; Rainbow),
+        /// and the result panel closed, holding the result text.
+        /// </summary>
+        private static void BattleScene(AxieBattleController controller)
+        {
+            BattleState battleState = controller.battleState;
+            battleState.player2 = (PlayerState)MakeElement(typeof(PlayerState), "player2", battleState.transform, buildingControllers, buildingCreated);
+            battleState.player2.inputController = (AxieBattleInputController)MakeElement(typeof(AxieBattleInputController), "enemyInputController", battleState.player2.transform, buildingControllers, buildingCreated);
+            foreach (AxieBattleInputController input in new[] { battleState.player1.inputController, battleState.player2.inputController })
+            {
+                input.tipsBlocker.SetActive(false);
+                input.settingsBlocker.SetActive(false);
+            }
+            BoardState board = battleState.board;
+            BoxCollider2D floor = (BoxCollider2D)MakeChild("floor", board.transform, typeof(BoxCollider2D), true);
+            floor.size = new Vector2(board.xCount, 1f);
+            floor.transform.localPosition = new Vector3((board.xCount - 1) / 2f, -1f, 0f);
+            board.gemPrefabs = new[] { AxieGemType.Moon, AxieGemType.Star, AxieGemType.Sun, AxieGemType.Power }.Select(type => GemTemplate(type, board.transform)).ToArray();
+            board.specialGemPrefabs = GemTemplate(AxieGemType.Rainbow, board.transform);
+            AxieBattleUIController ui = controller.uiController;
+            ui.resultText.transform.SetParent(ui.resultPanel.transform, false);
+            ui.resultPanel.SetActive(false);
+        }
+
+        private static GameObject GemTemplate(AxieGemType gemType, Transform board)
+        {
+            GemState gem = (GemState)MakeChild("gem" + gemType, Prefabs(board), typeof(GemState), true);
+            gem.gameObject.AddComponent<Rigidbody2D>();
+            gem.gameObject.AddComponent<BoxCollider2D>();
+            gem.gemObject = new AxieGemObject(gemType, 0, 0);
+            return gem.gameObject;
         }
 
         private static void MakeScrollParts(ScrollRect scrollRect, Transform owner)
