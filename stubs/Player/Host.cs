@@ -1,7 +1,7 @@
 /*
- * Plays Unity's part at run time: it loads the game's scenes (MainMenu, the start, Lobby and Battle),
- * built by SceneBuilder from their root controllers, runs the frame loop and carries out a
- * person's commands, one a line:
+ * Plays Unity's part at run time: it loads the game's scenes (MainMenu, the start, Lobby and
+ * Battle), built by SceneBuilder from their root controllers, runs the frame loop and carries out
+ * a person's commands, one a line:
  *   click Type.Method [args]   invokes a public method on the active instance of that component
  *                              (Type[N]: the N-th active instance, 0-based, in hierarchy order)
  *   text Type | text Type[N]   prints the text of every TMP_Text under that component and the
