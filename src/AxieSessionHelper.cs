@@ -35,6 +35,7 @@ public class AxieSessionHelper
     public string iconCharmSellerWalletId;
     public BattleType battleType;
     public BossRaidData bossRaidContext;
+    public int selectedStageNo;
 
     #region Sign-in and preferences
 
@@ -829,6 +830,14 @@ public class AxieSessionHelper
     public static BossRaidData GetBossRaidContext()
     {
         return instance.bossRaidContext;
+    }
+
+    /// <summary>
+    /// The stage the next battle is fought at; stage 1 when none is chosen.
+    /// </summary>
+    public static int GetSelectedStageNo()
+    {
+        return instance.selectedStageNo > 0 ? instance.selectedStageNo : 1;
     }
 
     #endregion

@@ -75,6 +75,10 @@ namespace UnityEngine.UI
         }
     }
 
+    public class GraphicRaycaster : Behaviour
+    {
+    }
+
     public class ScrollRect : Behaviour
     {
         public RectTransform content;

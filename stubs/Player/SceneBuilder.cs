@@ -40,6 +40,7 @@ namespace Player
             ["bidHistoryNodePrefab"] = typeof(MarketplaceBidHistoryNodeController),
             ["marketplaceAuctionItemNodePrefab"] = typeof(MarketplaceAuctionItemNodeController),
             ["marketplaceBidNodePrefab"] = typeof(MarketplaceBidNodeController),
+            ["selectedBoxRef"] = null,
         };
 
         /// <summary>
@@ -146,7 +147,10 @@ namespace Player
         private const string LandRow = "popupRoot/PopupPanel/ScrollView/Viewport/Content/LandNode/";
         private const string DropRow = "popupRoot/PopupPanel/ScrollView/Viewport/Content/LandDropNode/";
 
-        /// <summary>Fields that the scene leaves unassigned, for the code to find their objects by name or fill as it runs.</summary>
+        /// <summary>
+        /// Fields (Type.field) that the scene leaves unassigned, for the code to find their objects
+        /// by name or fill as it runs: null, or an empty list.
+        /// </summary>
         private static readonly HashSet<string> unassignedFields = new HashSet<string>
         {
             "LandScoutIndexPopupController.titleText", "LandScoutIndexPopupController.scrollRect",
@@ -156,6 +160,11 @@ namespace Player
             "PrimalForgeController.primalForgeNodeControllers", "PrimalEnchantController.primalEnchantNodeControllers",
             "MarketplaceSellController.marketplaceListingItemNodeControllers", "MarketplaceSellController.marketplaceSellItemNodeControllers",
             "MarketplaceBidHistoryController.controllers",
+            "BattleState.currentPlayer", "BattleState.targetPlayer", "BattleState.currentAxie", "BattleState.player2",
+            "BoardState.gems", "BoardState.gemsToResetList", "BoardState.gemsExplosionList", "BoardState.explodedSpecialGemList",
+            "BoardState.postSwapGem", "BoardState.gemPrefabs", "BoardState.specialGemPrefabs",
+            "AxieBattleInputController.selectedBox", "AxieBattleInputController.selectedGem",
+            "AxieBattleInputController.fromGem", "AxieBattleInputController.targetGem",
         };
 
         /// <summary>
@@ -168,13 +177,17 @@ namespace Player
             ["settingButtonControllers1"] = (c, find) => Toggle(c, "STARTERAXIE", true, ((StarterAxieController)find(typeof(StarterAxieController))).Reload),
             ["settingButtonControllers2"] = (c, find) => Toggle(c, "HIDE_TIPS", false, ((TipsController)find(typeof(TipsController))).RefreshTips),
             ["ForgeController"] = (c, find) => ForgeScene((ForgeController)c),
+            ["AxieBattleController"] = (c, find) => BattleScene((AxieBattleController)c),
         };
+
+        private static Dictionary<Type, MonoBehaviour> buildingControllers;
+        private static List<GameObject> buildingCreated;
 
         /// <summary>Builds a scene whose root objects are new objects carrying the given controllers.</summary>
         public static void Build(params Type[] rootTypes)
         {
-            Dictionary<Type, MonoBehaviour> controllers = new Dictionary<Type, MonoBehaviour>();
-            List<GameObject> created = new List<GameObject>();
+            Dictionary<Type, MonoBehaviour> controllers = buildingControllers = new Dictionary<Type, MonoBehaviour>();
+            List<GameObject> created = buildingCreated = new List<GameObject>();
             foreach (Type rootType in rootTypes)
                 GetController(rootType, controllers, created);
             foreach (Component component in created.ToList().SelectMany(g => g.GetComponentsInChildren<Component>(true)))
@@ -216,8 +229,8 @@ namespace Player
             {
                 object value = field.GetValue(target);
                 if (unassignedFields.Contains(target.GetType().Name + "." + field.Name))
-                    continue;
-                if (value is UnityEngine.Object engineObject ? engineObject == null : value == null)
+                    field.SetValue(target, typeof(IList).IsAssignableFrom(field.FieldType) && !field.FieldType.IsArray ? Activator.CreateInstance(field.FieldType) : null);
+                else if (value is UnityEngine.Object engineObject ? engineObject == null : value == null)
                     field.SetValue(target, Make(field.FieldType, field.Name, owner, controllers, created,
                         arrayLengths.TryGetValue(target.GetType(), out int length) ? length : ArrayLength));
             }
@@ -363,6 +376,41 @@ namespace Player
         private static Transform TransformOf(object part)
         {
             return part is GameObject gameObject ? gameObject.transform : ((Component)part).transform;
+        }
+
+        /// <summary>
+        /// The Battle scene: the enemy side with an input of its own, both inputs' blockers closed,
+        /// the board's floor under row 0 and its gem templates (Moon, Star, Sun, Power; Rainbow),
+        /// and the result panel closed, holding the result text.
+        /// </summary>
+        private static void BattleScene(AxieBattleController controller)
+        {
+            BattleState battleState = controller.battleState;
+            battleState.player2 = (PlayerState)MakeElement(typeof(PlayerState), "player2", battleState.transform, buildingControllers, buildingCreated);
+            battleState.player2.inputController = (AxieBattleInputController)MakeElement(typeof(AxieBattleInputController), "enemyInputController", battleState.player2.transform, buildingControllers, buildingCreated);
+            foreach (AxieBattleInputController input in new[] { battleState.player1.inputController, battleState.player2.inputController })
+            {
+                input.tipsBlocker.SetActive(false);
+                input.settingsBlocker.SetActive(false);
+            }
+            BoardState board = battleState.board;
+            BoxCollider2D floor = (BoxCollider2D)MakeChild("floor", board.transform, typeof(BoxCollider2D), true);
+            floor.size = new Vector2(board.xCount, 1f);
+            floor.transform.localPosition = new Vector3((board.xCount - 1) / 2f, -1f, 0f);
+            board.gemPrefabs = new[] { AxieGemType.Moon, AxieGemType.Star, AxieGemType.Sun, AxieGemType.Power }.Select(type => GemTemplate(type, board.transform)).ToArray();
+            board.specialGemPrefabs = GemTemplate(AxieGemType.Rainbow, board.transform);
+            AxieBattleUIController ui = controller.uiController;
+            ui.resultText.transform.SetParent(ui.resultPanel.transform, false);
+            ui.resultPanel.SetActive(false);
+        }
+
+        private static GameObject GemTemplate(AxieGemType gemType, Transform board)
+        {
+            GemState gem = (GemState)MakeChild("gem" + gemType, Prefabs(board), typeof(GemState), true);
+            gem.gameObject.AddComponent<Rigidbody2D>();
+            gem.gameObject.AddComponent<BoxCollider2D>();
+            gem.gemObject = new AxieGemObject(gemType, 0, 0);
+            return gem.gameObject;
         }
 
         private static void MakeScrollParts(ScrollRect scrollRect, Transform owner)
