@@ -24,6 +24,7 @@ public class AxieLobbyController : MonoBehaviour
     public ForgeController forgeController;
     public PrimalForgeController primalForgeController;
     public SpiritMorphController spiritMorphController;
+    public InventoryController inventoryController;
 
     [Header("Header")]
     public TMP_Text nicknameText;
@@ -161,6 +162,19 @@ public class AxieLobbyController : MonoBehaviour
             else
             {
                 MarkDirty(LobbyUiScope.Profile);
+            }
+        }
+
+        if ((scope & LobbyUiScope.Items) != LobbyUiScope.None && inventoryController != null)
+        {
+            if (force || inventoryController.inventoryPanel.activeInHierarchy)
+            {
+                inventoryController.InitializeInventory();
+                dirtyScopes &= ~LobbyUiScope.Items;
+            }
+            else
+            {
+                MarkDirty(LobbyUiScope.Items);
             }
         }
 

@@ -14,8 +14,6 @@ using TMPro;
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
 using System;
-using Lean.Touch;
-using Spine.Unity;
 using UnityEngine.Events;
 
 public class InventoryController : MonoBehaviour
@@ -858,7 +856,7 @@ public class InventoryController : MonoBehaviour
 
                         for (int i = 0; i < upgradeObtainedItems.Count; i++)
                         {
-                            ItemBaseObj itemObj = AxieDatabaseHelper.GetItemBaseById(upgradeObtainedItems[i].accountItemItemBaseId);
+                            ItemBaseObj itemObj = AxieDatabaseHelper.GetItemBaseById(upgradeObtainedItems[i].GetItemBaseId());
 
                             if (itemObj.type.Equals(ItemBaseType.PrimalCore.ToString()) || itemObj.type.Equals(ItemBaseType.ManaCore.ToString()))
                             {
@@ -1001,7 +999,7 @@ public class InventoryController : MonoBehaviour
 
                         for (int j = 0; j < salvageObtainedItems.Count; j++)
                         {
-                            ItemBaseObj itemObj = AxieDatabaseHelper.GetItemBaseById(salvageObtainedItems[j].accountItemItemBaseId);
+                            ItemBaseObj itemObj = AxieDatabaseHelper.GetItemBaseById(salvageObtainedItems[j].GetItemBaseId());
 
                             if (itemObj.type.Equals(ItemBaseType.PrimalCore.ToString()) || itemObj.type.Equals(ItemBaseType.ManaCore.ToString()))
                             {
@@ -1221,11 +1219,13 @@ public class InventoryController : MonoBehaviour
                 {
                     ItemBaseMetadataObj meta = itemBase.metadatas.items[i];
 
-                    // For the Part entry, the base value is shown first and then replaced by the
-                    // part's name and image when the account item has its own Part metadata.
+                    // For the Part entry, the base value and icon are shown first and then replaced
+                    // by the part's name and image when the account item has its own Part metadata.
                     if (meta.name.Equals(ItemMetadataName.Part.ToString()))
                     {
                         AccountItemMetadataObj accountMeta = accountItem.ItemMetadatas.GetMetadataByName(ItemMetadataName.Part.ToString());
+                        statImages[i].sprite = ResourceHelper.LoadStatSprite(meta.imageUrl);
+                        statNameTexts[i].text = meta.name;
                         statValueTexts[i].text = meta.value;
 
                         if (accountMeta != null)

@@ -33,7 +33,7 @@ public class InventoryNodeController : MonoBehaviour
             return;
 
         this.accountItemRef = accountItemRef;
-        this.itemBaseRef = AxieDatabaseHelper.GetItemBaseById(accountItemRef.accountItemItemBaseId);
+        this.itemBaseRef = AxieDatabaseHelper.GetItemBaseById(accountItemRef.GetItemBaseId());
         ProfileIconBaseObj profileIcon = MarketplaceHelper.GetAuctionProfileIcon(accountItemRef);
         MarketplaceHelper.SetAuctionItemArt(this.itemRankBorder, this.itemImage, this.itemBaseRef, profileIcon);
         // Listed items show a label instead of a count and ignore clicks, because blocksRaycasts

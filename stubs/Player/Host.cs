@@ -46,7 +46,7 @@ namespace Player
                 "SpeedController", "ResourceHelper", "TransitionHelper", "TipsController", "PanelController", "LeaderboardSelectController",
                 "EditTeamController", "TeamSelectController", "AxieEquipmentController", "MetaSelectController", "PrimalCoreSelectController",
                 "LandScoutIndexPopupController", "LandDropIndexPopupController", "MarketplaceModeSelectController",
-                "SpiritMorphController", "SpiritTempleController", "TransfusionController");
+                "SpiritMorphController", "SpiritTempleController", "TransfusionController", "InventoryController", "LabResearchController");
         }
 
         /// <summary>Registers a scene of that name, built from the game's controllers of the given type names.</summary>

@@ -40,6 +40,7 @@ namespace Player
             ["bidHistoryNodePrefab"] = typeof(MarketplaceBidHistoryNodeController),
             ["marketplaceAuctionItemNodePrefab"] = typeof(MarketplaceAuctionItemNodeController),
             ["marketplaceBidNodePrefab"] = typeof(MarketplaceBidNodeController),
+            ["inventoryNodePrefab"] = typeof(InventoryNodeController),
         };
 
         /// <summary>
@@ -59,6 +60,7 @@ namespace Player
         private static readonly Dictionary<Type, int> arrayLengths = new Dictionary<Type, int>
         {
             [typeof(SpiritMorphController)] = 6,
+            [typeof(InventoryController)] = 7,
         };
 
         /// <summary>Objects that the code lays out as a vertical group that fits its content.</summary>
@@ -155,7 +157,7 @@ namespace Player
             "LandDropIndexPopupController.contentRoot", "LandDropIndexPopupController.landDropNodeTemplate",
             "PrimalForgeController.primalForgeNodeControllers", "PrimalEnchantController.primalEnchantNodeControllers",
             "MarketplaceSellController.marketplaceListingItemNodeControllers", "MarketplaceSellController.marketplaceSellItemNodeControllers",
-            "MarketplaceBidHistoryController.controllers",
+            "MarketplaceBidHistoryController.controllers", "InventoryController.inventoryNodeControllers",
         };
 
         /// <summary>
@@ -168,6 +170,8 @@ namespace Player
             ["settingButtonControllers1"] = (c, find) => Toggle(c, "STARTERAXIE", true, ((StarterAxieController)find(typeof(StarterAxieController))).Reload),
             ["settingButtonControllers2"] = (c, find) => Toggle(c, "HIDE_TIPS", false, ((TipsController)find(typeof(TipsController))).RefreshTips),
             ["ForgeController"] = (c, find) => ForgeScene((ForgeController)c),
+            ["InventoryController"] = (c, find) => InventoryScene((InventoryController)c),
+            ["LabResearchController"] = (c, find) => ((LabResearchController)c).labResearchPanel.SetActive(false),
         };
 
         /// <summary>Builds a scene whose root objects are new objects carrying the given controllers.</summary>
@@ -343,6 +347,28 @@ namespace Player
                     part.SetParent(forge.forgePanel.transform, false);
             }
             forge.forgePanel.SetActive(false);
+        }
+
+        /// <summary>
+        /// The inventory's screen: each stat row holds its texts and icon, each button its labels,
+        /// the details panel its parts, and the whole screen sits under its closed panel.
+        /// </summary>
+        private static void InventoryScene(InventoryController inventory)
+        {
+            Nest(inventory, "statRoots", "statNameTexts", "statValueTexts", "statImages");
+            Nest(inventory, "openAllButton", "openAllText");
+            Nest(inventory, "upgradeButton", "upgradeButtonGroup", "upgradeCostText");
+            Nest(inventory, "salvageButton", "salvageButtonGroup", "salvageGainText");
+            Nest(inventory, "salvageAllButtons", "salvageAllGainText", "salvageAllButtonText");
+            Nest(inventory, "primalCoreButtons", "upgradeButton", "salvageButton");
+            Nest(inventory, "detailsPanel", "itemBorder", "itemImage", "itemRankNameText", "itemNameText", "itemDescText", "itemQuantityText",
+                "statRoots", "infoButtonRoot", "unequipButton", "useButton", "openButton", "openAllButton", "primalCoreButtons", "salvageAllButtons");
+            foreach (Transform part in Enumerable.Range(0, inventory.transform.childCount).Select(inventory.transform.GetChild).ToList())
+            {
+                if (part.gameObject != inventory.inventoryPanel && part.name != "Prefabs")
+                    part.SetParent(inventory.inventoryPanel.transform, false);
+            }
+            inventory.inventoryPanel.SetActive(false);
         }
 
         /// <summary>

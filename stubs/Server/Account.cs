@@ -33,6 +33,7 @@ namespace Server
         private const int BatchChunk = 2;
         private static readonly string[] SlotLists = { "primalCoreIds", "metaIds", "manaCoreIds" };
         private const int TeamSlots = 3;
+        private const int MaxUseQuantity = 500;
 
         private JObject state;
         private readonly JObject data;
@@ -170,6 +171,7 @@ namespace Server
             JObject itemBase = BaseOf(item);
             int quantity = Math.Max(1, (int?) r["quantity"] ?? 1);
             Check(quantity <= Available(item), "402", "Not enough " + itemBase["name"] + " (" + Available(item) + " available).");
+            Check(quantity <= MaxUseQuantity, "400", "At most " + MaxUseQuantity + " items are used at once.");
             string type = (string) itemBase["type"];
             JObject result = Obtained();
             List<JObject> obtained = new List<JObject>();
