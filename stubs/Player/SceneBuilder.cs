@@ -41,6 +41,7 @@ namespace Player
             ["marketplaceAuctionItemNodePrefab"] = typeof(MarketplaceAuctionItemNodeController),
             ["marketplaceBidNodePrefab"] = typeof(MarketplaceBidNodeController),
             ["selectedBoxRef"] = null,
+            ["inventoryNodePrefab"] = typeof(InventoryNodeController),
         };
 
         /// <summary>
@@ -60,6 +61,7 @@ namespace Player
         private static readonly Dictionary<Type, int> arrayLengths = new Dictionary<Type, int>
         {
             [typeof(SpiritMorphController)] = 6,
+            [typeof(InventoryController)] = 7,
         };
 
         /// <summary>Objects that the code lays out as a vertical group that fits its content.</summary>
@@ -159,7 +161,7 @@ namespace Player
             "LandDropIndexPopupController.contentRoot", "LandDropIndexPopupController.landDropNodeTemplate",
             "PrimalForgeController.primalForgeNodeControllers", "PrimalEnchantController.primalEnchantNodeControllers",
             "MarketplaceSellController.marketplaceListingItemNodeControllers", "MarketplaceSellController.marketplaceSellItemNodeControllers",
-            "MarketplaceBidHistoryController.controllers",
+            "MarketplaceBidHistoryController.controllers", "InventoryController.inventoryNodeControllers",
             "BattleState.currentPlayer", "BattleState.targetPlayer", "BattleState.currentAxie", "BattleState.player2",
             "BoardState.gems", "BoardState.gemsToResetList", "BoardState.gemsExplosionList", "BoardState.explodedSpecialGemList",
             "BoardState.postSwapGem", "BoardState.gemPrefabs", "BoardState.specialGemPrefabs",
@@ -178,6 +180,8 @@ namespace Player
             ["settingButtonControllers2"] = (c, find) => Toggle(c, "HIDE_TIPS", false, ((TipsController)find(typeof(TipsController))).RefreshTips),
             ["ForgeController"] = (c, find) => ForgeScene((ForgeController)c),
             ["AxieBattleController"] = (c, find) => BattleScene((AxieBattleController)c),
+            ["InventoryController"] = (c, find) => InventoryScene((InventoryController)c),
+            ["LabResearchController"] = (c, find) => ((LabResearchController)c).labResearchPanel.SetActive(false),
         };
 
         private static Dictionary<Type, MonoBehaviour> buildingControllers;
@@ -356,6 +360,28 @@ namespace Player
                     part.SetParent(forge.forgePanel.transform, false);
             }
             forge.forgePanel.SetActive(false);
+        }
+
+        /// <summary>
+        /// The inventory's screen: each stat row holds its texts and icon, each button its labels,
+        /// the details panel its parts, and the whole screen sits under its closed panel.
+        /// </summary>
+        private static void InventoryScene(InventoryController inventory)
+        {
+            Nest(inventory, "statRoots", "statNameTexts", "statValueTexts", "statImages");
+            Nest(inventory, "openAllButton", "openAllText");
+            Nest(inventory, "upgradeButton", "upgradeButtonGroup", "upgradeCostText");
+            Nest(inventory, "salvageButton", "salvageButtonGroup", "salvageGainText");
+            Nest(inventory, "salvageAllButtons", "salvageAllGainText", "salvageAllButtonText");
+            Nest(inventory, "primalCoreButtons", "upgradeButton", "salvageButton");
+            Nest(inventory, "detailsPanel", "itemBorder", "itemImage", "itemRankNameText", "itemNameText", "itemDescText", "itemQuantityText",
+                "statRoots", "infoButtonRoot", "unequipButton", "useButton", "openButton", "openAllButton", "primalCoreButtons", "salvageAllButtons");
+            foreach (Transform part in Enumerable.Range(0, inventory.transform.childCount).Select(inventory.transform.GetChild).ToList())
+            {
+                if (part.gameObject != inventory.inventoryPanel && part.name != "Prefabs")
+                    part.SetParent(inventory.inventoryPanel.transform, false);
+            }
+            inventory.inventoryPanel.SetActive(false);
         }
 
         /// <summary>
