@@ -58,6 +58,7 @@ public class APIHelper : MonoBehaviour
     [NonSerialized] public GenericItemResponse updateProfileIconIdResponse;
     [NonSerialized] public TeamResponse updateTeamResponse;
     [NonSerialized] public TeamResponse createTeamResponse;
+    [NonSerialized] public BattleResultResponse submitBattleResultResponse;
 
     private void Awake()
     {
@@ -279,6 +280,15 @@ public class APIHelper : MonoBehaviour
     public static void CreateTeam(TeamRequest request, Action callback)
     {
         Send<TeamResponse>("create-team", request, response => instance.createTeamResponse = response, callback);
+    }
+
+    //------------- Battle ------------------------
+    /// <summary>
+    /// A won adventure battle at the next stage raises the latest stage cleared.
+    /// </summary>
+    public static void SubmitBattleResult(BattleResultRequest request, Action callback)
+    {
+        Send<BattleResultResponse>("submit-battle-result", request, response => instance.submitBattleResultResponse = response, callback);
     }
 
     //------------- Sending ------------------------

@@ -6,7 +6,8 @@
  * event is taken off the queue, started once, progressed on later frames until it reports done,
  * then ended, logged and dropped once it is completed; instant events run on in the same frame.
  * While the board moves and nothing else is queued, it checks each frame whether the gems have
- * landed. When one side's health reaches 0 the battle ends and the result panel names the winner.
+ * landed. When one side's health reaches 0 the battle ends, the result panel names the winner and
+ * the result is sent to the server, whose refusal the panel shows.
  */
 using System;
 using System.Collections.Generic;
@@ -133,6 +134,17 @@ public class AxieBattleController : MonoBehaviour
         battleResult = battleState.ConvertToStateData();
         battleResult.winnerPlayerIndex = winnerPlayerIndex;
         uiController.DisplayResult(winnerPlayerIndex);
+        AccountWalletObj wallet = AxieSessionHelper.GetAccountWallet();
+        BattleResultRequest request = new BattleResultRequest();
+        request.data = new BattleResultRequestData(wallet != null ? wallet.id : null, AxieSessionHelper.GetSelectedStageNo(), battleResult);
+        APIHelper.SubmitBattleResult(request, () =>
+        {
+            BattleResultResponse response = APIHelper.instance.submitBattleResultResponse;
+            if (response == null || response.resultCode != "0")
+            {
+                uiController.resultText.text += "\n" + (response != null ? response.resultMessage : "The result could not be sent.");
+            }
+        });
     }
 
     /// <summary>

@@ -824,6 +824,11 @@ public class AxieSessionHelper
         return instance.battleType;
     }
 
+    public static void SetBattleType(BattleType battleType)
+    {
+        instance.battleType = battleType;
+    }
+
     /// <summary>
     /// Null outside a boss raid.
     /// </summary>
@@ -838,6 +843,11 @@ public class AxieSessionHelper
     public static int GetSelectedStageNo()
     {
         return instance.selectedStageNo > 0 ? instance.selectedStageNo : 1;
+    }
+
+    public static void SetSelectedStageNo(int stageNo)
+    {
+        instance.selectedStageNo = stageNo;
     }
 
     #endregion

@@ -48,7 +48,7 @@ namespace Player
                 "SpeedController", "ResourceHelper", "TransitionHelper", "TipsController", "PanelController", "LeaderboardSelectController",
                 "EditTeamController", "TeamSelectController", "AxieEquipmentController", "MetaSelectController", "PrimalCoreSelectController",
                 "LandScoutIndexPopupController", "LandDropIndexPopupController", "MarketplaceModeSelectController",
-                "SpiritMorphController", "SpiritTempleController", "TransfusionController");
+                "SpiritMorphController", "SpiritTempleController", "TransfusionController", "AxieStageSelectController");
             RegisterScene("Battle", "AxieBattleController", "TransitionHelper");
         }
 

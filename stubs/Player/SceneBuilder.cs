@@ -40,6 +40,8 @@ namespace Player
             ["bidHistoryNodePrefab"] = typeof(MarketplaceBidHistoryNodeController),
             ["marketplaceAuctionItemNodePrefab"] = typeof(MarketplaceAuctionItemNodeController),
             ["marketplaceBidNodePrefab"] = typeof(MarketplaceBidNodeController),
+            ["stageGroupNodePrefab"] = typeof(AxieStageGroupNodeController),
+            ["stageNodePrefab"] = typeof(AxieStageNodeController),
             ["selectedBoxRef"] = null,
         };
 
@@ -178,6 +180,7 @@ namespace Player
             ["settingButtonControllers2"] = (c, find) => Toggle(c, "HIDE_TIPS", false, ((TipsController)find(typeof(TipsController))).RefreshTips),
             ["ForgeController"] = (c, find) => ForgeScene((ForgeController)c),
             ["AxieBattleController"] = (c, find) => BattleScene((AxieBattleController)c),
+            ["AxieStageSelectController"] = (c, find) => StageSelectScene((AxieStageSelectController)c),
         };
 
         private static Dictionary<Type, MonoBehaviour> buildingControllers;
@@ -402,6 +405,21 @@ namespace Player
             AxieBattleUIController ui = controller.uiController;
             ui.resultText.transform.SetParent(ui.resultPanel.transform, false);
             ui.resultPanel.SetActive(false);
+        }
+
+        /// <summary>
+        /// The stage map: every part under its closed panel, and a stage's number on the look of an
+        /// unlocked stage.
+        /// </summary>
+        private static void StageSelectScene(AxieStageSelectController stageSelect)
+        {
+            Nest(stageSelect.stageNodePrefab.GetComponent<AxieStageNodeController>(), "activeStageRoot", "activeStageText");
+            foreach (Transform part in Enumerable.Range(0, stageSelect.transform.childCount).Select(stageSelect.transform.GetChild).ToList())
+            {
+                if (part.gameObject != stageSelect.stageSelectPanel && part.name != "Prefabs")
+                    part.SetParent(stageSelect.stageSelectPanel.transform, false);
+            }
+            stageSelect.stageSelectPanel.SetActive(false);
         }
 
         private static GameObject GemTemplate(AxieGemType gemType, Transform board)

@@ -81,6 +81,7 @@ namespace Server
                 ["preview-extreme-transfusion"] = r => Transfuse(r, true),
                 ["update-team"] = UpdateTeam,
                 ["create-team"] = CreateTeam,
+                ["submit-battle-result"] = SubmitBattleResult,
             };
         }
 
@@ -724,6 +725,27 @@ namespace Server
         /// </summary>
         private static IEnumerable<string> SlotIds(JToken slots) =>
             (slots as JArray ?? new JArray()).Select(v => (string) v).Select(id => string.IsNullOrEmpty(id) || id == "null" ? null : id);
+
+        //------------- Battle ------------------------
+        /// <summary>
+        /// An adventure battle won at the stage after the latest cleared raises it; a stage beyond
+        /// that one is refused, and any other result leaves the account as it is.
+        /// </summary>
+        private JToken SubmitBattleResult(JObject r)
+        {
+            JObject battle = Found(r["battleState"] as JObject, "400", "No battle given.");
+            JObject stat = (JObject) Wallet["AccountStat"];
+            if ((string) battle["type"] == "WildHunt")
+            {
+                int stageNo = (int) r["stageNo"];
+                int nextStageNo = (int) stat["latestStageCleared"] + 1;
+                Check(Table("stages").Any(s => (int) s["stageNo"] == stageNo), "404", "Unknown stage: " + stageNo);
+                Check(stageNo <= nextStageNo, "409", "Stage " + stageNo + " is locked: clear stage " + nextStageNo + " first.");
+                if (stageNo == nextStageNo && (int) battle["winnerPlayerIndex"] == 1)
+                    stat["latestStageCleared"] = stageNo;
+            }
+            return stat.DeepClone();
+        }
 
         //------------- Shared helpers ------------------------
         private JObject Wallet => (JObject) state["accountWallet"];
