@@ -48,7 +48,8 @@ namespace Player
                 "SpeedController", "ResourceHelper", "TransitionHelper", "TipsController", "PanelController", "LeaderboardSelectController",
                 "EditTeamController", "TeamSelectController", "AxieEquipmentController", "MetaSelectController", "PrimalCoreSelectController",
                 "LandScoutIndexPopupController", "LandDropIndexPopupController", "MarketplaceModeSelectController",
-                "SpiritMorphController", "SpiritTempleController", "TransfusionController", "InventoryController", "LabResearchController");
+                "SpiritMorphController", "SpiritTempleController", "TransfusionController", "InventoryController", "LabResearchController",
+                "AxieStageSelectController");
             RegisterScene("Battle", "AxieBattleController", "TransitionHelper");
         }
 
