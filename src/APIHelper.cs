@@ -7,7 +7,8 @@
  * Protocol:
  * - Base address: the GAME_API_URL setting, default http://127.0.0.1:5180/.
  * - Each call is an HTTP POST to base + endpoint, the endpoint being the call's name in kebab case
- *   (UseItem: use-item, GetAccountItems: get-account-items). The body is the request object as
+ *   (UseItem: use-item, GetAccountItems: get-account-items), for the boss raid calls of
+ *   IBossRaidApi after "boss-raid-" (Open: boss-raid-open). The body is the request object as
  *   JSON ({} for calls without arguments), Content-Type application/json, with the headers
  *   "Authorization: Bearer <access token>" and "X-Session-Id: <session id>" when those are set.
  * - Every reply is JSON {"resultCode": "0" on success or non-zero, "resultMessage": "...",
@@ -18,9 +19,10 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.Networking;
 
-public class APIHelper : MonoBehaviour
+public class APIHelper : MonoBehaviour, IBossRaidApi
 {
     private const string ApiUrlSetting = "GAME_API_URL";
     private const string DefaultApiUrl = "http://127.0.0.1:5180/";
@@ -59,6 +61,15 @@ public class APIHelper : MonoBehaviour
     [NonSerialized] public TeamResponse updateTeamResponse;
     [NonSerialized] public TeamResponse createTeamResponse;
     [NonSerialized] public BattleResultResponse submitBattleResultResponse;
+
+    public BossRaidBoardResponse BoardResponse { get; private set; }
+    public BossRaidClaimRewardResponse ClaimResponse { get; private set; }
+    public BossRaidDetailResponse DetailResponse { get; private set; }
+    public BossRaidEndAttackResponse EndResponse { get; private set; }
+    public BossRaidInitiateAttackResponse InitiateResponse { get; private set; }
+    public BossRaidLobbyResponse LobbyResponse { get; private set; }
+    public BossRaidMyRaidsResponse MyRaidsResponse { get; private set; }
+    public BossRaidOpenResponse OpenResponse { get; private set; }
 
     private void Awake()
     {
@@ -291,6 +302,68 @@ public class APIHelper : MonoBehaviour
         Send<BattleResultResponse>("submit-battle-result", request, response => instance.submitBattleResultResponse = response, callback);
     }
 
+    //------------- Boss raids ------------------------
+    /// <summary>
+    /// The summary and the raids of the view, a BossRaidTab name; RefreshLobby asks for the active
+    /// raids, RefreshMyRaids for the player's own.
+    /// </summary>
+    public void RefreshLobby(string accountWalletId, string view, UnityAction callback)
+    {
+        Send<BossRaidLobbyResponse>("boss-raid-refresh-lobby", RaidRequest(accountWalletId, null, view), response => LobbyResponse = response, Then(callback));
+    }
+
+    public void RefreshBoard(string accountWalletId, UnityAction callback)
+    {
+        Send<BossRaidBoardResponse>("boss-raid-refresh-board", RaidRequest(accountWalletId, null, null), response => BoardResponse = response, Then(callback));
+    }
+
+    public void RefreshDetail(string accountWalletId, string bossRaidId, UnityAction callback)
+    {
+        Send<BossRaidDetailResponse>("boss-raid-refresh-detail", RaidRequest(accountWalletId, bossRaidId, null), response => DetailResponse = response, Then(callback));
+    }
+
+    public void RefreshMyRaids(string accountWalletId, string view, UnityAction callback)
+    {
+        Send<BossRaidMyRaidsResponse>("boss-raid-refresh-my-raids", RaidRequest(accountWalletId, null, view), response => MyRaidsResponse = response, Then(callback));
+    }
+
+    /// <summary>
+    /// Spends the boss's requirements and starts a raid owned by the player.
+    /// </summary>
+    public void Open(BossRaidOpenRequest request, UnityAction callback)
+    {
+        Send<BossRaidOpenResponse>("boss-raid-open", request, response => OpenResponse = response, Then(callback));
+    }
+
+    /// <summary>
+    /// Spends a weekly attempt; refused when none is left or the raid has ended.
+    /// </summary>
+    public void Initiate(BossRaidAttackRequest request, UnityAction callback)
+    {
+        Send<BossRaidInitiateAttackResponse>("boss-raid-initiate", request, response => InitiateResponse = response, Then(callback));
+    }
+
+    public void End(BossRaidEndAttackRequest request, UnityAction callback)
+    {
+        Send<BossRaidEndAttackResponse>("boss-raid-end", request, response => EndResponse = response, Then(callback));
+    }
+
+    public void ClaimAll(Action<BossRaidClaimRewardResponse> callback)
+    {
+        Send<BossRaidClaimRewardResponse>("boss-raid-claim-all", null, response => ClaimResponse = response, () =>
+        {
+            if (callback != null)
+            {
+                callback(ClaimResponse);
+            }
+        });
+    }
+
+    public void Claim(BossRaidDetailRequest request, UnityAction callback)
+    {
+        Send<BossRaidClaimRewardResponse>("boss-raid-claim", request, response => ClaimResponse = response, Then(callback));
+    }
+
     //------------- Sending ------------------------
     /// <summary>
     /// Posts the body to the endpoint and hands the reply to onResponse, which is called exactly
@@ -416,6 +489,25 @@ public class APIHelper : MonoBehaviour
         return request;
     }
 
+    private static BossRaidDetailRequest RaidRequest(string accountWalletId, string bossRaidId, string view)
+    {
+        BossRaidDetailRequest request = new BossRaidDetailRequest();
+        request.data = new BossRaidRequestData(accountWalletId, bossRaidId);
+        request.data.view = view;
+        return request;
+    }
+
+    private static Action Then(UnityAction callback)
+    {
+        return () =>
+        {
+            if (callback != null)
+            {
+                callback();
+            }
+        };
+    }
+
     private static GenericMarketplaceItemRequest MarketplaceItemRequest(string accountWalletId, string marketplaceItemId)
     {
         GenericMarketplaceItemRequest request = new GenericMarketplaceItemRequest();
@@ -433,7 +525,7 @@ public class APIHelper : MonoBehaviour
         return url.EndsWith("/") ? url : url + "/";
     }
 
-    private static APIHelper GetInstance()
+    public static APIHelper GetInstance()
     {
         if (instance == null)
         {

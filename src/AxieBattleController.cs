@@ -1,13 +1,15 @@
 /*
  * Runs the Battle scene: the player's team (the team being edited, else the account's first team)
- * against the enemies of the chosen stage. At start it wires the board, the two sides and their
- * inputs (the player by hand, the enemy by the stage's AI), fills both teams and the stage's modes
- * and queues the battle's set-up and first board. Each frame it plays the event queue: the head
- * event is taken off the queue, started once, progressed on later frames until it reports done,
- * then ended, logged and dropped once it is completed; instant events run on in the same frame.
+ * against the enemies of the chosen stage, or in a boss raid those of the boss's stage. At start
+ * it wires the board, the two sides and their inputs (the player by hand, the enemy by the stage's
+ * AI), fills both teams and the stage's modes and queues the battle's set-up and first board.
+ * Each frame it plays the event queue: the head event is taken off the queue, started once,
+ * progressed on later frames until it reports done, then ended, logged and dropped once it is
+ * completed; instant events run on in the same frame.
  * While the board moves and nothing else is queued, it checks each frame whether the gems have
  * landed. When one side's health reaches 0 the battle ends, the result panel names the winner and
- * the result is sent to the server, whose refusal the panel shows.
+ * the result (in a boss raid, the damage dealt to the boss) is sent to the server, whose refusal
+ * the panel shows.
  */
 using System;
 using System.Collections.Generic;
@@ -35,7 +37,8 @@ public class AxieBattleController : MonoBehaviour
         BoardState board = battleState.board;
         PlayerState player1 = battleState.player1;
         PlayerState player2 = battleState.player2;
-        AxieStage stage = AxieDatabaseHelper.GetAxieStage(AxieSessionHelper.GetSelectedStageNo());
+        bool bossRaid = AxieSessionHelper.GetBattleType() == BattleType.BossRaid && AxieSessionHelper.GetBossRaidContext() != null;
+        AxieStage stage = AxieDatabaseHelper.GetAxieStage(bossRaid ? AxieSessionHelper.GetBossRaidContext().stageNo : AxieSessionHelper.GetSelectedStageNo());
 
         board.battleState = battleState;
         foreach (PlayerState player in new[] { player1, player2 })
@@ -135,11 +138,35 @@ public class AxieBattleController : MonoBehaviour
         battleResult.winnerPlayerIndex = winnerPlayerIndex;
         uiController.DisplayResult(winnerPlayerIndex);
         AccountWalletObj wallet = AxieSessionHelper.GetAccountWallet();
+        if (AxieSessionHelper.GetBattleType() == BattleType.BossRaid && AxieSessionHelper.GetBossRaidContext() != null)
+        {
+            EndBossRaidAttack(wallet);
+            return;
+        }
         BattleResultRequest request = new BattleResultRequest();
         request.data = new BattleResultRequestData(wallet != null ? wallet.id : null, AxieSessionHelper.GetSelectedStageNo(), battleResult);
         APIHelper.SubmitBattleResult(request, () =>
         {
             BattleResultResponse response = APIHelper.instance.submitBattleResultResponse;
+            if (response == null || response.resultCode != "0")
+            {
+                uiController.resultText.text += "\n" + (response != null ? response.resultMessage : "The result could not be sent.");
+            }
+        });
+    }
+
+    /// <summary>
+    /// Sends the damage dealt to the raid's boss in this battle.
+    /// </summary>
+    private void EndBossRaidAttack(AccountWalletObj wallet)
+    {
+        BossRaidEndAttackRequest request = new BossRaidEndAttackRequest();
+        request.data = new BossRaidRequestData(wallet != null ? wallet.id : null, AxieSessionHelper.GetBossRaidContext().id);
+        request.data.damage = battleState.bossRaidStartingHealth - battleState.player2.currentHealth;
+        IBossRaidApi bossRaidApi = APIHelper.GetInstance();
+        bossRaidApi.End(request, () =>
+        {
+            BossRaidEndAttackResponse response = bossRaidApi.EndResponse;
             if (response == null || response.resultCode != "0")
             {
                 uiController.resultText.text += "\n" + (response != null ? response.resultMessage : "The result could not be sent.");

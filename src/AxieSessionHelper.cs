@@ -837,6 +837,11 @@ public class AxieSessionHelper
         return instance.bossRaidContext;
     }
 
+    public static void SetBossRaidContext(BossRaidData bossRaidContext)
+    {
+        instance.bossRaidContext = bossRaidContext;
+    }
+
     /// <summary>
     /// The stage the next battle is fought at; stage 1 when none is chosen.
     /// </summary>

@@ -1,14 +1,16 @@
 /*
- * Plain data holders: sprites for a boss's lobby icon and detail artwork, and a serializable
- * reward slot whose root can be shown or hidden.
+ * Plain data holders: a boss's lobby icon and detail artwork, keyed by the boss's id, and a
+ * serializable reward slot whose root can be shown or hidden.
  */
 using System;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
+[Serializable]
 public class BossRaidVisualMapping
 {
+    public string bossRaidBaseId;
     public Sprite lobbyIcon;
     public Sprite detailArtwork;
 }

@@ -135,4 +135,23 @@ namespace UnityEngine
             sizeDelta = rectSource.sizeDelta;
         }
     }
+
+    public static class RectTransformUtility
+    {
+        /// <summary>
+        /// The child's rect in the space of root: its rect moved by the local positions of the
+        /// child and its parents up to root.
+        /// </summary>
+        public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
+        {
+            float x = 0f, y = 0f;
+            for (Transform t = child; t != null && t != root; t = t.parent)
+            {
+                x += t.localPosition.x;
+                y += t.localPosition.y;
+            }
+            Rect rect = child is RectTransform rectTransform ? rectTransform.rect : new Rect();
+            return new Bounds { min = new Vector3(x + rect.x, y + rect.y, 0f), max = new Vector3(x + rect.xMax, y + rect.y + rect.height, 0f) };
+        }
+    }
 }

@@ -85,5 +85,10 @@ namespace UnityEngine.UI
         public RectTransform viewport;
         public float horizontalNormalizedPosition;
         public float verticalNormalizedPosition;
+
+        /// <summary>Nothing scrolls by itself here, so there is no movement to stop.</summary>
+        public void StopMovement()
+        {
+        }
     }
 }

@@ -60,6 +60,22 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
+
+        public float xMin
+        {
+            get { return x; }
+        }
+
+        public float xMax
+        {
+            get { return x + width; }
+        }
+    }
+
+    public struct Bounds
+    {
+        public Vector3 min;
+        public Vector3 max;
     }
 
     public struct Color
@@ -111,6 +127,11 @@ namespace UnityEngine
         public static float Clamp(float value, float min, float max)
         {
             return value < min ? min : value > max ? max : value;
+        }
+
+        public static float Clamp01(float value)
+        {
+            return Clamp(value, 0f, 1f);
         }
 
         public static int Min(int a, int b)

@@ -49,7 +49,7 @@ namespace Player
                 "EditTeamController", "TeamSelectController", "AxieEquipmentController", "MetaSelectController", "PrimalCoreSelectController",
                 "LandScoutIndexPopupController", "LandDropIndexPopupController", "MarketplaceModeSelectController",
                 "SpiritMorphController", "SpiritTempleController", "TransfusionController", "InventoryController", "LabResearchController",
-                "AxieStageSelectController");
+                "AxieStageSelectController", "BossRaidController");
             RegisterScene("Battle", "AxieBattleController", "TransitionHelper");
         }
 

@@ -185,6 +185,7 @@ namespace Player
             ["InventoryController"] = (c, find) => InventoryScene((InventoryController)c),
             ["LabResearchController"] = (c, find) => ((LabResearchController)c).labResearchPanel.SetActive(false),
             ["AxieStageSelectController"] = (c, find) => StageSelectScene((AxieStageSelectController)c),
+            ["BossRaidController"] = (c, find) => BossRaidScene((BossRaidController)c),
         };
 
         private static Dictionary<Type, MonoBehaviour> buildingControllers;
@@ -446,6 +447,51 @@ namespace Player
                     part.SetParent(stageSelect.stageSelectPanel.transform, false);
             }
             stageSelect.stageSelectPanel.SetActive(false);
+        }
+
+        /// <summary>
+        /// The boss raids: each boss's art (a blank placeholder), the reward and requirement slots
+        /// with their frame, icon and quantity, and each label and message inside the button or
+        /// state that shows it.
+        /// </summary>
+        private static void BossRaidScene(BossRaidController controller)
+        {
+            controller.visualMappings = new[] { "boss-thornberry", "boss-ghost", "boss-chimera" }.Select(id => new BossRaidVisualMapping
+            {
+                bossRaidBaseId = id, lobbyIcon = Resources.Load<Sprite>("Bosses/" + id), detailArtwork = Resources.Load<Sprite>("Bosses/" + id)
+            }).ToList();
+            BossRaidLobbyView lobby = controller.lobbyView;
+            Nest(lobby, "claimAllButton", "claimAllLabel");
+            Nest(lobby, "emptyState", "emptyText");
+            Nest(lobby, "errorState", "errorText");
+            Nest(lobby.rowPrefab, "claimButton", "claimButtonText");
+            BossRaidDetailView detail = controller.detailView;
+            detail.ownerRewardSlots = RewardSlots(detail.transform, "ownerRewardSlots");
+            detail.contributorRewardSlots = RewardSlots(detail.transform, "contributorRewardSlots");
+            detail.mvpRewardSlots = RewardSlots(detail.mvpRewardRoot.transform, "mvpRewardSlots");
+            Nest(detail, "battleButton", "battleButtonText");
+            Nest(detail, "endedButton", "endedButtonText");
+            Nest(detail, "ownerClaimButton", "ownerClaimButtonText");
+            Nest(detail, "contributorClaimButton", "contributorClaimButtonText");
+            Nest(detail, "mvpClaimButton", "mvpClaimButtonText");
+            Nest(detail, "errorState", "errorText");
+            BossRaidSummonView summon = controller.summonView;
+            summon.ownerRewardSlots = RewardSlots(summon.transform, "ownerRewardSlots");
+            summon.contributorRewardSlots = RewardSlots(summon.transform, "contributorRewardSlots");
+            summon.mvpRewardSlots = RewardSlots(summon.mvpRewardRoot.transform, "mvpRewardSlots");
+            summon.requirementSlots = RewardSlots(summon.transform, "requirementSlots");
+            Nest(summon, "summonButton", "summonButtonText");
+            Nest(summon, "errorState", "errorText");
+        }
+
+        private static BossRaidRewardSlotView[] RewardSlots(Transform parent, string name)
+        {
+            return Enumerable.Range(0, ArrayLength).Select(i =>
+            {
+                BossRaidRewardSlotView slot = new BossRaidRewardSlotView { root = MakeChild(name + i, parent, null, true).gameObject };
+                Fill(slot, slot.root.transform, buildingControllers, buildingCreated);
+                return slot;
+            }).ToArray();
         }
 
         private static GameObject GemTemplate(AxieGemType gemType, Transform board)

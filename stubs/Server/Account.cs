@@ -1,6 +1,6 @@
 /*
  * Stands in for the game's server: the one account it serves (wallet, items, creatures, teams,
- * marketplace listings and bids), held as JSON loaded from the seed file, and the effect of each
+ * marketplace listings and bids, boss raids), held as JSON loaded from the seed file, and the effect of each
  * endpoint on it. Costs, returns and rates come from the game data file; random outcomes come from
  * one seeded random source. A refused request leaves the account as it was.
  */
@@ -83,6 +83,15 @@ namespace Server
                 ["update-team"] = UpdateTeam,
                 ["create-team"] = CreateTeam,
                 ["submit-battle-result"] = SubmitBattleResult,
+                ["boss-raid-refresh-lobby"] = RaidList,
+                ["boss-raid-refresh-my-raids"] = RaidList,
+                ["boss-raid-refresh-board"] = r => new JArray(Table("bossRaidBases")),
+                ["boss-raid-refresh-detail"] = RaidDetail,
+                ["boss-raid-open"] = OpenRaid,
+                ["boss-raid-initiate"] = InitiateRaid,
+                ["boss-raid-end"] = EndRaid,
+                ["boss-raid-claim"] = r => ClaimRaids(new[] { Raid((string) r["bossRaidId"]) }, (string) r["tier"]),
+                ["boss-raid-claim-all"] = r => ClaimRaids(Raids.Children<JObject>(), null),
             };
         }
 
@@ -747,6 +756,187 @@ namespace Server
                     stat["latestStageCleared"] = stageNo;
             }
             return stat.DeepClone();
+        }
+
+        //------------- Boss raids ------------------------
+        private static readonly string[] RaidViews = { "Active", "MyRaids", "Completed" };
+        private static readonly string[] RaidTiers = { "Owner", "Contributor", "Mvp" };
+
+        /// <summary>
+        /// The weekly attempts and hunter points, with the attempts back to the most of the game data
+        /// once the week has turned (Monday, 00:00 UTC).
+        /// </summary>
+        private JObject RaidStat()
+        {
+            JObject stat = (JObject) state["bossRaidStat"];
+            if (Now() >= (long) stat["weeklyResetAt"])
+            {
+                DateTime today = DateTime.UtcNow.Date;
+                stat["weeklyAttemptsLeft"] = data["bossRaidWeeklyAttempts"];
+                stat["weeklyResetAt"] = new DateTimeOffset(today.AddDays(7 - ((int) today.DayOfWeek + 6) % 7)).ToUnixTimeSeconds();
+            }
+            return stat;
+        }
+
+        /// <summary>
+        /// Active: every raid still running; MyRaids: those of them that the player owns or has
+        /// attacked; Completed: the ended raids that the player took part in.
+        /// </summary>
+        private JToken RaidList(JObject r)
+        {
+            string view = (string) r["view"];
+            Check(RaidViews.Contains(view), "400", "Unknown raid view: " + view);
+            JObject stat = RaidStat();
+            return new JObject
+            {
+                ["weeklyAttemptsLeft"] = stat["weeklyAttemptsLeft"], ["weeklyAttemptsMax"] = data["bossRaidWeeklyAttempts"],
+                ["weeklyResetAt"] = stat["weeklyResetAt"], ["hunterPoints"] = stat["hunterPoints"],
+                ["claimableCount"] = Raids.Children<JObject>().Count(raid => Unclaimed(raid).Any()),
+                ["raids"] = new JArray(Raids.Children<JObject>().Where(raid => view == "Completed" ? Ended(raid) && TookPart(raid)
+                    : !Ended(raid) && (view == "Active" || TookPart(raid))).Select(ShowRaid)),
+            };
+        }
+
+        private JToken RaidDetail(JObject r)
+        {
+            JObject raid = Raid((string) r["bossRaidId"]);
+            return new JObject
+            {
+                ["BossRaid"] = ShowRaid(raid), ["BossRaidBase"] = RaidBase(raid).DeepClone(), ["ranking"] = new JArray(Ranking(raid)),
+                ["weeklyAttemptsLeft"] = RaidStat()["weeklyAttemptsLeft"], ["eligibleTiers"] = new JArray(EligibleTiers(raid)),
+                ["claimedTiers"] = raid["claimedTiers"].DeepClone(),
+            };
+        }
+
+        /// <summary>
+        /// Spends the boss's requirements and starts a raid owned by the player, lasting the boss's
+        /// duration.
+        /// </summary>
+        private JToken OpenRaid(JObject r)
+        {
+            string id = (string) r["bossRaidBaseId"];
+            JObject bossBase = Found(Table("bossRaidBases").FirstOrDefault(b => (string) b["id"] == id), "404", "Unknown boss: " + id);
+            foreach (JObject need in bossBase["requirements"].Children<JObject>())
+                Spend(i => (string) i["itemBaseID"] == (string) need["itemBaseId"], (int) need["quantity"], (string) Base((string) need["itemBaseId"])["name"]);
+            JObject raid = new JObject
+            {
+                ["id"] = NewId("raid"), ["bossRaidBaseId"] = id, ["ownerWalletId"] = WalletId,
+                ["endsAt"] = Now() + (int) bossBase["durationHours"] * 3600L, ["attacks"] = new JArray(), ["claimedTiers"] = new JArray(),
+            };
+            Raids.Add(raid);
+            return ShowRaid(raid);
+        }
+
+        /// <summary>
+        /// Spends a weekly attempt and opens the player's attack on the raid.
+        /// </summary>
+        private JToken InitiateRaid(JObject r)
+        {
+            JObject raid = Raid((string) r["bossRaidId"]);
+            Check(!Ended(raid), "409", "The raid has ended.");
+            JObject stat = RaidStat();
+            Check((int) stat["weeklyAttemptsLeft"] > 0, "409", "No weekly attempts left.");
+            stat["weeklyAttemptsLeft"] = (int) stat["weeklyAttemptsLeft"] - 1;
+            stat["attackRaidId"] = raid["id"];
+            return ShowRaid(raid);
+        }
+
+        /// <summary>
+        /// Closes the open attack: the damage, up to the HP left, goes into the raid's ranking and
+        /// the player's hunter points.
+        /// </summary>
+        private JToken EndRaid(JObject r)
+        {
+            JObject raid = Raid((string) r["bossRaidId"]);
+            JObject stat = (JObject) state["bossRaidStat"];
+            Check((string) stat["attackRaidId"] == (string) raid["id"], "409", "No attack on this raid was started.");
+            int damage = Math.Max(0, Math.Min((int) r["damage"], (int) RaidBase(raid)["maxHp"] - Damage(raid, null)));
+            ((JArray) raid["attacks"]).Add(new JObject { ["accountWalletId"] = WalletId, ["damage"] = damage });
+            stat["hunterPoints"] = (int) stat["hunterPoints"] + damage;
+            stat.Remove("attackRaidId");
+            return ShowRaid(raid);
+        }
+
+        /// <summary>
+        /// Grants the rewards of the tiers earned and not yet claimed (of the one tier, when given)
+        /// and marks them claimed.
+        /// </summary>
+        private JToken ClaimRaids(IEnumerable<JObject> raids, string tier)
+        {
+            List<JObject> obtained = new List<JObject>();
+            int claimed = 0;
+            foreach (JObject raid in raids.ToList())
+            {
+                foreach (string earned in Unclaimed(raid).Where(t => string.IsNullOrEmpty(tier) || t == tier))
+                {
+                    foreach (JObject reward in RaidBase(raid)[char.ToLowerInvariant(earned[0]) + earned.Substring(1) + "Rewards"].Children<JObject>())
+                        obtained.Add(Grant((string) reward["itemBaseId"], (int) reward["quantity"]));
+                    ((JArray) raid["claimedTiers"]).Add(earned);
+                    claimed++;
+                }
+            }
+            Check(claimed > 0, "409", "No raid reward to claim.");
+            return Obtained(obtained.ToArray());
+        }
+
+        private JArray Raids => (JArray) state["bossRaids"];
+
+        private JObject Raid(string id) =>
+            Found(Raids.Children<JObject>().FirstOrDefault(r => (string) r["id"] == id), "404", "Unknown raid: " + id);
+
+        private JObject RaidBase(JObject raid) => Table("bossRaidBases").First(b => (string) b["id"] == (string) raid["bossRaidBaseId"]);
+
+        private static int Damage(JObject raid, string walletId) =>
+            raid["attacks"].Where(a => walletId == null || (string) a["accountWalletId"] == walletId).Sum(a => (int) a["damage"]);
+
+        private bool Defeated(JObject raid) => Damage(raid, null) >= (int) RaidBase(raid)["maxHp"];
+
+        private bool Ended(JObject raid) => Defeated(raid) || Now() >= (long) raid["endsAt"];
+
+        private bool TookPart(JObject raid) =>
+            (string) raid["ownerWalletId"] == WalletId || raid["attacks"].Any(a => (string) a["accountWalletId"] == WalletId);
+
+        private JObject WalletOf(string id) =>
+            id == WalletId ? Wallet : state["otherWallets"].Children<JObject>().FirstOrDefault(w => (string) w["id"] == id) ?? new JObject();
+
+        /// <summary>
+        /// Each hunter once, with the damage of all their attacks, the most damage first.
+        /// </summary>
+        private List<JObject> Ranking(JObject raid) =>
+            raid["attacks"].GroupBy(a => (string) a["accountWalletId"]).OrderByDescending(g => g.Sum(a => (int) a["damage"]))
+                .Select((g, i) => new JObject
+                {
+                    ["rank"] = i + 1, ["accountWalletId"] = g.Key, ["nickname"] = WalletOf(g.Key)["nickname"], ["damage"] = g.Sum(a => (int) a["damage"]),
+                }).ToList();
+
+        /// <summary>
+        /// Only a defeated raid gives rewards: to its owner, to each hunter who dealt at least the
+        /// boss's minimum damage, and to the hunter ranked first.
+        /// </summary>
+        private List<string> EligibleTiers(JObject raid)
+        {
+            if (!Defeated(raid))
+                return new List<string>();
+            List<JObject> ranking = Ranking(raid);
+            return RaidTiers.Where(tier => tier == "Owner" ? (string) raid["ownerWalletId"] == WalletId
+                : tier == "Contributor" ? Damage(raid, WalletId) >= (int) RaidBase(raid)["minDamage"]
+                : ranking.Count > 0 && (string) ranking[0]["accountWalletId"] == WalletId).ToList();
+        }
+
+        private IEnumerable<string> Unclaimed(JObject raid) => EligibleTiers(raid).Except(raid["claimedTiers"].Select(t => (string) t));
+
+        private JObject ShowRaid(JObject raid)
+        {
+            JObject bossBase = RaidBase(raid);
+            JObject owner = WalletOf((string) raid["ownerWalletId"]);
+            return new JObject
+            {
+                ["id"] = raid["id"], ["bossRaidBaseId"] = bossBase["id"], ["bossName"] = bossBase["name"], ["stageNo"] = bossBase["stageNo"],
+                ["minDamage"] = bossBase["minDamage"], ["ownerWalletId"] = raid["ownerWalletId"], ["ownerName"] = owner["nickname"],
+                ["ownerProfileIconId"] = owner["profileIconId"], ["endsAt"] = raid["endsAt"],
+                ["participantCount"] = raid["attacks"].Select(a => (string) a["accountWalletId"]).Distinct().Count(),
+                ["claimable"] = Unclaimed(raid).Any(), ["maxHp"] = bossBase["maxHp"], ["totalDamage"] = Damage(raid, null),
+            };
         }
 
         //------------- Shared helpers ------------------------

@@ -153,13 +153,15 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Signs in, opens the battle and waits for the player's first turn.
+        /// Signs in, opens the battle with the account's first team (another test may have chosen
+        /// another) and waits for the player's first turn.
         /// </summary>
         private void StartBattle()
         {
             AxieSessionHelper.RemoveAccessToken();
             host.Execute("scene MainMenu");
             host.Execute("click LoginController.SignIn tester tester-pass");
+            host.Execute("click TeamSelectController.SelectTeam 0");
             host.Execute("scene Battle");
             controller = Object.FindObjectOfType<AxieBattleController>();
             battle = controller.battleState;
