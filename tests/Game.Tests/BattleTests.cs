@@ -158,9 +158,7 @@ namespace Game.Tests
         /// </summary>
         private void StartBattle()
         {
-            AxieSessionHelper.RemoveAccessToken();
-            host.Execute("scene MainMenu");
-            host.Execute("click LoginController.SignIn tester tester-pass");
+            Start.SignIn(host);
             host.Execute("click TeamSelectController.SelectTeam 0");
             host.Execute("scene Battle");
             controller = Object.FindObjectOfType<AxieBattleController>();

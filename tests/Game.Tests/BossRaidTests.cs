@@ -181,9 +181,7 @@ namespace Game.Tests
 
         public static void SignIn(Host host)
         {
-            AxieSessionHelper.RemoveAccessToken();
-            host.Execute("scene MainMenu");
-            host.Execute("click LoginController.SignIn tester tester-pass");
+            Start.SignIn(host);
             Assert.NotNull(Controller);
         }
 

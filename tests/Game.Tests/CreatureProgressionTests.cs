@@ -57,7 +57,7 @@ namespace Game.Tests
         [Fact]
         public void ALevel50CreatureIsRebornAtTheNextGradeAndALowerOneIsNot()
         {
-            SignIn();
+            Start.SignIn(host);
             host.Execute("click SpiritTempleController.InitiateAndDisplaySpiritTemple");
             SpiritTempleController temple = Object.FindObjectOfType<SpiritTempleController>();
             Assert.Equal("101", temple.selectedAxie.id);
@@ -129,17 +129,10 @@ namespace Game.Tests
             return ((TransferExpRequest)field.GetValue(transfusion))?.data.extremePreviewToken;
         }
 
-        private void SignIn()
-        {
-            AxieSessionHelper.RemoveAccessToken();
-            host.Execute("scene MainMenu");
-            host.Execute("click LoginController.SignIn tester tester-pass");
-            Assert.NotNull(Object.FindObjectOfType<AxieLobbyController>());
-        }
 
         private void OpenSpiritMorph(string axieId, int partIndex)
         {
-            SignIn();
+            Start.SignIn(host);
             host.Execute("click SpiritMorphController.InitializeSpiritMorphAxies");
             host.Execute("click SpiritMorphController.DisplaySpiritMorphPanel");
             while (Object.FindObjectOfType<SpiritMorphController>().axieList[Object.FindObjectOfType<SpiritMorphController>().axieIndex].id != axieId)
@@ -150,9 +143,7 @@ namespace Game.Tests
         /// <summary>The pair 102 to 104: the receiver steps back past the giver to 104, the giver on to 102.</summary>
         internal static void OpenTransfusionOn102And104(Host host)
         {
-            AxieSessionHelper.RemoveAccessToken();
-            host.Execute("scene MainMenu");
-            host.Execute("click LoginController.SignIn tester tester-pass");
+            Start.SignIn(host);
             host.Execute("click TransfusionController.InitiateAndDisplayTranfusion");
             host.Execute("click TransfusionController.PrevToAxie");
             host.Execute("click TransfusionController.NextFromAxie");

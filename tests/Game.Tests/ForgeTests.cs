@@ -201,9 +201,7 @@ namespace Game.Tests
 
         private void Open()
         {
-            AxieSessionHelper.RemoveAccessToken();
-            host.Execute("scene MainMenu");
-            host.Execute("click LoginController.SignIn tester tester-pass");
+            Start.SignIn(host);
             host.Execute("click ForgeController.DisplayForgePanel");
             forge = Object.FindObjectOfType<ForgeController>();
             Assert.True(forge.forgePanel.activeSelf);

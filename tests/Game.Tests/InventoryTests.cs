@@ -151,9 +151,7 @@ namespace Game.Tests
 
         private void OpenInventory()
         {
-            AxieSessionHelper.RemoveAccessToken();
-            host.Execute("scene MainMenu");
-            host.Execute("click LoginController.SignIn tester tester-pass");
+            Start.SignIn(host);
             host.Execute("click InventoryController.DisplayInventoryPanel");
             inventory = Object.FindObjectOfType<InventoryController>();
         }

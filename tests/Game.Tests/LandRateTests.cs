@@ -27,7 +27,7 @@ namespace Game.Tests
         [Fact]
         public void TheScoutRatesListTheScoutableLandsByRateWithSharesOfTheShownTotal()
         {
-            SignIn();
+            Start.SignIn(host);
             host.Execute("click LandScoutIndexPopupController.DisplayScoutRates");
             string[] lines = Text("LandScoutIndexPopupController");
 
@@ -46,7 +46,7 @@ namespace Game.Tests
         [Fact]
         public void ALandsInfoShowsItsDropsByPriorityWithRatesOfAllItsEntries()
         {
-            SignIn();
+            Start.SignIn(host);
             host.Execute("click LandScoutIndexPopupController.DisplayScoutRates");
             host.Execute("click LandScoutIndexPopupController/Button[1].onClick");
             Assert.False(Object.FindObjectOfType<LandScoutIndexPopupController>().popupRoot.activeSelf);
@@ -83,12 +83,5 @@ namespace Game.Tests
             return lines.Where(l => l.Contains(pathEnd + ": ")).Select(l => l.Substring(l.IndexOf(pathEnd + ": ") + pathEnd.Length + 2)).ToArray();
         }
 
-        private void SignIn()
-        {
-            AxieSessionHelper.RemoveAccessToken();
-            host.Execute("scene MainMenu");
-            host.Execute("click LoginController.SignIn tester tester-pass");
-            Assert.NotNull(Object.FindObjectOfType<AxieLobbyController>());
-        }
     }
 }

@@ -26,7 +26,7 @@ namespace Game.Tests
         [Fact]
         public void SigningInLoadsTheLobbyWithTheWalletInTheHeader()
         {
-            SignIn();
+            Start.SignIn(host);
             host.Execute("text AxieLobbyController");
 
             Assert.Contains("AxieLobbyController/nicknameText: Tester", output.ToString());
@@ -37,7 +37,7 @@ namespace Game.Tests
         [Fact]
         public void AStoredTokenSkipsTheSignInWhileItsSessionIsActive()
         {
-            SignIn();
+            Start.SignIn(host);
             host.Execute("scene MainMenu");
             Assert.NotNull(Object.FindObjectOfType<AxieLobbyController>());
 
@@ -50,7 +50,7 @@ namespace Game.Tests
         [Fact]
         public void TheLoginQrOfTheSettingsLogsInFromAnImage()
         {
-            SignIn();
+            Start.SignIn(host);
             host.Execute("click AxieSettingController.ShowLoginQr");
             Texture2D qr = Object.FindObjectOfType<AxieSettingController>().qrCodeImage.sprite.texture;
             string token = AxieSessionHelper.GetAccessToken();
@@ -72,7 +72,7 @@ namespace Game.Tests
         [Fact]
         public void SavingAProfileIconChangesItOnTheServerAndInTheHeaderOnce()
         {
-            SignIn();
+            Start.SignIn(host);
             ProfileController profile = Object.FindObjectOfType<ProfileController>();
             AxieLobbyController lobby = Object.FindObjectOfType<AxieLobbyController>();
             host.Execute("click ProfileController.DisplayProfileSelect");
@@ -99,7 +99,7 @@ namespace Game.Tests
             PlayerPrefs.SetInt("FASTMODE", 0);
             PlayerPrefs.SetInt("STARTERAXIE", 1);
             PlayerPrefs.SetInt("HIDE_TIPS", 0);
-            SignIn();
+            Start.SignIn(host);
             host.Execute("click AxieSettingController.OpenSettingsPopup");
             float normal = TimerConstants.SHORT_BATTLE_EVENT_DURATION;
 
@@ -130,7 +130,7 @@ namespace Game.Tests
         [Fact]
         public void TheObtainedPanelListsEachItemAndCurrencyOfAReply()
         {
-            SignIn();
+            Start.SignIn(host);
             GenericItemResponseData reply = new GenericItemResponseData
             {
                 gemObtained = 50,
@@ -149,12 +149,5 @@ namespace Game.Tests
             Assert.Equal(3, obtained.obtainedNodeControllers.Count);
         }
 
-        private void SignIn()
-        {
-            AxieSessionHelper.RemoveAccessToken();
-            host.Execute("scene MainMenu");
-            host.Execute("click LoginController.SignIn tester tester-pass");
-            Assert.NotNull(Object.FindObjectOfType<AxieLobbyController>());
-        }
     }
 }

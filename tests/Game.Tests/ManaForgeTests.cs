@@ -190,9 +190,7 @@ namespace Game.Tests
 
         private void OpenForge()
         {
-            AxieSessionHelper.RemoveAccessToken();
-            host.Execute("scene MainMenu");
-            host.Execute("click LoginController.SignIn tester tester-pass");
+            Start.SignIn(host);
             host.Execute("click ManaForgeController.DisplayForgePanel");
             forge = Object.FindObjectOfType<ManaForgeController>();
         }

@@ -164,7 +164,7 @@ namespace Game.Tests
 
         private MarketplaceSellController OpenSell()
         {
-            SignIn();
+            Start.SignIn(host);
             host.Execute("click MarketplaceModeSelectController.DisplayMarketplaceModeSelect");
             host.Execute("click MarketplaceModeSelectController.DisplayMarketplaceSell");
             return Object.FindObjectOfType<MarketplaceSellController>();
@@ -172,18 +172,12 @@ namespace Game.Tests
 
         private MarketplaceBuyController OpenBuy()
         {
-            SignIn();
+            Start.SignIn(host);
             host.Execute("click MarketplaceModeSelectController.DisplayMarketplaceModeSelect");
             host.Execute("click MarketplaceModeSelectController.DisplayMarketplaceBuy");
             return Object.FindObjectOfType<MarketplaceBuyController>();
         }
 
-        private void SignIn()
-        {
-            AxieSessionHelper.RemoveAccessToken();
-            host.Execute("scene MainMenu");
-            host.Execute("click LoginController.SignIn tester tester-pass");
-        }
 
         private void SelectSellItem(MarketplaceSellController sell, string itemId)
         {

@@ -131,9 +131,7 @@ namespace Game.Tests
 
         private void SignIn()
         {
-            AxieSessionHelper.RemoveAccessToken();
-            host.Execute("scene MainMenu");
-            host.Execute("click LoginController.SignIn tester tester-pass");
+            Start.SignIn(host);
             Assert.NotNull(stageSelect);
         }
 

@@ -77,7 +77,7 @@ namespace Game.Tests
         [Fact]
         public void CreatingATeamAddsOneToTheAccountAndChoosesIt()
         {
-            SignIn();
+            Start.SignIn(host);
             int teams = ServerTeams().Count;
 
             host.Execute("click TeamCreateController.CreateTeam");
@@ -103,17 +103,10 @@ namespace Game.Tests
             Assert.Null(ServerTeams()[0].metaIds[2]);
         }
 
-        private void SignIn()
-        {
-            AxieSessionHelper.RemoveAccessToken();
-            host.Execute("scene MainMenu");
-            host.Execute("click LoginController.SignIn tester tester-pass");
-            Assert.NotNull(Object.FindObjectOfType<AxieLobbyController>());
-        }
 
         private void OpenEditor(int teamIndex)
         {
-            SignIn();
+            Start.SignIn(host);
             host.Execute("click TeamSelectController.SelectTeam " + teamIndex);
             host.Execute("click EditTeamController.DisplayEditTeam");
         }
