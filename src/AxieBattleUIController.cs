@@ -90,7 +90,7 @@ public class AxieBattleUIController : MonoBehaviour
 
     public void SyncDamageModifier()
     {
-        roundText.text = "Round " + Mathf.Max(1, battleState.roundCount) + "  Damage x" + battleState.damageModifier.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+        roundText.text = "Round " + (battleState.roundCount + 1) + "  Damage x" + battleState.damageModifier.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
     }
 
     public void InitializeTurnDisplay(List<AxieState> turnSequence)

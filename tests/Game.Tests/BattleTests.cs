@@ -125,8 +125,11 @@ namespace Game.Tests
             Assert.Equal(healed, player.currentHealth);
 
             int powerWeight = battle.board.boardModifier.gemModifiers[3];
+            Assert.StartsWith("Round 1  Damage x", controller.uiController.roundText.text);
             battle.NextRound();
             battle.NextRound();
+            controller.uiController.SyncDamageModifier();
+            Assert.Equal("Round 3  Damage x1.25", controller.uiController.roundText.text);
             Assert.Equal(1.25f, battle.damageModifier);
             Assert.Equal(powerWeight + 10, battle.board.boardModifier.gemModifiers[3]);
             Assert.Equal(125, enemy.CalculateReceiveDamage(100, 1f, 0f, battle.damageModifier).attackDamage);

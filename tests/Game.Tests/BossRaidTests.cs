@@ -182,6 +182,7 @@ namespace Game.Tests
         public static void SignIn(Host host)
         {
             Start.SignIn(host);
+            host.Execute("click TeamSelectController.SelectTeam 0");
             Assert.NotNull(Controller);
         }
 

@@ -132,6 +132,7 @@ namespace Game.Tests
         private void SignIn()
         {
             Start.SignIn(host);
+            host.Execute("click TeamSelectController.SelectTeam 0");
             Assert.NotNull(stageSelect);
         }
 
