@@ -188,6 +188,39 @@ namespace Player
             ["BossRaidController"] = (c, find) => BossRaidScene((BossRaidController)c),
         };
 
+        /// <summary>
+        /// Parts that the code hides and shows through a root, each list a root and the parts that
+        /// the scene nests under it, for every object of that type, templates included.
+        /// </summary>
+        private static readonly Dictionary<Type, string[][]> nestedParts = new Dictionary<Type, string[][]>
+        {
+            [typeof(AxieSelectedController)] = new[]
+            {
+                new[] { "axieRootPanel", "axieImage", "axieClassImage", "axieCardBaseImage", "axieName", "axieLevel", "axieSpiritGrade" },
+                new[] { "primalCoreEffectRoots", "primalEffectImages", "primalCoreFactorTexts" },
+                new[] { "manaCoreEffectRoots", "manaCoreEffectImages", "manaCoreFactorTexts" },
+                new[] { "manaCoreImageRoot", "manaCoreImage" },
+                new[] { "enchantRoot", "enchantTypeImage", "enchantFactorText" },
+            },
+            [typeof(AxieSelectionController)] = new[] { new[] { "rootObject", "axieImage", "axieClassImage", "axieCardBaseImage", "axieName", "axieLevel", "axieSpiritGrade" } },
+            [typeof(PrimalCoreSelectNodeController)] = new[]
+            {
+                new[] { "primalCoreEffectRoots", "effectTypeImages", "primalCoreFactorTexts" },
+                new[] { "enchantRoot", "enchantTypeImage", "enchantFactorText" },
+            },
+            [typeof(PrimalForgeController)] = new[]
+            {
+                new[] { "primalCoreEffectRoots", "effectTypeImages", "primalCoreFactorTexts" },
+                new[] { "enchantRoot", "enchantTypeImage", "enchantFactorText" },
+            },
+            [typeof(ObtainedController)] = new[]
+            {
+                new[] { "itemRoot", "itemImage", "itemQuantityText" },
+                new[] { "axieRoot", "axieImage", "axieDescText" },
+                new[] { "equipRoot", "equipRankFrame", "equipImage", "equipNameText", "equipGradeText" },
+            },
+        };
+
         private static Dictionary<Type, MonoBehaviour> buildingControllers;
         private static List<GameObject> buildingCreated;
 
@@ -202,6 +235,11 @@ namespace Player
             {
                 if (sceneValues.TryGetValue(component.gameObject.name, out Action<Component, Func<Type, MonoBehaviour>> apply) && component is MonoBehaviour)
                     apply(component, type => GetController(type, controllers, created));
+                if (nestedParts.TryGetValue(component.GetType(), out string[][] nests))
+                {
+                    foreach (string[] nest in nests)
+                        Nest(component, nest[0], nest.Skip(1).ToArray());
+                }
             }
             foreach (GameObject gameObject in created)
                 gameObject.SetActive(true);

@@ -17,12 +17,14 @@ namespace Game.Tests
 {
     public class PrimalForgeTests : IClassFixture<ServerProcess>
     {
-        private readonly Host host = new Host(TextWriter.Null);
+        private readonly StringWriter output = new StringWriter();
+        private readonly Host host;
         private PrimalForgeController forge;
 
         public PrimalForgeTests(ServerProcess server)
         {
             Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
+            host = new Host(output);
         }
 
         [Fact]
@@ -122,6 +124,9 @@ namespace Game.Tests
             Assert.Equal("item-132", forge.selectedPrimalCoreRef.accountItemObj.id);
             Assert.False(forge.enchantRoot.activeSelf);
             Assert.False(forge.disenchantButton.activeSelf);
+            output.GetStringBuilder().Clear();
+            host.Execute("text PrimalForgeController");
+            Assert.DoesNotContain("enchant", output.ToString());
         }
 
         [Fact]

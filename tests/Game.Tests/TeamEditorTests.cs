@@ -28,6 +28,9 @@ namespace Game.Tests
         {
             OpenEditor(0);
             host.Execute("click AxieSelectedController[1].RemoveSelectedAxie");
+            output.GetStringBuilder().Clear();
+            host.Execute("text AxieSelectedController[1]");
+            Assert.DoesNotContain("axieName", output.ToString());
             int ripple = Array.FindIndex(Object.FindObjectOfType<EditTeamController>().axieSelectionContentRoot
                 .GetComponentsInChildren<AxieSelectionController>(), card => card.axieRef.id == "104");
             host.Execute("click AxieSelectionController[" + ripple + "].SelectCharacter");
