@@ -40,7 +40,7 @@ namespace Game.Tests
             Assert.Equal(new List<string> { "101", "104", "103" }, ServerTeams()[0].axieIds);
             host.Execute("scene Lobby");
             host.Execute("text AxieSelectedController[1]");
-            Assert.Contains("axieSelectedControllers1/axieName: Ripple", output.ToString());
+            Assert.Contains("axieSelectedControllers1/axieRootPanel/axieName: Ripple", output.ToString());
         }
 
         [Fact]
