@@ -227,7 +227,7 @@ public class MarketplaceAuctionItemBidController : MonoBehaviour {
 		if (itemBaseRef.type.Equals(ItemBaseType.PrimalCore.ToString()))
 		{
 			// The primal core group is shown only when at least one effect row was bound.
-			int boundCount = MarketplaceHelper.BindPrimalCoreEffects(itemBaseRef.name, 0, statRoots, statNameTexts, statValueTexts, statImages);
+			int boundCount = MarketplaceHelper.BindPrimalCoreEffects(itemBaseRef.name, MarketplaceHelper.GetPrimalCoreGrade(accountItemRef), statRoots, statNameTexts, statValueTexts, statImages);
 			statGroupRoot.SetActive(boundCount > 0);
 		}
 		else if (itemBaseRef.type.Equals(ItemBaseType.MorphScroll.ToString()))

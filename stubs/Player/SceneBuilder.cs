@@ -1,7 +1,8 @@
 /*
  * Plays the Unity editor's part for a scene: scenes are not written, so a scene is built from its
  * root controller. The builder makes a game object with that controller and fills every serialized
- * field that is null, as a scene would, before the object wakes.
+ * field that is null, and every empty list of a plain serializable row, as a scene would, before
+ * the object wakes.
  */
 using System;
 using System.Collections;
@@ -164,7 +165,7 @@ namespace Player
             "PrimalForgeController.primalForgeNodeControllers", "PrimalEnchantController.primalEnchantNodeControllers",
             "MarketplaceSellController.marketplaceListingItemNodeControllers", "MarketplaceSellController.marketplaceSellItemNodeControllers",
             "MarketplaceBidHistoryController.controllers", "InventoryController.inventoryNodeControllers",
-            "BattleState.currentPlayer", "BattleState.targetPlayer", "BattleState.currentAxie", "BattleState.player2",
+            "BattleState.currentPlayer", "BattleState.targetPlayer", "BattleState.currentAxie", "BattleState.player2", "PlayerState.axies",
             "BoardState.gems", "BoardState.gemsToResetList", "BoardState.gemsExplosionList", "BoardState.explodedSpecialGemList",
             "BoardState.postSwapGem", "BoardState.gemPrefabs", "BoardState.specialGemPrefabs",
             "AxieBattleInputController.selectedBox", "AxieBattleInputController.selectedGem",
@@ -279,7 +280,23 @@ namespace Player
                 else if (value is UnityEngine.Object engineObject ? engineObject == null : value == null)
                     field.SetValue(target, Make(field.FieldType, field.Name, owner, controllers, created,
                         arrayLengths.TryGetValue(target.GetType(), out int length) ? length : ArrayLength));
+                else if (value is IList rows && rows.Count == 0 && !field.FieldType.IsArray && IsPlainSerializable(field.FieldType.GetGenericArguments()[0]))
+                {
+                    for (int i = 0; i < ArrayLength; i++)
+                        rows.Add(Row(field.FieldType.GetGenericArguments()[0], field.Name + i, owner, controllers, created));
+                }
             }
+        }
+
+        /// <summary>A row of a serialized list: one object holds its parts, and is its root where it has one.</summary>
+        private static object Row(Type type, string name, Transform owner, Dictionary<Type, MonoBehaviour> controllers, List<GameObject> created)
+        {
+            object row = Activator.CreateInstance(type);
+            GameObject rowObject = MakeChild(name, owner, null, true).gameObject;
+            if (type.GetField("root")?.FieldType == typeof(GameObject))
+                type.GetField("root").SetValue(row, rowObject);
+            Fill(row, rowObject.transform, controllers, created);
+            return row;
         }
 
         private static object Make(Type type, string name, Transform owner, Dictionary<Type, MonoBehaviour> controllers, List<GameObject> created,

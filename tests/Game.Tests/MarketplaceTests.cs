@@ -162,6 +162,26 @@ namespace Game.Tests
             Assert.Equal("Power", popup.skillResourceImage.sprite.name);
         }
 
+        [Fact]
+        public void TheBidPopupShowsAGradedPrimalCoresStatsAtItsGrade()
+        {
+            MarketplaceBuyController buy = OpenBuy();
+            host.Execute("click MarketplaceAuctionItemNodeController[" + AuctionCard(buy, "mi-4") + "].DisplayBidScreen");
+
+            MarketplaceAuctionItemBidController popup = Object.FindObjectOfType<MarketplaceAuctionItemBidController>();
+            Assert.Equal("+2", popup.itemQuantityText.text);
+            Assert.Equal(new[] { "48%", "1", "24%" }, popup.statValueTexts.Select(text => text.text));
+        }
+
+        [Fact]
+        public void TheSellDetailsOfAManaRuneShowItsTiersOnTheStatsRows()
+        {
+            SelectSellItem(OpenSell(), "item-13");
+
+            MarketplaceManaCoreStatsView view = Object.FindObjectOfType<MarketplaceManaCoreStatsView>();
+            Assert.Equal(new[] { "+1 Moon", "+15% Heal", "+25% Heal" }, view.rows.Where(row => row.root.activeSelf).Select(row => row.factorText.text));
+        }
+
         private MarketplaceSellController OpenSell()
         {
             Start.SignIn(host);
