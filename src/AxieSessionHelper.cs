@@ -322,7 +322,7 @@ public class AxieSessionHelper
     }
 
     /// <summary>
-    /// The total quantity of the stacks of that item base.
+    /// The usable quantity of the stacks of that item base: what is listed for sale is left out.
     /// </summary>
     public static int GetAccountItemQuantityByItemBaseId(string itemBaseId)
     {
@@ -331,7 +331,7 @@ public class AxieSessionHelper
         {
             if (accountItem != null && accountItem.GetItemBaseId() == itemBaseId)
             {
-                quantity += accountItem.quantity;
+                quantity += accountItem.GetAvailableQuantity();
             }
         }
 

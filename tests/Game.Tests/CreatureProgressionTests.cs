@@ -105,6 +105,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheCrystalCountLeavesTheStackListedForSaleOut()
+        {
+            OpenTransfusionOn102And104(host);
+            TransfusionController transfusion = Object.FindObjectOfType<TransfusionController>();
+            Assert.Equal("trans-crystal-1", transfusion.transCrystalList[transfusion.selectedTransCrystalIndex].id);
+            Assert.Contains(Server().listAccountItems.items, item => item.GetItemBaseId() == "trans-crystal-1" && item.quantityOnSale > 0);
+            Assert.Equal(ServerQuantity("trans-crystal-1").ToString(), transfusion.transCrystalCountText.text);
+        }
+
+        [Fact]
         public void AnExtremeTransfusionIsPreviewedWithATokenAndTheConfirmationAppliesIt()
         {
             OpenExtremePreview(host);
@@ -183,7 +193,7 @@ namespace Game.Tests
 
         private int ServerQuantity(string itemBaseId)
         {
-            return Server().listAccountItems.items.FindAll(item => item.GetItemBaseId() == itemBaseId).Sum(item => item.quantity);
+            return Server().listAccountItems.items.FindAll(item => item.GetItemBaseId() == itemBaseId).Sum(item => item.GetAvailableQuantity());
         }
     }
 
