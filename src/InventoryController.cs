@@ -749,7 +749,7 @@ public class InventoryController : MonoBehaviour
             {
                 if (selectedItemBaseRef.type.Equals(ItemBaseType.TransCrystal.ToString()))
                 {
-                    transfusionController.DisplayTransfusion();
+                    transfusionController.InitiateAndDisplayTranfusion();
                     return;
                 }
             }

@@ -149,6 +149,27 @@ namespace Game.Tests
             Assert.False(inventory.useButton.activeSelf);
         }
 
+        [Fact]
+        public void ATransCrystalOpensTheTransfusionOnTheAccountsCreaturesAndATransferFromThereGoesThrough()
+        {
+            OpenInventory();
+            host.Execute("click InventoryController.SelectFilterIndex 5");
+            Select("item-28");
+
+            host.Execute("click InventoryController.UseConsumableItem");
+
+            TransfusionController transfusion = Object.FindObjectOfType<TransfusionController>();
+            Assert.True(transfusion.transfusionPanel.activeSelf);
+            Assert.Equal("Ember Fang", transfusion.fromAxieNameText.text);
+            Assert.Equal("Tidal", transfusion.toAxieNameText.text);
+            host.Execute("click TransfusionController.PrevToAxie");
+            host.Execute("click TransfusionController.NextFromAxie");
+            Assert.Equal("trans-crystal-1", transfusion.transCrystalList[transfusion.selectedTransCrystalIndex].id);
+            host.Execute("click TransfusionController.TransferExp");
+            Assert.Equal("TRANSFUSED", Object.FindObjectOfType<ObtainedController>().obtainedTitleText.text);
+            Assert.Equal(2, ServerItem("item-28").quantity);
+        }
+
         private void OpenInventory()
         {
             Start.SignIn(host);
