@@ -202,7 +202,10 @@ namespace Server
             }
             else if (type == "PrimalChest" || type == "PrimalChest2" || type == "ManaChest")
             {
-                JObject[] cores = Table(type == "ManaChest" ? "manaCoreBases" : "primalCoreBases").ToArray();
+                // Primal Chest II opens into a core of rank Epic or above, as its description says.
+                int minRank = type == "PrimalChest2" ? (int) Table("itemRanks").First(r => (string) r["name"] == "Epic")["rank"] : 0;
+                JObject[] cores = Table(type == "ManaChest" ? "manaCoreBases" : "primalCoreBases")
+                    .Where(c => (int) Base((string) c["id"])["rank"] >= minRank).ToArray();
                 int count = (int) BaseFactor(itemBase, type == "ManaChest" ? "Mana" : "Primal") * quantity;
                 for (int i = 0; i < count; i++)
                     obtained.Add(Grant((string) cores[random.Next(cores.Length)]["id"], 1, ("Grade", "0", 0)));

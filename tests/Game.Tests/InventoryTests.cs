@@ -170,6 +170,21 @@ namespace Game.Tests
             Assert.Equal(2, ServerItem("item-28").quantity);
         }
 
+        [Fact]
+        public void APrimalChestIIGivesACoreOfRankEpicOrAbove()
+        {
+            OpenInventory();
+            List<string> held = ServerItems().Select(item => item.id).ToList();
+            host.Execute("click InventoryController.SelectFilterIndex 2");
+            Select("item-4");
+
+            host.Execute("click InventoryController.UseItem");
+
+            AccountItemObj core = ServerItems().Single(item => !held.Contains(item.id));
+            Assert.Equal("PrimalCore", core.ItemBase.type);
+            Assert.True(core.ItemBase.rank >= 4, core.ItemBase.name + " is below Epic.");
+        }
+
         private void OpenInventory()
         {
             Start.SignIn(host);
