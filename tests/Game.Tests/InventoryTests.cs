@@ -1,7 +1,8 @@
 /*
  * The inventory, played through the host's Lobby scene against the server stand-in: the mana rune
- * tab and a core's details, energy packs, opening chests, salvage, unequip and a morph scroll's
- * part row. The tests share one server, so each works on items that no other test changes.
+ * tab and a core's details, energy packs, opening chests, salvage, unequip, a morph scroll's part
+ * row and a trans crystal's transfusion. The tests share one server, so each works on items that
+ * no other test changes.
  */
 using System;
 using System.Collections.Generic;
