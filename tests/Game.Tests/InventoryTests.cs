@@ -1,7 +1,8 @@
 /*
  * The inventory, played through the host's Lobby scene against the server stand-in: the mana rune
- * tab and a core's details, energy packs, opening chests, salvage, unequip and a morph scroll's
- * part row. The tests share one server, so each works on items that no other test changes.
+ * tab and a core's details, energy packs, opening chests, salvage, unequip, a morph scroll's part
+ * row and a trans crystal's transfusion. The tests share one server, so each works on items that
+ * no other test changes.
  */
 using System;
 using System.Collections.Generic;
@@ -147,6 +148,42 @@ namespace Game.Tests
             Assert.Equal("aquatic-horn-01", inventory.statImages[0].sprite.name);
             Assert.False(inventory.statRoots[1].activeSelf);
             Assert.False(inventory.useButton.activeSelf);
+        }
+
+        [Fact]
+        public void ATransCrystalOpensTheTransfusionOnTheAccountsCreaturesAndATransferFromThereGoesThrough()
+        {
+            OpenInventory();
+            host.Execute("click InventoryController.SelectFilterIndex 5");
+            Select("item-28");
+
+            host.Execute("click InventoryController.UseConsumableItem");
+
+            TransfusionController transfusion = Object.FindObjectOfType<TransfusionController>();
+            Assert.True(transfusion.transfusionPanel.activeSelf);
+            Assert.Equal("Ember Fang", transfusion.fromAxieNameText.text);
+            Assert.Equal("Tidal", transfusion.toAxieNameText.text);
+            host.Execute("click TransfusionController.PrevToAxie");
+            host.Execute("click TransfusionController.NextFromAxie");
+            Assert.Equal("trans-crystal-1", transfusion.transCrystalList[transfusion.selectedTransCrystalIndex].id);
+            host.Execute("click TransfusionController.TransferExp");
+            Assert.Equal("TRANSFUSED", Object.FindObjectOfType<ObtainedController>().obtainedTitleText.text);
+            Assert.Equal(2, ServerItem("item-28").quantity);
+        }
+
+        [Fact]
+        public void APrimalChestIIGivesACoreOfRankEpicOrAbove()
+        {
+            OpenInventory();
+            List<string> held = ServerItems().Select(item => item.id).ToList();
+            host.Execute("click InventoryController.SelectFilterIndex 2");
+            Select("item-4");
+
+            host.Execute("click InventoryController.UseItem");
+
+            AccountItemObj core = ServerItems().Single(item => !held.Contains(item.id));
+            Assert.Equal("PrimalCore", core.ItemBase.type);
+            Assert.True(core.ItemBase.rank >= 4, core.ItemBase.name + " is below Epic.");
         }
 
         private void OpenInventory()
