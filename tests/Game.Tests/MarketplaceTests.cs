@@ -150,7 +150,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheBidPopupOfAScrollShowsItsSkillsPowerRequirement()
+        public void TheBidPopupShowsAScrollsSkillsPowerRequirementAndAGradedCoresStatsAtItsGrade()
         {
             MarketplaceBuyController buy = OpenBuy();
             host.Execute("click MarketplaceAuctionItemNodeController[" + AuctionCard(buy, "mi-5") + "].DisplayBidScreen");
@@ -160,15 +160,8 @@ namespace Game.Tests
             Assert.True(popup.skillResourceRoot.activeSelf);
             Assert.Equal("2", popup.skillResourceText.text);
             Assert.Equal("Power", popup.skillResourceImage.sprite.name);
-        }
 
-        [Fact]
-        public void TheBidPopupShowsAGradedPrimalCoresStatsAtItsGrade()
-        {
-            MarketplaceBuyController buy = OpenBuy();
             host.Execute("click MarketplaceAuctionItemNodeController[" + AuctionCard(buy, "mi-4") + "].DisplayBidScreen");
-
-            MarketplaceAuctionItemBidController popup = Object.FindObjectOfType<MarketplaceAuctionItemBidController>();
             Assert.Equal("+2", popup.itemQuantityText.text);
             Assert.Equal(new[] { "48%", "1", "24%" }, popup.statValueTexts.Select(text => text.text));
         }
