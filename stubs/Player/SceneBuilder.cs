@@ -280,7 +280,7 @@ namespace Player
                 else if (value is UnityEngine.Object engineObject ? engineObject == null : value == null)
                     field.SetValue(target, Make(field.FieldType, field.Name, owner, controllers, created,
                         arrayLengths.TryGetValue(target.GetType(), out int length) ? length : ArrayLength));
-                else if (value is IList rows && rows.Count == 0 && !field.FieldType.IsArray && IsPlainSerializable(field.FieldType.GetGenericArguments()[0]))
+                else if (value is IList rows && rows.Count == 0 && field.FieldType.IsGenericType && IsPlainSerializable(field.FieldType.GetGenericArguments()[0]))
                 {
                     for (int i = 0; i < ArrayLength; i++)
                         rows.Add(Row(field.FieldType.GetGenericArguments()[0], field.Name + i, owner, controllers, created));
@@ -541,12 +541,8 @@ namespace Player
 
         private static BossRaidRewardSlotView[] RewardSlots(Transform parent, string name)
         {
-            return Enumerable.Range(0, ArrayLength).Select(i =>
-            {
-                BossRaidRewardSlotView slot = new BossRaidRewardSlotView { root = MakeChild(name + i, parent, null, true).gameObject };
-                Fill(slot, slot.root.transform, buildingControllers, buildingCreated);
-                return slot;
-            }).ToArray();
+            return Enumerable.Range(0, ArrayLength)
+                .Select(i => (BossRaidRewardSlotView)Row(typeof(BossRaidRewardSlotView), name + i, parent, buildingControllers, buildingCreated)).ToArray();
         }
 
         private static GameObject GemTemplate(AxieGemType gemType, Transform board)
