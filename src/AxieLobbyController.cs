@@ -25,6 +25,7 @@ public class AxieLobbyController : MonoBehaviour
     public PrimalForgeController primalForgeController;
     public SpiritMorphController spiritMorphController;
     public InventoryController inventoryController;
+    public MarketplaceSellController marketplaceSellController;
 
     [Header("Header")]
     public TMP_Text nicknameText;
@@ -194,6 +195,20 @@ public class AxieLobbyController : MonoBehaviour
             else
             {
                 MarkDirty(LobbyUiScope.Forge);
+            }
+        }
+
+        // The sell tab is redrawn only while it shows, even on force, so a sync never opens it.
+        if ((scope & LobbyUiScope.Marketplace) != LobbyUiScope.None && marketplaceSellController != null)
+        {
+            if (marketplaceSellController.marketplaceSellPanel.activeInHierarchy)
+            {
+                dirtyScopes &= ~LobbyUiScope.Marketplace;
+                marketplaceSellController.InitializeSellInventory();
+            }
+            else
+            {
+                MarkDirty(LobbyUiScope.Marketplace);
             }
         }
 

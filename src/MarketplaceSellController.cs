@@ -272,6 +272,10 @@ public class MarketplaceSellController : MonoBehaviour
     public void DisplaySellPanel()
     {
         SwitchToSellTab();
+        if (lobbyController.HasDirtyScope(LobbyUiScope.Marketplace))
+        {
+            lobbyController.RefreshUi(LobbyUiScope.Marketplace);
+        }
     }
 
     public void HideSellPanel()

@@ -1,8 +1,9 @@
 /*
  * The marketplace, played through the host's Lobby scene against the server stand-in: listing an
- * item up to the limit, collecting and relisting the account's ended listings, and the auctions of
- * the other wallets with their bid popup, bids, refusals and collects. The tests share one server,
- * so each uses its own listings and compares what it changes with what it found.
+ * item up to the limit, collecting and relisting the account's ended listings (the sell tab then
+ * drops the sold item), and the auctions of the other wallets with their bid popup, bids, refusals
+ * and collects. The tests share one server, so each uses its own listings and compares what it
+ * changes with what it found.
  */
 using System;
 using System.Collections.Generic;
@@ -56,7 +57,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void EndedListingsGiveTheirSaleOrTheirItemBackAndAnUnsoldOneIsRelisted()
+        public void EndedListingsGiveTheirSaleOrTheirItemBackAnUnsoldOneIsRelistedAndTheSellTabDropsTheSoldItem()
         {
             MarketplaceSellController sell = OpenSell();
             host.Execute("click MarketplaceSellController.InitializeListing");
@@ -79,6 +80,9 @@ namespace Game.Tests
             Call(done => APIHelper.GetItemsByAccount(done, "wallet-1"));
             Assert.True(APIHelper.instance.getMarketplaceItemsResponse.data.Single(l => l.id == "mi-9").endDate > DateUtil.GetCurrentUnixTimestamp());
             Assert.Equal("NO BIDS", ListingRows(sell)[ListingRow(sell, "mi-9")].viewBidsText.text);
+
+            host.Execute("click MarketplaceSellController.DisplaySellPanel");
+            Assert.DoesNotContain(sell.marketplaceSellItemContentRoot.GetComponentsInChildren<MarketplaceSellItemNodeController>(), cell => cell.accountItemRef?.id == "item-37");
         }
 
         [Fact]
