@@ -16,7 +16,7 @@ namespace Game.Tests
         public ApiTests(ServerProcess server)
         {
             Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
-            Call(done => APIHelper.Login("tester", "tester-pass", done));
+            Start.Call(host, done => APIHelper.Login("tester", "tester-pass", done));
         }
 
         [Fact]
@@ -24,8 +24,8 @@ namespace Game.Tests
         {
             string walletId = "wallet-1";
 
-            Call(done => APIHelper.UseItem(walletId, "item-1", 1, done));
-            Call(done => APIHelper.GetAccountItems(walletId, done));
+            Start.Call(host, done => APIHelper.UseItem(walletId, "item-1", 1, done));
+            Start.Call(host, done => APIHelper.GetAccountItems(walletId, done));
 
             Assert.Equal("0", APIHelper.instance.useItemResponse.resultCode);
             Assert.Equal(20, APIHelper.instance.useItemResponse.data.energyObtained);
@@ -36,7 +36,7 @@ namespace Game.Tests
         [Fact]
         public void ARefusedRequestCallsBackWithItsCodeAndMessage()
         {
-            Call(done => APIHelper.UseItem("wallet-1", "no-such-item", 1, done));
+            Start.Call(host, done => APIHelper.UseItem("wallet-1", "no-such-item", 1, done));
 
             Assert.NotEqual("0", APIHelper.instance.useItemResponse.resultCode);
             Assert.Contains("no-such-item", APIHelper.instance.useItemResponse.resultMessage);
@@ -47,17 +47,9 @@ namespace Game.Tests
         {
             Environment.SetEnvironmentVariable("GAME_API_URL", "http://127.0.0.1:" + ServerProcess.FreePort() + "/");
 
-            Call(done => APIHelper.SessionCheck(done));
+            Start.Call(host, done => APIHelper.SessionCheck(done));
 
             Assert.Null(APIHelper.instance.sessionCheckResponse);
-        }
-
-        private void Call(Action<Action> request)
-        {
-            bool called = false;
-            request(() => called = true);
-            host.Settle();
-            Assert.True(called);
         }
     }
 }

@@ -58,28 +58,28 @@ namespace Game.Tests
             Select("item-1");
             Assert.True(inventory.useButton.activeSelf);
             host.Execute("click InventoryController.UseConsumableItem");
-            Assert.Equal(4, ServerItem("item-1").quantity);
+            Assert.Equal(4, Start.ServerItem(host, "item-1").quantity);
             Assert.Equal(10, AxieSessionHelper.GetAccountWallet().AccountStat.dailyEnergyCount);
 
             Select("item-1");
             host.Execute("click InventoryController.UseConsumableItem");
             Assert.True(confirmation.confirmationPanel.activeSelf);
-            Assert.Equal(4, ServerItem("item-1").quantity);
+            Assert.Equal(4, Start.ServerItem(host, "item-1").quantity);
             host.Execute("click ConfirmationController.Confirm");
-            Assert.Equal(3, ServerItem("item-1").quantity);
+            Assert.Equal(3, Start.ServerItem(host, "item-1").quantity);
             Assert.Equal(0, AxieSessionHelper.GetAccountWallet().AccountStat.dailyEnergyCount);
 
             Select("item-1");
             host.Execute("click InventoryController.UseConsumableItem");
             Assert.Equal("You have full energy", lobby.errorText.text);
-            Assert.Equal(3, ServerItem("item-1").quantity);
+            Assert.Equal(3, Start.ServerItem(host, "item-1").quantity);
         }
 
         [Fact]
         public void OpeningThreeChestsListsTheirCoresAndTheServerHoldsThem()
         {
             OpenInventory();
-            int cores = ServerItems().Count(item => item.ItemBase.type == "PrimalCore");
+            int cores = Start.ServerItems(host).Count(item => item.ItemBase.type == "PrimalCore");
             int opened = AxieSessionHelper.GetAccountWallet().AccountStat.primalChestOpened;
             host.Execute("click InventoryController.SelectFilterIndex 2");
             Select("item-3");
@@ -91,8 +91,8 @@ namespace Game.Tests
             ObtainedController obtained = Object.FindObjectOfType<ObtainedController>();
             Assert.True(obtained.obtainedPanel.activeSelf);
             Assert.Equal(3, obtained.obtainedNodeControllers.Count(node => node.gameObject.activeSelf && node.itemNameText.text.Contains("Core")));
-            Assert.Null(ServerItem("item-3"));
-            Assert.Equal(cores + 3, ServerItems().Count(item => item.ItemBase.type == "PrimalCore"));
+            Assert.Null(Start.ServerItem(host, "item-3"));
+            Assert.Equal(cores + 3, Start.ServerItems(host).Count(item => item.ItemBase.type == "PrimalCore"));
             Assert.Equal(opened + 3, AxieSessionHelper.GetAccountWallet().AccountStat.primalChestOpened);
             Assert.DoesNotContain(Shown(), item => item.id == "item-3");
         }
@@ -105,15 +105,15 @@ namespace Game.Tests
             Select("item-121");
             host.Execute("click InventoryController.InitiateSalvageItem");
             host.Execute("click ConfirmationController.Confirm");
-            Assert.Null(ServerItem("item-121"));
-            Assert.NotNull(ServerItem("item-122"));
+            Assert.Null(Start.ServerItem(host, "item-121"));
+            Assert.NotNull(Start.ServerItem(host, "item-122"));
 
             Select("item-122");
             host.Execute("click InventoryController.InitiateSalvageAllItem");
             host.Execute("click ConfirmationController.Confirm");
-            Assert.Null(ServerItem("item-122"));
-            Assert.Null(ServerItem("item-123"));
-            Assert.NotNull(ServerItem("item-12"));
+            Assert.Null(Start.ServerItem(host, "item-122"));
+            Assert.Null(Start.ServerItem(host, "item-123"));
+            Assert.NotNull(Start.ServerItem(host, "item-12"));
             Assert.Equal(new[] { "item-11", "item-12", "item-13", "item-14" }, Shown().Select(item => item.id));
         }
 
@@ -129,7 +129,7 @@ namespace Game.Tests
             host.Execute("click ConfirmationController.Confirm");
 
             Assert.Equal("REMOVED FROM TEAMS", Object.FindObjectOfType<ObtainedController>().obtainedTitleText.text);
-            Call(done => APIHelper.GetAccount(done));
+            Start.Call(host, done => APIHelper.GetAccount(done));
             Assert.DoesNotContain(APIHelper.instance.getAccountResponse.data.teams, team => team.primalCoreIds.Contains("item-7"));
             Select("item-7");
             Assert.False(inventory.unequipButton.activeSelf);
@@ -168,20 +168,20 @@ namespace Game.Tests
             Assert.Equal("trans-crystal-1", transfusion.transCrystalList[transfusion.selectedTransCrystalIndex].id);
             host.Execute("click TransfusionController.TransferExp");
             Assert.Equal("TRANSFUSED", Object.FindObjectOfType<ObtainedController>().obtainedTitleText.text);
-            Assert.Equal(2, ServerItem("item-28").quantity);
+            Assert.Equal(2, Start.ServerItem(host, "item-28").quantity);
         }
 
         [Fact]
         public void APrimalChestIIGivesACoreOfRankEpicOrAbove()
         {
             OpenInventory();
-            List<string> held = ServerItems().Select(item => item.id).ToList();
+            List<string> held = Start.ServerItems(host).Select(item => item.id).ToList();
             host.Execute("click InventoryController.SelectFilterIndex 2");
             Select("item-4");
 
             host.Execute("click InventoryController.UseItem");
 
-            AccountItemObj core = ServerItems().Single(item => !held.Contains(item.id));
+            AccountItemObj core = Start.ServerItems(host).Single(item => !held.Contains(item.id));
             Assert.Equal("PrimalCore", core.ItemBase.type);
             Assert.True(core.ItemBase.rank >= 4, core.ItemBase.name + " is below Epic.");
         }
@@ -208,25 +208,6 @@ namespace Game.Tests
         private List<AccountItemObj> Shown()
         {
             return Nodes().Where(node => node.accountItemRef != null).Select(node => node.accountItemRef).ToList();
-        }
-
-        private List<AccountItemObj> ServerItems()
-        {
-            Call(done => APIHelper.GetAccountItems("wallet-1", done));
-            return APIHelper.instance.getAccountItemsResponseWrapper.response.data.listAccountItems.items;
-        }
-
-        private AccountItemObj ServerItem(string itemId)
-        {
-            return ServerItems().Find(item => item.id == itemId);
-        }
-
-        private void Call(Action<Action> request)
-        {
-            bool answered = false;
-            request(() => answered = true);
-            host.Settle();
-            Assert.True(answered);
         }
     }
 }

@@ -70,7 +70,7 @@ namespace Game.Tests
             host.Execute("click ManaForgeController.ToggleFavouriteSelectedMana");
             host.Execute("click ManaForgeController.SalvageItem");
             host.Execute("click ConfirmationController.Confirm");
-            Assert.Null(ServerItem("item-11"));
+            Assert.Null(Start.ServerItem(host, "item-11"));
             Assert.Equal(dust + 221 + 5, AxieSessionHelper.GetAccountItemQuantityByType(ItemBaseType.ManaDust));
         }
 
@@ -82,17 +82,17 @@ namespace Game.Tests
             Assert.True(GameObject.Find("Button_Unequip").activeInHierarchy);
             Assert.Null(GameObject.Find("Button_Reset"));
 
-            Call(done => APIHelper.ResetItem("wallet-1", "item-12", done));
+            Start.Call(host, done => APIHelper.ResetItem("wallet-1", "item-12", done));
             Assert.Equal("Star Mana II is in a team; remove it first.", APIHelper.instance.resetItemResponse.resultMessage);
-            Call(done => APIHelper.UpgradeItem("wallet-1", "item-12", 6, done));
+            Start.Call(host, done => APIHelper.UpgradeItem("wallet-1", "item-12", 6, done));
             Assert.StartsWith("Not enough Mana Dust", APIHelper.instance.upgradeItemResponse.resultMessage);
 
             host.Execute("click ManaForgeController.AttemptRemoveEquip");
             host.Execute("click ConfirmationController.Confirm");
-            Call(done => APIHelper.GetAccount(done));
+            Start.Call(host, done => APIHelper.GetAccount(done));
             Assert.DoesNotContain(APIHelper.instance.getAccountResponse.data.teams, team => team.manaCoreIds.Contains("item-12"));
             Assert.True(GameObject.Find("Button_Reset").activeInHierarchy);
-            Call(done => APIHelper.SalvageItem("wallet-1", "item-12", done));
+            Start.Call(host, done => APIHelper.SalvageItem("wallet-1", "item-12", done));
             Assert.Equal("Star Mana II must be reset to grade 0 before it is salvaged.", APIHelper.instance.salvageItemResponse.resultMessage);
         }
 
@@ -111,7 +111,7 @@ namespace Game.Tests
 
             host.Execute("click ConfirmationController.Confirm");
 
-            Assert.All(new[] { "item-121", "item-122", "item-123" }, id => Assert.Null(ServerItem(id)));
+            Assert.All(new[] { "item-121", "item-122", "item-123" }, id => Assert.Null(Start.ServerItem(host, id)));
             Assert.Equal(dust + 30, AxieSessionHelper.GetAccountItemQuantityByType(ItemBaseType.ManaDust));
             ObtainedController obtained = Object.FindObjectOfType<ObtainedController>();
             Assert.Equal("SALVAGED 3 / 3", obtained.obtainedTitleText.text);
@@ -215,25 +215,11 @@ namespace Game.Tests
             return found.gameObject.activeInHierarchy ? found.GetComponent<TextMeshProUGUI>().text : null;
         }
 
-        private AccountItemObj ServerItem(string itemId)
-        {
-            Call(done => APIHelper.GetAccountItems("wallet-1", done));
-            return APIHelper.instance.getAccountItemsResponseWrapper.response.data.listAccountItems.items.Find(item => item.id == itemId);
-        }
-
         private int ServerGrade(string itemId)
         {
             ManaCoreObj core = new ManaCoreObj();
-            core.ConvertFromAccountItem(ServerItem(itemId));
+            core.ConvertFromAccountItem(Start.ServerItem(host, itemId));
             return core.grade;
-        }
-
-        private void Call(Action<Action> request)
-        {
-            bool answered = false;
-            request(() => answered = true);
-            host.Settle();
-            Assert.True(answered);
         }
     }
 }

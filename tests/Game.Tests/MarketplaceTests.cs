@@ -35,7 +35,7 @@ namespace Game.Tests
             host.Execute("click MarketplaceSellController.AttemptListItem");
             host.Execute("click ConfirmationController.Confirm");
 
-            Call(done => APIHelper.GetItemsByAccount(done, "wallet-1"));
+            Start.Call(host, done => APIHelper.GetItemsByAccount(done, "wallet-1"));
             MarketplaceItemObj listed = APIHelper.instance.getMarketplaceItemsResponse.data.Single(l => l.AccountItem.id == "item-6");
             Assert.Equal(70, listed.price);
             Assert.Equal((count + 1) + "/5", sell.maxListingText.text);
@@ -77,7 +77,7 @@ namespace Game.Tests
             Assert.Equal("Expired", expired.statusText.text);
             host.Execute("click MarketplaceListingItemNodeController[" + ListingRow(sell, "mi-9") + "].RelistItem");
             host.Execute("click ConfirmationController.Confirm");
-            Call(done => APIHelper.GetItemsByAccount(done, "wallet-1"));
+            Start.Call(host, done => APIHelper.GetItemsByAccount(done, "wallet-1"));
             Assert.True(APIHelper.instance.getMarketplaceItemsResponse.data.Single(l => l.id == "mi-9").endDate > DateUtil.GetCurrentUnixTimestamp());
             Assert.Equal("NO BIDS", ListingRows(sell)[ListingRow(sell, "mi-9")].viewBidsText.text);
 
@@ -127,9 +127,9 @@ namespace Game.Tests
 
             host.Execute("click MarketplaceAuctionItemNodeController[" + AuctionCard(buy, "mi-4") + "].DisplayBidScreen");
             Assert.False(popup.bidButtonGroup.interactable);
-            Call(done => APIHelper.BidItem(BidRequest("mi-4", null, 720), done));
+            Start.Call(host, done => APIHelper.BidItem(BidRequest("mi-4", null, 720), done));
             Assert.Equal("You already hold the top bid.", APIHelper.instance.bidItemResponse.resultMessage);
-            Call(done => APIHelper.BidItem(BidRequest("mi-3", null, 200), done));
+            Start.Call(host, done => APIHelper.BidItem(BidRequest("mi-3", null, 200), done));
             Assert.Equal("You cannot bid on your own listing.", APIHelper.instance.bidItemResponse.resultMessage);
         }
 
@@ -239,16 +239,8 @@ namespace Game.Tests
 
         private GetAccountResponseData ServerAccount()
         {
-            Call(done => APIHelper.GetAccount(done));
+            Start.Call(host, done => APIHelper.GetAccount(done));
             return APIHelper.instance.getAccountResponse.data;
-        }
-
-        private void Call(Action<Action> request)
-        {
-            bool answered = false;
-            request(() => answered = true);
-            host.Settle();
-            Assert.True(answered);
         }
     }
 }

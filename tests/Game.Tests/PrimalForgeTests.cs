@@ -52,7 +52,7 @@ namespace Game.Tests
 
             host.Execute("click PrimalForgeController.InitiateSalvageItem");
             host.Execute("click ConfirmationController.Confirm");
-            Assert.Null(ServerItem("item-131"));
+            Assert.Null(Start.ServerItem(host, "item-131"));
             ObtainedController obtained = Object.FindObjectOfType<ObtainedController>();
             Assert.Equal("Salvaged", obtained.obtainedTitleText.text);
             Assert.Equal(new[] { "Primal Dust", "Prime Crystal" }, obtained.obtainedNodeControllers.Select(node => node.itemNameText.text).OrderBy(n => n, StringComparer.Ordinal));
@@ -74,7 +74,7 @@ namespace Game.Tests
             host.Execute("click PrimalForgeController.InitiateSalvageItem");
             Assert.Equal("Favourited primal cores cannot be salvaged.", lobby.messageText.text);
             host.Execute("click PrimalForgeController.ToggleFavouriteSelectedPrimal");
-            Assert.NotNull(ServerItem("item-8"));
+            Assert.NotNull(Start.ServerItem(host, "item-8"));
         }
 
         [Fact]
@@ -98,10 +98,10 @@ namespace Game.Tests
             Assert.Equal("Consume Prime Crystal?", Object.FindObjectOfType<ConfirmationController>().confirmationText.text);
             host.Execute("click ConfirmationController.Confirm");
 
-            AccountItemObj core = ServerItem("item-7");
+            AccountItemObj core = Start.ServerItem(host, "item-7");
             string enchantId = core.ItemMetadatas.GetMetadataByName("Enchant").value;
             Assert.Contains(AxieDatabaseHelper.GetPrimalEnchantBasesByKey("PrimeCrystal2"), e => e.id == enchantId);
-            Assert.Null(ServerItem("item-33"));
+            Assert.Null(Start.ServerItem(host, "item-33"));
             Assert.Equal("0/3", enchant.primeCrystalQuantityText.text);
             Assert.False(enchant.enchantButtonGroup.interactable);
             Assert.Equal(enchantId, enchant.primalCoreRef.primalEnchantBase.id);
@@ -119,7 +119,7 @@ namespace Game.Tests
             Assert.Equal("Remove enchantment?", Object.FindObjectOfType<ConfirmationController>().confirmationText.text);
             host.Execute("click ConfirmationController.Confirm");
 
-            Assert.Null(ServerItem("item-132").ItemMetadatas.GetMetadataByName("Enchant"));
+            Assert.Null(Start.ServerItem(host, "item-132").ItemMetadatas.GetMetadataByName("Enchant"));
             Assert.Equal("Disenchanted", Object.FindObjectOfType<ObtainedController>().obtainedTitleText.text);
             Assert.Equal("item-132", forge.selectedPrimalCoreRef.accountItemObj.id);
             Assert.False(forge.enchantRoot.activeSelf);
@@ -138,7 +138,7 @@ namespace Game.Tests
             host.Execute("click PrimalForgeController.AttemptRemoveEquip");
             host.Execute("click ConfirmationController.Confirm");
 
-            Call(done => APIHelper.GetAccount(done));
+            Start.Call(host, done => APIHelper.GetAccount(done));
             Assert.DoesNotContain(APIHelper.instance.getAccountResponse.data.teams, team => team.primalCoreIds.Contains("item-9"));
             Assert.Equal("REMOVED FROM TEAMS", Object.FindObjectOfType<ObtainedController>().obtainedTitleText.text);
             Assert.Equal("item-9", forge.selectedPrimalCoreRef.accountItemObj.id);
@@ -214,25 +214,11 @@ namespace Game.Tests
             return Cores().Select(core => core.accountItemObj.id).ToList();
         }
 
-        private AccountItemObj ServerItem(string itemId)
-        {
-            Call(done => APIHelper.GetAccountItems("wallet-1", done));
-            return APIHelper.instance.getAccountItemsResponseWrapper.response.data.listAccountItems.items.Find(item => item.id == itemId);
-        }
-
         private int ServerGrade(string itemId)
         {
             PrimalCoreObj core = new PrimalCoreObj();
-            core.ConvertFromAccountItem(ServerItem(itemId));
+            core.ConvertFromAccountItem(Start.ServerItem(host, itemId));
             return core.grade;
-        }
-
-        private void Call(Action<Action> request)
-        {
-            bool answered = false;
-            request(() => answered = true);
-            host.Settle();
-            Assert.True(answered);
         }
     }
 }
