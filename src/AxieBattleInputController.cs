@@ -308,10 +308,12 @@ public class AxieBattleInputController : MonoBehaviour
     public void SetActive(bool isActive)
     {
         this.isActive = isActive;
-        // Turning on clears any move the AI found on the previous turn, so the next active frame
-        // searches again; turning off leaves those fields as they are.
+        // Turning on clears any move the AI found on the previous turn and its skill decision, so
+        // the next active frame searches again and AutoSkill decides once for this turn; turning
+        // off leaves those fields as they are.
         if (isActive)
         {
+            evaluatedSkillThisTurn = false;
             isFoundMove = false;
             fromGem = null;
             targetGem = null;
@@ -346,10 +348,6 @@ public class AxieBattleInputController : MonoBehaviour
         {
             if (isAuto)
             {
-                // The flag is cleared on every frame of this branch, so AutoSkill evaluates again
-                // each frame until the turn ends; with the Random skill type this means a fresh
-                // coin flip per frame.
-                evaluatedSkillThisTurn = false;
                 // CalculateAIPriority builds the maps once; GetCurrentAIPriority must follow it
                 // because it reads those maps for whichever character is current this frame.
                 CalculateAIPriority();

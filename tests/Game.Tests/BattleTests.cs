@@ -100,6 +100,36 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AComputerSideWithARandomSkillTypeFlipsOnceATurnNotEachFrameOfItsMoveDelay()
+        {
+            StartBattle();
+            PlayerState player = battle.player1;
+            AxieBattleInputController ai = player.inputController;
+            ai.aiType = AIType.Hard;
+            ai.priorityCalculated = false;
+            player.axies.ForEach(a => a.config = "0:0:0:0:2");
+            ai.isAuto = true;
+            int turns = 20, casts = 0;
+            for (int i = 0; i < turns; i++)
+            {
+                player.axies.ForEach(a => a.skillCastCount = 0);
+                player.resources = new[] { 20, 20, 20, 0 };
+                player.RefreshSkillReady();
+                battle.player2.currentHealth = 100000;
+                int used = player.playerUseSkill;
+                ai.SetActive(true);
+                host.Execute("frames 30");
+                for (int f = 0; f < 300 && !ai.isActive; f++)
+                {
+                    host.Execute("frames 1");
+                }
+                casts += player.playerUseSkill - used;
+            }
+
+            Assert.InRange(casts, 1, turns - 1);
+        }
+
+        [Fact]
         public void BurnTicksTriggersFireOncePerTurnAndRoundsRaiseTheDamageModifier()
         {
             StartBattle();
