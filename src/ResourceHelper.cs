@@ -5,7 +5,7 @@
  * none of them may be called before that Awake has run. Bundled loads share one path: a category
  * folder prefix is joined to the name, the shared sprite cache is checked, and otherwise the
  * texture is wrapped in a centre-pivoted sprite. Remote loads strip the folder prefix off again,
- * request the image, and hand the result to the one callback stored on the instance.
+ * request the image, and hand the result to the callback of that request.
  */
 using Newtonsoft.Json;
 using System;
@@ -61,11 +61,6 @@ public class ResourceHelper : MonoBehaviour
     /// calls before reaching LoadSprite or a remote loader.
     /// </summary>
     public Dictionary<string, Sprite> spriteCache;
-    /// <summary>
-    /// Holds a single pending callback for remote loads; each new remote request replaces it, so a
-    /// finishing download is delivered to whichever callback was stored last.
-    /// </summary>
-    public UnityAction<Sprite> callbackAction;
 
     private static void InitCache()
     {
@@ -262,12 +257,10 @@ public class ResourceHelper : MonoBehaviour
             return;
         }
 
-        instance.callbackAction = callbackAction;        
-
         // Drops the category prefix so only the bare name goes into the server path.
         string replaceResourcePath = resourcePath.Replace(toRemove, "");
         //subpath e.g: landicon
-        APIHelper.DownloadImage(subPath + "/" + replaceResourcePath + ".png", LoadRemoteSpriteFinish);
+        APIHelper.DownloadImage(subPath + "/" + replaceResourcePath + ".png", (resourceName, loadedSprite) => LoadRemoteSpriteFinish(resourceName, loadedSprite, callbackAction));
     }
 
     private static void LoadRemoteSprite(string resourcePath, UnityAction<Sprite> callbackAction)
@@ -278,30 +271,28 @@ public class ResourceHelper : MonoBehaviour
             return;
         }
 
-        instance.callbackAction = callbackAction;
-
         string toRemove = RESOURCE_ASSETS + "/";
 
         // e.g. "Resources/banner" is requested as "banner".
-        APIHelper.DownloadImage(resourcePath.Replace(toRemove, ""), LoadRemoteSpriteFinish);
+        APIHelper.DownloadImage(resourcePath.Replace(toRemove, ""), (resourceName, loadedSprite) => LoadRemoteSpriteFinish(resourceName, loadedSprite, callbackAction));
     }
 
     /// <summary>
-    /// Called by APIHelper when a download completes; forwards the sprite to the stored callback if
-    /// one is set.
+    /// Called by APIHelper when a download completes; forwards the sprite to the callback of that
+    /// request if one is set.
     /// </summary>
-    private static void LoadRemoteSpriteFinish(string resourceName, Sprite loadedSprite)
+    private static void LoadRemoteSpriteFinish(string resourceName, Sprite loadedSprite, UnityAction<Sprite> callbackAction)
     {
         string resourcePath = RESOURCE_ASSETS + "/" + resourceName;
-        if (instance.callbackAction != null)
+        if (callbackAction != null)
         {
-            instance.callbackAction(loadedSprite);
+            callbackAction(loadedSprite);
         }
     }
 
     /// <summary>
     /// The first instance becomes the shared one and survives scene changes; any later copy
-    /// destroys its own GameObject, so the static methods keep one cache and one callback.
+    /// destroys its own GameObject, so the static methods keep one cache.
     /// </summary>
     void Awake()
     {

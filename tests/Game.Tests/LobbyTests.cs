@@ -94,6 +94,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TwoHelpImagesAskedForAtOnceEachReachTheirOwnCaller()
+        {
+            Start.SignIn(host);
+            Sprite mana = null, meta = null;
+
+            ResourceHelper.LoadResourceSprite("ManaCores.png", sprite => mana = sprite);
+            ResourceHelper.LoadResourceSprite("MetaCrystals.png", sprite => meta = sprite);
+            host.Settle();
+
+            Assert.Equal("ManaCores.png", mana?.texture.name);
+            Assert.Equal("MetaCrystals.png", meta?.texture.name);
+        }
+
+        [Fact]
         public void SettingsTogglesDriveFastModeStarterCreaturesAndTips()
         {
             PlayerPrefs.SetInt("FASTMODE", 0);
