@@ -778,7 +778,7 @@ public class SpiritMorphController : MonoBehaviour
         else
         {
             lobbyController.EndInlineRequest(SpiritMorphRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.morphPartResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.morphPartResponse != null ? APIHelper.instance.morphPartResponse.resultMessage : "Unable to morph the part.");
         }
 
         // The snapshot is cleared after both branches, so a later response cannot reuse a stale

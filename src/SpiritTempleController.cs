@@ -436,8 +436,8 @@ public class SpiritTempleController : MonoBehaviour
     {
         axieRebornEffect.SetActive(false);
 
-        // Only a resultCode of "0" counts as success; anything else shows resultMessage in the
-        // lobby error panel.
+        // Only a resultCode of "0" counts as success; anything else shows resultMessage, or a
+        // fixed text when no reply came, in the lobby error panel.
         if (APIHelper.instance.refineSpiritResponse != null && APIHelper.instance.refineSpiritResponse.resultCode.Equals("0"))
         {
             obtainedController.ResetObtainedList();
@@ -480,7 +480,7 @@ public class SpiritTempleController : MonoBehaviour
         else
         {
             lobbyController.EndInlineRequest(SpiritTempleRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.refineSpiritResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.refineSpiritResponse != null ? APIHelper.instance.refineSpiritResponse.resultMessage : "Unable to refine the spirit.");
         }
 
         // Clears pending values in both branches so a later response never reuses them.

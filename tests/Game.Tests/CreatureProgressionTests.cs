@@ -83,6 +83,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AMorphAndARebirthThatNoReplyReachesShowAnError()
+        {
+            OpenSpiritMorph("103", 1);
+            AxieLobbyController lobby = Object.FindObjectOfType<AxieLobbyController>();
+            Environment.SetEnvironmentVariable("GAME_API_URL", "http://127.0.0.1:" + ServerProcess.FreePort() + "/");
+
+            host.Execute("click SpiritMorphController.InitiateMorphPart");
+            host.Execute("click ConfirmationController.Confirm");
+            Assert.Equal("Unable to morph the part.", lobby.errorText.text);
+
+            host.Execute("click SpiritTempleController.InitiateAndDisplaySpiritTemple");
+            host.Execute("click SpiritTempleController.RefineSpirit");
+            Assert.Equal("Unable to refine the spirit.", lobby.errorText.text);
+        }
+
+        [Fact]
         public void AnOrdinaryTransfusionSwapsTheLevelsFromTheReplyAndUsesOneCrystal()
         {
             OpenTransfusionOn102And104(host);
