@@ -187,9 +187,9 @@ public class TransfusionController : MonoBehaviour
     private const string DefaultTransfuseButtonLabel = "Transfuse";
 
     /// <summary>
-    /// Extreme path reached from TransferExp. It sends transfer-exp directly, without a preview
-    /// token, and on success rebuilds state from a full account refresh instead of patching the
-    /// session the way the ordinary path does. The axie objects and their levels are captured first
+    /// Sends transfer-exp for an extreme crystal directly, without a preview token, and on success
+    /// rebuilds state from a full account refresh instead of patching the session the way the
+    /// ordinary path does. The axie objects and their levels are captured first
     /// so the result panel can show levels from before and after.
     /// </summary>
     private void TransfuseExtreme() {
@@ -841,12 +841,12 @@ public class TransfusionController : MonoBehaviour
     private TransferExpRequest extremeRequest;
 
     /// <summary>
-    /// Transfuse button handler. Extreme crystals branch off to TransfuseExtreme and bypass the
-    /// inline gate used below. When TryBeginInlineRequest returns false, nothing is sent; otherwise
+    /// Transfuse button handler. Extreme crystals branch off to PreviewExtreme, whose preview
+    /// ConfirmExtreme sends, and bypass the inline gate used below. When TryBeginInlineRequest returns false, nothing is sent; otherwise
     /// the callback ends the gate on both outcomes.
     /// </summary>
     public void TransferExp() {
-        if (IsExtreme(transCrystalList[selectedTransCrystalIndex])) { TransfuseExtreme(); return; }
+        if (IsExtreme(transCrystalList[selectedTransCrystalIndex])) { PreviewExtreme(); return; }
         var target = EnsureTransfuseBusyTarget();
         if (!lobbyController.TryBeginInlineRequest(TransfusionRequestKey, target)) {
             return;

@@ -182,12 +182,17 @@ namespace Game.Tests
         internal static void OpenExtremePreview(Host host)
         {
             OpenTransfusionOn102And104(host);
-            TransfusionController transfusion = Object.FindObjectOfType<TransfusionController>();
-            while (transfusion.transCrystalList[transfusion.selectedTransCrystalIndex].id != "trans-crystal-x")
-                host.Execute("click TransfusionController.NextTransCrystal");
+            ChooseExtremeCrystal(host);
             host.Execute("click TransfusionController.ExtractFromSource");
             Assert.Equal("102", Object.FindObjectOfType<SpiritMorphController>().axieList[Object.FindObjectOfType<SpiritMorphController>().axieIndex].id);
             host.Execute("click SpiritMorphController.CloseSpiritMorphPanel");
+        }
+
+        internal static void ChooseExtremeCrystal(Host host)
+        {
+            TransfusionController transfusion = Object.FindObjectOfType<TransfusionController>();
+            while (transfusion.transCrystalList[transfusion.selectedTransCrystalIndex].id != "trans-crystal-x")
+                host.Execute("click TransfusionController.NextTransCrystal");
         }
 
         internal static GetAccountResponseData Server(Host host)
@@ -227,22 +232,24 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheTransfuseButtonAppliesAnExtremeCrystalAndAConfirmationLeftWithoutItIsRefused()
+        public void TheTransfuseButtonOpensTheExtremePreviewAndOnceTheCrystalIsSpentIsRefused()
         {
-            CreatureProgressionTests.OpenExtremePreview(host);
+            CreatureProgressionTests.OpenTransfusionOn102And104(host);
+            CreatureProgressionTests.ChooseExtremeCrystal(host);
             TransfusionController transfusion = Object.FindObjectOfType<TransfusionController>();
-            Assert.NotNull(CreatureProgressionTests.PreviewToken(transfusion));
+            AxieLobbyController lobby = Object.FindObjectOfType<AxieLobbyController>();
 
             host.Execute("click TransfusionController.TransferExp");
-            Assert.Equal("TRANSFUSED", Object.FindObjectOfType<ObtainedController>().obtainedTitleText.text);
-            Assert.Equal("8", transfusion.fromAxieLevelText.text);
+            Assert.True(transfusion.extremePreviewPanel.activeSelf);
+            Assert.NotNull(CreatureProgressionTests.PreviewToken(transfusion));
             host.Execute("click TransfusionController.ConfirmExtreme");
+            Assert.Equal("Transfused", lobby.messageTitleText.text);
+            Assert.Equal(8, CreatureProgressionTests.Server(host).axies.Find(axie => axie.id == "102").level);
 
-            AxieLobbyController lobby = Object.FindObjectOfType<AxieLobbyController>();
-            Assert.True(lobby.errorPanel.activeSelf);
+            CreatureProgressionTests.ChooseExtremeCrystal(host);
+            host.Execute("click TransfusionController.TransferExp");
             Assert.Equal("No Extreme Trans Crystal left.", lobby.errorText.text);
             Assert.False(transfusion.extremePreviewPanel.activeSelf);
-            Assert.Equal(8, CreatureProgressionTests.Server(host).axies.Find(axie => axie.id == "102").level);
         }
     }
 }
