@@ -64,7 +64,7 @@ public class MetaSelectNodeController : MonoBehaviour
             return;
         }
 
-        ItemBaseObj itemBaseRef = meta.accountItemObj.ItemBase;
+        ItemBaseObj itemBaseRef = meta.accountItemObj != null ? meta.accountItemObj.ItemBase : AxieDatabaseHelper.GetItemBaseByName(meta.metaBaseObj.name);
         MetaBaseObj metaBaseRef = meta.metaBaseObj;
         bool isFavourite = meta.accountItemObj != null && MetaCrystalFavouriteHelper.IsFavourite(meta.accountItemObj.id);
 
