@@ -383,9 +383,10 @@ public class LandDropIndexPopupController : MonoBehaviour
         }
 
         var percent = (rate / totalRate) * 100f;
-        // Shares under one percent keep one decimal so they don't print as "0%". For example, 1 of
-        // 300 shows "0.3%".
-        var format = percent > 0f && percent < 1f ? "0.0" : "0.##";
+        // Shares under one percent keep one decimal so they don't print as "0%", and up to three
+        // under 0.05 percent so they don't print as "0.0%". For example, 1 of 300 shows "0.3%" and
+        // 1 of 5000 shows "0.02%".
+        var format = percent > 0f && percent < 1f ? (percent < 0.05f ? "0.0##" : "0.0") : "0.##";
         return percent.ToString(format, CultureInfo.InvariantCulture) + "%";
     }
 

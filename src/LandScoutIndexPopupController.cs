@@ -937,8 +937,9 @@ public class LandScoutIndexPopupController : MonoBehaviour
 
     /// <summary>
     /// Percent of the shown total: rate 1 over 3 is 33.333 and prints "33.33%", and 50 over 100
-    /// prints "50%". Values under 1 use one decimal, so 1 over 300 prints "0.3%". Invariant culture
-    /// keeps a dot as the decimal separator.
+    /// prints "50%". Values under 1 use one decimal, so 1 over 300 prints "0.3%", and up to three
+    /// under 0.05, so 1 over 5000 prints "0.02%". Invariant culture keeps a dot as the decimal
+    /// separator.
     /// </summary>
     private static string FormatRateText(int rate, float totalRate)
     {
@@ -948,7 +949,7 @@ public class LandScoutIndexPopupController : MonoBehaviour
         }
 
         float percent = (rate / totalRate) * 100f;
-        string format = percent > 0f && percent < 1f ? "0.0" : "0.##";
+        string format = percent > 0f && percent < 1f ? (percent < 0.05f ? "0.0##" : "0.0") : "0.##";
         return percent.ToString(format, CultureInfo.InvariantCulture) + "%";
     }
 
