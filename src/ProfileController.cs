@@ -32,6 +32,10 @@ public class ProfileController : MonoBehaviour
     public List<ProfileIconBaseObj> profileIconList;
     public AxieLobbyController axieLobbyController;
     public string selectedIconId;
+    /// <summary>
+    /// The icon id sent by the save in flight, applied when it succeeds.
+    /// </summary>
+    private string savingIconId;
     private GameObject saveButtonRoot;
     private TextMeshProUGUI saveButtonText;
 
@@ -234,7 +238,8 @@ public class ProfileController : MonoBehaviour
             return;
         }
         // The callback gets no arguments. It reads the result from APIHelper.instance.
-        APIHelper.UpdateProfileIconId(AxieSessionHelper.GetAccountWallet().id, selectedIconId, FinishSaveProfileAxie);
+        savingIconId = selectedIconId;
+        APIHelper.UpdateProfileIconId(AxieSessionHelper.GetAccountWallet().id, savingIconId, FinishSaveProfileAxie);
     }
 
     public void FinishSaveProfileAxie()
@@ -245,7 +250,7 @@ public class ProfileController : MonoBehaviour
         {
             // Applies the new icon locally, then redraws the header and profile scopes so they
             // show it without another fetch.
-            LobbyMutationHelper.ApplyProfileIconChanged(selectedIconId);
+            LobbyMutationHelper.ApplyProfileIconChanged(savingIconId);
             axieLobbyController.RefreshUi(LobbyUiScope.Header | LobbyUiScope.Profile, false);
             // EndInlineRequest runs in both branches, which releases the key so the player can try
             // again.
