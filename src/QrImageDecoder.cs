@@ -87,7 +87,7 @@ public sealed class QrImageDecoder
             }
 
             // Without rejectMultiple this is a single Decode on the composited image.
-            Result result = DecodeRgb(width, height, rejectMultiple);
+            Result result = DecodeRgb(rgbBuffer, width, height, rejectMultiple);
             if (result != null)
                 return result;
 
@@ -99,13 +99,13 @@ public sealed class QrImageDecoder
                 for (int i = 0; i < rgbBuffer.Length; i++)
                     rgbBuffer[i] = (byte)(255 - rgbBuffer[i]);
 
-                result = DecodeRgb(width, height, true);
+                result = DecodeRgb(rgbBuffer, width, height, true);
                 if (result != null)
                     return result;
             }
 
             // Reached when every earlier attempt returned null, with or without rejectMultiple.
-            return DecodeWithSkyMavisFallback(width, height);
+            return DecodeWithSkyMavisFallback(width, height, rejectMultiple);
         }
         finally
         {
@@ -127,13 +127,13 @@ public sealed class QrImageDecoder
         }
     }
 
-    private Result DecodeRgb(int width, int height, bool rejectMultiple)
+    private Result DecodeRgb(byte[] rgb, int width, int height, bool rejectMultiple)
     {
         if (rejectMultiple)
         {
             // If DecodeMultiple finds exactly one code, that code is returned, and more than one
             // throws. If it finds none, the same bytes go to a plain Decode.
-            Result[] results = barcodeReader.DecodeMultiple(rgbBuffer, width, height, RGBLuminanceSource.BitmapFormat.RGB24);
+            Result[] results = barcodeReader.DecodeMultiple(rgb, width, height, RGBLuminanceSource.BitmapFormat.RGB24);
 
             // Multiple Login QR codes are ambiguous for JWT use. Require one clear payload.
             if (results != null && results.Length > 1)
@@ -143,10 +143,10 @@ public sealed class QrImageDecoder
                 return results[0];
         }
 
-        return barcodeReader.Decode(rgbBuffer, width, height, RGBLuminanceSource.BitmapFormat.RGB24);
+        return barcodeReader.Decode(rgb, width, height, RGBLuminanceSource.BitmapFormat.RGB24);
     }
 
-    private Result DecodeWithSkyMavisFallback(int sourceWidth, int sourceHeight)
+    private Result DecodeWithSkyMavisFallback(int sourceWidth, int sourceHeight, bool rejectMultiple)
     {
         // Guards calls made outside Decode, where pixelBuffer is null.
         if (pixelBuffer == null || pixelBuffer.Length == 0)
@@ -155,7 +155,7 @@ public sealed class QrImageDecoder
         // Retry progressively tighter square crops around the image center.
         for (int i = 0; i < SkyMavisFallbackCropScales.Length; i++)
         {
-            Result result = DecodePreprocessedCrop(sourceWidth, sourceHeight, SkyMavisFallbackCropScales[i]);
+            Result result = DecodePreprocessedCrop(sourceWidth, sourceHeight, SkyMavisFallbackCropScales[i], rejectMultiple);
             if (result != null)
                 return result;
         }
@@ -163,7 +163,7 @@ public sealed class QrImageDecoder
         return null;
     }
 
-    private Result DecodePreprocessedCrop(int sourceWidth, int sourceHeight, float cropScale)
+    private Result DecodePreprocessedCrop(int sourceWidth, int sourceHeight, float cropScale, bool rejectMultiple)
     {
         // Example for a 1080 by 1920 image at scale 0.8: size is floor(864.0) = 864, and the crop
         // starts at x 108 and y 528.
@@ -243,7 +243,7 @@ public sealed class QrImageDecoder
 
         // Gray goes into all three channels so the crop uses the same RGB24 path as the full
         // image.
-        return barcodeReader.Decode(fallbackRgbBuffer, outputSize, outputSize, RGBLuminanceSource.BitmapFormat.RGB24);
+        return DecodeRgb(fallbackRgbBuffer, outputSize, outputSize, rejectMultiple);
     }
 
     // Bicubic interpolation over the luminance of the four surrounding pixels on each axis.
