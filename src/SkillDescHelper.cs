@@ -93,8 +93,8 @@ public class SkillDescHelper
     /// </summary>
     public static String GetPartId(string partId, int evoLevel)
     {
-        string baseId = partId.EndsWith("-2") ? partId.Replace("-2", "") : partId;
-        baseId = baseId.EndsWith("-3") ? baseId.Replace("-3", "") : baseId;
+        string baseId = partId.EndsWith("-2") ? partId.Substring(0, partId.Length - 2) : partId;
+        baseId = baseId.EndsWith("-3") ? baseId.Substring(0, baseId.Length - 2) : baseId;
 
         if (evoLevel > 1)
         {
