@@ -358,7 +358,7 @@ public class PrimalEnchantController : MonoBehaviour
 		}
 		else {
 			lobbyController.EndInlineRequest(PrimalEnchantRequestKey);
-			lobbyController.DisplayErrorPanel(APIHelper.instance.enchantItemResponse.resultMessage, false);
+			lobbyController.DisplayErrorPanel(APIHelper.instance.enchantItemResponse != null ? APIHelper.instance.enchantItemResponse.resultMessage : "Enchant Failed", false);
 		}
 
 		// Cleared on both branches so that a later reply cannot reuse this request's snapshot.

@@ -1123,7 +1123,7 @@ public class PrimalForgeController : MonoBehaviour
         {
             lobbyController.EndInlineRequest(PrimalForgeMutationRequestKey);
             lobbyController.DisplayErrorPanel(
-                APIHelper.instance.upgradeItemResponse.resultMessage, false);
+                APIHelper.instance.upgradeItemResponse != null ? APIHelper.instance.upgradeItemResponse.resultMessage : "Upgrade Failed", false);
         }
     }
 
@@ -1308,7 +1308,7 @@ public class PrimalForgeController : MonoBehaviour
         {
             lobbyController.EndInlineRequest(PrimalForgeMutationRequestKey);
             lobbyController.DisplayErrorPanel(
-                APIHelper.instance.resetItemResponse.resultMessage, false);
+                APIHelper.instance.resetItemResponse != null ? APIHelper.instance.resetItemResponse.resultMessage : "Reset Failed", false);
         }
     }
 
@@ -1583,7 +1583,7 @@ public class PrimalForgeController : MonoBehaviour
         {
             lobbyController.EndInlineRequest(PrimalForgeMutationRequestKey);
             lobbyController.DisplayErrorPanel(
-                APIHelper.instance.salvageItemResponse.resultMessage, false);
+                APIHelper.instance.salvageItemResponse != null ? APIHelper.instance.salvageItemResponse.resultMessage : "Salvage Failed", false);
         }
     }
 
@@ -1971,7 +1971,7 @@ public class PrimalForgeController : MonoBehaviour
             pendingUnequipItemRef = null;
             lobbyController.EndInlineRequest(PrimalForgeMutationRequestKey);
             lobbyController.DisplayErrorPanel(
-                APIHelper.instance.removeEquipResponse.resultMessage, false);
+                APIHelper.instance.removeEquipResponse != null ? APIHelper.instance.removeEquipResponse.resultMessage : "Unequip Failed", false);
         }
     }
 

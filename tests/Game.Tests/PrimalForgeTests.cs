@@ -19,10 +19,12 @@ namespace Game.Tests
     {
         private readonly StringWriter output = new StringWriter();
         private readonly Host host;
+        private readonly ServerProcess server;
         private PrimalForgeController forge;
 
         public PrimalForgeTests(ServerProcess server)
         {
+            this.server = server;
             Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
             host = new Host(output);
         }
@@ -144,6 +146,25 @@ namespace Game.Tests
             Assert.Equal("item-9", forge.selectedPrimalCoreRef.accountItemObj.id);
             Assert.False(forge.unequipButton.activeSelf);
             Assert.True(forge.resetButtons.activeSelf);
+        }
+
+        [Fact]
+        public void WithNoServerTheUpgradeAndTheEnchantShowTheirErrors()
+        {
+            OpenForge();
+            AxieLobbyController lobby = Object.FindObjectOfType<AxieLobbyController>();
+            Select("item-6");
+            host.Execute("click PrimalForgeController.DisplayPrimalEnchant");
+            Environment.SetEnvironmentVariable("GAME_API_URL", "http://127.0.0.1:" + ServerProcess.FreePort() + "/");
+            host.Execute("click PrimalForgeController.UpgradePrimal");
+            string upgradeError = lobby.errorText.text;
+            host.Execute("click PrimalEnchantController.InitiateEnchantItem");
+            host.Execute("click ConfirmationController.Confirm");
+            Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
+
+            Assert.Equal("Upgrade Failed", upgradeError);
+            Assert.Equal("Enchant Failed", lobby.errorText.text);
+            Assert.True(forge.upgradeButtonGroup.interactable);
         }
 
         [Fact]
