@@ -32,7 +32,7 @@ public class PrimalEnchantNodeController : MonoBehaviour
         }
 		else
 		{
-			primalEnchantRef = null;
+			this.primalEnchantRef = null;
 		}
     }
 }
