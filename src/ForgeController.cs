@@ -1247,7 +1247,7 @@ public class ForgeController : MonoBehaviour {
     lobbyController.EndInlineRequest(ForgeMutationRequestKey);
     } else {
     lobbyController.EndInlineRequest(ForgeMutationRequestKey);
-    lobbyController.DisplayErrorPanel(APIHelper.instance.upgradeMetaResponse.resultMessage, false);
+    lobbyController.DisplayErrorPanel(APIHelper.instance.upgradeMetaResponse != null ? APIHelper.instance.upgradeMetaResponse.resultMessage : "Could not confirm the upgrade.", false);
     }
     }
 
@@ -1300,7 +1300,7 @@ public class ForgeController : MonoBehaviour {
     lobbyController.EndInlineRequest(ForgeMutationRequestKey);
     } else {
     lobbyController.EndInlineRequest(ForgeMutationRequestKey);
-    lobbyController.DisplayErrorPanel(APIHelper.instance.salvageMetaResponse.resultMessage, false);
+    lobbyController.DisplayErrorPanel(APIHelper.instance.salvageMetaResponse != null ? APIHelper.instance.salvageMetaResponse.resultMessage : "Could not confirm the salvage.", false);
     }
     }
 
@@ -1839,7 +1839,7 @@ public class ForgeController : MonoBehaviour {
     } else {
     pendingUnequipItemRef = null;
     lobbyController.EndInlineRequest(ForgeMutationRequestKey);
-    lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse.resultMessage, false);
+    lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse != null ? APIHelper.instance.removeEquipResponse.resultMessage : "Could not confirm the unequip.", false);
     }
     }
 

@@ -16,10 +16,12 @@ namespace Game.Tests
     public class ForgeTests : IClassFixture<ServerProcess>
     {
         private readonly Host host = new Host(TextWriter.Null);
+        private readonly ServerProcess server;
         private ForgeController forge;
 
         public ForgeTests(ServerProcess server)
         {
+            this.server = server;
             Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
         }
 
@@ -87,6 +89,19 @@ namespace Game.Tests
             {
                 Assert.Equal("Upgrade Failed", Object.FindObjectOfType<AxieLobbyController>().messageText.text);
             }
+        }
+
+        [Fact]
+        public void WithNoServerAnUpgradeShowsAnErrorAndFreesItsButton()
+        {
+            Open();
+            TapCrystal("item-21");
+            Environment.SetEnvironmentVariable("GAME_API_URL", "http://127.0.0.1:" + ServerProcess.FreePort() + "/");
+            host.Execute("click ForgeController.UpgradeMeta");
+            Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
+
+            Assert.Equal("Could not confirm the upgrade.", Object.FindObjectOfType<AxieLobbyController>().errorText.text);
+            Assert.True(forge.upgradeButtonCanvasGroup.interactable);
         }
 
         [Fact]
