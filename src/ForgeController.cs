@@ -101,6 +101,11 @@ public class ForgeController : MonoBehaviour {
     /// the selection changes meanwhile.
     /// </summary>
     private AccountItemObj pendingUnequipItemRef;
+    /// <summary>
+    /// Item sent in the last salvage request, so the response removes that item even if the
+    /// selection changes meanwhile.
+    /// </summary>
+    private AccountItemObj pendingSalvageItemRef;
     public MetaBaseObj selectedMetaBaseRef;
     /// <summary>
     /// 0 shows the owned-crystal inventory and any other value shows the craftable recipe list.
@@ -1272,9 +1277,11 @@ public class ForgeController : MonoBehaviour {
     return;
     }
 
+    pendingSalvageItemRef = selectedMetaRef.accountItemObj;
+
     GenericItemRequestData salvageRequest = new GenericItemRequestData(
     AxieSessionHelper.GetAccountWallet().id,
-    selectedMetaRef.accountItemObj.id
+    pendingSalvageItemRef.id
     );
 
     GenericItemRequest data = new GenericItemRequest();
@@ -1291,7 +1298,7 @@ public class ForgeController : MonoBehaviour {
     if (APIHelper.instance.salvageMetaResponse != null && APIHelper.instance.salvageMetaResponse.resultCode.Equals("0")) {
     AxieSessionHelper.AddAccountItemQuantity(APIHelper.instance.salvageMetaResponse.data.obtainedItems);
 
-    AxieSessionHelper.RemoveAccountItemFromAccountItemList(selectedMetaRef.accountItemObj.id);
+    AxieSessionHelper.RemoveAccountItemFromAccountItemList(pendingSalvageItemRef.id);
 
     obtainedController.SetObtainedList(APIHelper.instance.salvageMetaResponse.data);
     obtainedController.DisplayObtainedPanel();

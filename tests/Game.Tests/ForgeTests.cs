@@ -105,18 +105,20 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SalvagingOneAfterConfirmingGrantsItsEssence()
+        public void SalvagingOneAfterConfirmingGrantsItsEssenceThoughAnotherIsTappedBeforeTheReply()
         {
             Open();
             GetAccountResponseData before = Server();
             TapCrystal("item-24");
             host.Execute("click ForgeController.InitiateSalvageMeta");
-            host.Execute("click ConfirmationController.Confirm");
+            Object.FindObjectOfType<ConfirmationController>().Confirm();
+            TapCrystal("item-21");
 
             GetAccountResponseData after = Server();
             Assert.DoesNotContain(after.listAccountItems.items, i => i.id == "item-24");
             Assert.Equal(Held(before, "CresenceEssence") + 15, Held(after, "CresenceEssence"));
             Assert.DoesNotContain(forge.filteredMetaList, m => m.accountItemObj.id == "item-24");
+            Assert.Contains(forge.filteredMetaList, m => m.accountItemObj.id == "item-21");
         }
 
         [Fact]
