@@ -1815,8 +1815,8 @@ public class ForgeController : MonoBehaviour {
 
     /// <summary>
     /// On success the response is applied without its item list and the item is marked unequipped,
-    /// then the account items are fetched again. The completion callback rebuilds the forge, makes
-    /// the first returned item sticky and shows the panel. The shared request is ended by the
+    /// then the account items are fetched again. The completion callback makes the first returned
+    /// item sticky, rebuilds the forge and shows the panel. The shared request is ended by the
     /// refetch handler, and on failure here.
     /// </summary>
     public void CheckRemoveEquipResponseAndRefresh() {
@@ -1830,14 +1830,13 @@ public class ForgeController : MonoBehaviour {
     LobbyUiScope.Header | LobbyUiScope.Team | LobbyUiScope.Items,
     () => {
         lobbyController.MarkDirty(LobbyUiScope.Forge);
-        InitializeForge();
-
-        obtainedController.SetObtainedList(responseData);
         if (responseData != null && responseData.obtainedItems != null &&
         responseData.obtainedItems.Count > 0) {
         craftedAccountItemRef = responseData.obtainedItems[0];
         }
+        InitializeForge();
 
+        obtainedController.SetObtainedList(responseData);
         obtainedController.SetTitle("REMOVED FROM TEAMS");
         obtainedController.DisplayObtainedPanel();
         pendingUnequipItemRef = null;
