@@ -674,7 +674,7 @@ public class InventoryController : MonoBehaviour
         {
             pendingUnequipItemRef = null;
             lobbyController.EndInlineRequest(InventoryMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse != null ? APIHelper.instance.removeEquipResponse.resultMessage : "Unable to unequip the item.");
         }
     }
 
@@ -803,7 +803,7 @@ public class InventoryController : MonoBehaviour
         {
             pendingUseItemId = null;
             lobbyController.EndInlineRequest(InventoryMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.useItemResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.useItemResponse != null ? APIHelper.instance.useItemResponse.resultMessage : "Unable to use the item.");
         }
     }
 
@@ -883,7 +883,7 @@ public class InventoryController : MonoBehaviour
         else
         {
             lobbyController.EndInlineRequest(InventoryMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.upgradeItemResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.upgradeItemResponse != null ? APIHelper.instance.upgradeItemResponse.resultMessage : "Unable to upgrade the item.");
         }
     }
 
@@ -1018,7 +1018,7 @@ public class InventoryController : MonoBehaviour
         else
         {
             lobbyController.EndInlineRequest(InventoryMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.salvageItemResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.salvageItemResponse != null ? APIHelper.instance.salvageItemResponse.resultMessage : "Unable to salvage the item.");
         }
     }
 

@@ -18,10 +18,12 @@ namespace Game.Tests
     public class InventoryTests : IClassFixture<ServerProcess>
     {
         private readonly Host host = new Host(TextWriter.Null);
+        private readonly ServerProcess server;
         private InventoryController inventory;
 
         public InventoryTests(ServerProcess server)
         {
+            this.server = server;
             Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
         }
 
@@ -118,12 +120,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void UnequippingACoreTitlesThePanelAndTakesItOutOfTheServersTeams()
+        public void UnequippingACoreWithNoReplyShowsAnErrorThenTitlesThePanelAndTakesItOutOfTheServersTeams()
         {
             OpenInventory();
             host.Execute("click InventoryController.SelectFilterIndex 3");
             Select("item-7");
             Assert.True(inventory.unequipButton.activeSelf);
+
+            Environment.SetEnvironmentVariable("GAME_API_URL", "http://127.0.0.1:" + ServerProcess.FreePort() + "/");
+            host.Execute("click InventoryController.AttemptRemoveEquip");
+            host.Execute("click ConfirmationController.Confirm");
+            Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
+            Assert.Equal("Unable to unequip the item.", Object.FindObjectOfType<AxieLobbyController>().errorText.text);
 
             host.Execute("click InventoryController.AttemptRemoveEquip");
             host.Execute("click ConfirmationController.Confirm");
