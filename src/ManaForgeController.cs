@@ -1713,7 +1713,7 @@ public class ManaForgeController : MonoBehaviour
         else
         {
             pendingUnequipItemRef = null;
-            lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse != null ? APIHelper.instance.removeEquipResponse.resultMessage : "Mana Forge request failed");
         }
     }
 

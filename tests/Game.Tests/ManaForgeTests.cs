@@ -19,10 +19,12 @@ namespace Game.Tests
     public class ManaForgeTests : IClassFixture<ServerProcess>
     {
         private readonly Host host = new Host(TextWriter.Null);
+        private readonly ServerProcess server;
         private ManaForgeController forge;
 
         public ManaForgeTests(ServerProcess server)
         {
+            this.server = server;
             Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
         }
 
@@ -75,7 +77,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnEquippedRuneOffersUnequipAndTheServerRefusesToResetOrSalvageIt()
+        public void AnEquippedRuneOffersUnequipThatReportsANoReplyAndTheServerRefusesToResetOrSalvageIt()
         {
             OpenForge();
             Select("item-12");
@@ -86,6 +88,12 @@ namespace Game.Tests
             Assert.Equal("Star Mana II is in a team; remove it first.", APIHelper.instance.resetItemResponse.resultMessage);
             Start.Call(host, done => APIHelper.UpgradeItem("wallet-1", "item-12", 6, done));
             Assert.StartsWith("Not enough Mana Dust", APIHelper.instance.upgradeItemResponse.resultMessage);
+
+            Environment.SetEnvironmentVariable("GAME_API_URL", "http://127.0.0.1:" + ServerProcess.FreePort() + "/");
+            host.Execute("click ManaForgeController.AttemptRemoveEquip");
+            host.Execute("click ConfirmationController.Confirm");
+            Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
+            Assert.Equal("Mana Forge request failed", Object.FindObjectOfType<AxieLobbyController>().errorText.text);
 
             host.Execute("click ManaForgeController.AttemptRemoveEquip");
             host.Execute("click ConfirmationController.Confirm");
