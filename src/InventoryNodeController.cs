@@ -49,12 +49,12 @@ public class InventoryNodeController : MonoBehaviour
         {
             if(itemBaseRef.type.Equals(ItemBaseType.PrimalCore.ToString()))
             {
-                AccountItemMetadataObj accountItemMetadataObj = accountItemRef.ItemMetadatas.GetMetadataByName(ItemMetadataName.Grade.ToString());
-                // A grade whose factor is zero or below shows an empty label rather than its
-                // value.
-                if(accountItemMetadataObj.factor > 0)
+                int grade = MarketplaceHelper.GetPrimalCoreGrade(accountItemRef);
+                // A grade of zero or below, or no Grade metadata, shows an empty label rather than
+                // a number.
+                if(grade > 0)
                 {
-                    itemCount.text = accountItemMetadataObj.value;
+                    itemCount.text = grade.ToString();
                 }
                 else
                 {

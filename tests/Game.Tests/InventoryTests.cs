@@ -144,6 +144,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APrimalCoreWithoutGradeMetadataShowsItsDetailsAndButtons()
+        {
+            OpenInventory();
+            AxieSessionHelper.GetAccountItemsList().Find(item => item.id == "item-9").ItemMetadatas.items.Clear();
+            host.Execute("click InventoryController.SelectFilterIndex 3");
+            Select("item-9");
+
+            Assert.Equal("Sun Core III", inventory.itemNameText.text);
+            Assert.Equal("", inventory.itemQuantityText.text);
+            Assert.True(inventory.primalCoreButtons.activeSelf);
+        }
+
+        [Fact]
         public void AMorphScrollTappedAfterAnotherItemShowsItsOwnPartRow()
         {
             OpenInventory();
