@@ -787,9 +787,9 @@ public class InventoryController : MonoBehaviour
         if (APIHelper.instance.useItemResponse != null && APIHelper.instance.useItemResponse.resultCode.Equals("0"))
         {
             LobbyMutationHelper.ApplyGenericItemResponse(APIHelper.instance.useItemResponse.data);
-            // The counter check uses the currently selected item's type, while the quantity
-            // reduction uses the captured id.
-            UpdateUsedItemAccountStat(selectedAccountItemRef, pendingUseQuantity);
+            // The counter check and the quantity reduction both use the captured id, so a
+            // selection made while the request was in flight changes neither.
+            UpdateUsedItemAccountStat(AxieSessionHelper.GetAccountItemsList().Find(item => item.id == pendingUseItemId), pendingUseQuantity);
             AxieSessionHelper.ReduceAccountItemQuantityByAccountItemId(pendingUseItemId, pendingUseQuantity);
             lobbyController.RefreshUi(
                 LobbyUiScope.Header | LobbyUiScope.Quests | LobbyUiScope.Items | LobbyUiScope.Shop | LobbyUiScope.Forge | LobbyUiScope.Profile | LobbyUiScope.Season, false);
