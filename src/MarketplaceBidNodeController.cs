@@ -41,6 +41,7 @@ public class MarketplaceBidNodeController : MonoBehaviour
         itemBaseRef = AxieDatabaseHelper.GetItemBaseById(marketplaceItemRef.ItemBase.id);
 
         AccountItemObj accountItemRef = marketplaceItemRef.AccountItem;
+        accountItemRef.ItemBase ??= itemBaseRef;
         ProfileIconBaseObj profileIcon = MarketplaceHelper.GetAuctionProfileIcon(accountItemRef);
         MarketplaceHelper.SetAuctionItemArt(itemRankBorder, itemImage, itemBaseRef, profileIcon);
         itemNameText.text = profileIcon?.name ?? MarketplaceHelper.GetMarketplaceItemName(accountItemRef);
