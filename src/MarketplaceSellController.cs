@@ -255,7 +255,7 @@ public class MarketplaceSellController : MonoBehaviour
         }
         else if (showErrorOnListingRefresh)
         {
-            lobbyController.DisplayErrorPanel(APIHelper.instance.getMarketplaceItemsResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.getMarketplaceItemsResponse != null ? APIHelper.instance.getMarketplaceItemsResponse.resultMessage : "Unable to load your listings.");
         }
     }
 
@@ -660,7 +660,7 @@ public class MarketplaceSellController : MonoBehaviour
         else
         {       
             lobbyController.EndInlineRequest(MarketplaceSellMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.relistItemResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.relistItemResponse != null ? APIHelper.instance.relistItemResponse.resultMessage : "Unable to relist the item.");
             
         }
     }
@@ -689,7 +689,7 @@ public class MarketplaceSellController : MonoBehaviour
         else
         {
             lobbyController.EndInlineRequest(MarketplaceSellMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.listItemResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.listItemResponse != null ? APIHelper.instance.listItemResponse.resultMessage : "Unable to list the item.");
         }
     }
 
@@ -771,7 +771,7 @@ public class MarketplaceSellController : MonoBehaviour
         else
         {
             lobbyController.EndInlineRequest(MarketplaceSellMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.collectMarketplaceItemSalesResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.collectMarketplaceItemSalesResponse != null ? APIHelper.instance.collectMarketplaceItemSalesResponse.resultMessage : "Unable to collect the sale.");
         }
     }
 
@@ -817,7 +817,7 @@ public class MarketplaceSellController : MonoBehaviour
         else
         {
             lobbyController.EndInlineRequest(MarketplaceSellMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.collectMarketplaceItemReturnResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.collectMarketplaceItemReturnResponse != null ? APIHelper.instance.collectMarketplaceItemReturnResponse.resultMessage : "Unable to collect the item.");
         }
     }
 
@@ -1716,7 +1716,7 @@ public class MarketplaceSellController : MonoBehaviour
         else
         {
             lobbyController.EndInlineRequest(MarketplaceSellBidHistoryRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.getMarketplaceItemBidsResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.getMarketplaceItemBidsResponse != null ? APIHelper.instance.getMarketplaceItemBidsResponse.resultMessage : "Unable to load the bids.");
         }
     }
 
@@ -1776,7 +1776,7 @@ public class MarketplaceSellController : MonoBehaviour
         else
         {
             lobbyController.EndInlineRequest(MarketplaceSellMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse != null ? APIHelper.instance.removeEquipResponse.resultMessage : "Unable to remove the item from the teams.");
         }
     }
 
