@@ -101,6 +101,11 @@ public class ForgeController : MonoBehaviour {
     /// the selection changes meanwhile.
     /// </summary>
     private AccountItemObj pendingUnequipItemRef;
+    /// <summary>
+    /// Item sent in the last salvage request, so the response removes that item even if the
+    /// selection changes meanwhile.
+    /// </summary>
+    private AccountItemObj pendingSalvageItemRef;
     public MetaBaseObj selectedMetaBaseRef;
     /// <summary>
     /// 0 shows the owned-crystal inventory and any other value shows the craftable recipe list.
@@ -1247,7 +1252,7 @@ public class ForgeController : MonoBehaviour {
     lobbyController.EndInlineRequest(ForgeMutationRequestKey);
     } else {
     lobbyController.EndInlineRequest(ForgeMutationRequestKey);
-    lobbyController.DisplayErrorPanel(APIHelper.instance.upgradeMetaResponse.resultMessage, false);
+    lobbyController.DisplayErrorPanel(APIHelper.instance.upgradeMetaResponse != null ? APIHelper.instance.upgradeMetaResponse.resultMessage : "Could not confirm the upgrade.", false);
     }
     }
 
@@ -1272,9 +1277,11 @@ public class ForgeController : MonoBehaviour {
     return;
     }
 
+    pendingSalvageItemRef = selectedMetaRef.accountItemObj;
+
     GenericItemRequestData salvageRequest = new GenericItemRequestData(
     AxieSessionHelper.GetAccountWallet().id,
-    selectedMetaRef.accountItemObj.id
+    pendingSalvageItemRef.id
     );
 
     GenericItemRequest data = new GenericItemRequest();
@@ -1291,7 +1298,7 @@ public class ForgeController : MonoBehaviour {
     if (APIHelper.instance.salvageMetaResponse != null && APIHelper.instance.salvageMetaResponse.resultCode.Equals("0")) {
     AxieSessionHelper.AddAccountItemQuantity(APIHelper.instance.salvageMetaResponse.data.obtainedItems);
 
-    AxieSessionHelper.RemoveAccountItemFromAccountItemList(selectedMetaRef.accountItemObj.id);
+    AxieSessionHelper.RemoveAccountItemFromAccountItemList(pendingSalvageItemRef.id);
 
     obtainedController.SetObtainedList(APIHelper.instance.salvageMetaResponse.data);
     obtainedController.DisplayObtainedPanel();
@@ -1300,7 +1307,7 @@ public class ForgeController : MonoBehaviour {
     lobbyController.EndInlineRequest(ForgeMutationRequestKey);
     } else {
     lobbyController.EndInlineRequest(ForgeMutationRequestKey);
-    lobbyController.DisplayErrorPanel(APIHelper.instance.salvageMetaResponse.resultMessage, false);
+    lobbyController.DisplayErrorPanel(APIHelper.instance.salvageMetaResponse != null ? APIHelper.instance.salvageMetaResponse.resultMessage : "Could not confirm the salvage.", false);
     }
     }
 
@@ -1808,8 +1815,8 @@ public class ForgeController : MonoBehaviour {
 
     /// <summary>
     /// On success the response is applied without its item list and the item is marked unequipped,
-    /// then the account items are fetched again. The completion callback rebuilds the forge, makes
-    /// the first returned item sticky and shows the panel. The shared request is ended by the
+    /// then the account items are fetched again. The completion callback makes the first returned
+    /// item sticky, rebuilds the forge and shows the panel. The shared request is ended by the
     /// refetch handler, and on failure here.
     /// </summary>
     public void CheckRemoveEquipResponseAndRefresh() {
@@ -1823,14 +1830,13 @@ public class ForgeController : MonoBehaviour {
     LobbyUiScope.Header | LobbyUiScope.Team | LobbyUiScope.Items,
     () => {
         lobbyController.MarkDirty(LobbyUiScope.Forge);
-        InitializeForge();
-
-        obtainedController.SetObtainedList(responseData);
         if (responseData != null && responseData.obtainedItems != null &&
         responseData.obtainedItems.Count > 0) {
         craftedAccountItemRef = responseData.obtainedItems[0];
         }
+        InitializeForge();
 
+        obtainedController.SetObtainedList(responseData);
         obtainedController.SetTitle("REMOVED FROM TEAMS");
         obtainedController.DisplayObtainedPanel();
         pendingUnequipItemRef = null;
@@ -1839,7 +1845,7 @@ public class ForgeController : MonoBehaviour {
     } else {
     pendingUnequipItemRef = null;
     lobbyController.EndInlineRequest(ForgeMutationRequestKey);
-    lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse.resultMessage, false);
+    lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse != null ? APIHelper.instance.removeEquipResponse.resultMessage : "Could not confirm the unequip.", false);
     }
     }
 

@@ -674,7 +674,7 @@ public class InventoryController : MonoBehaviour
         {
             pendingUnequipItemRef = null;
             lobbyController.EndInlineRequest(InventoryMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.removeEquipResponse != null ? APIHelper.instance.removeEquipResponse.resultMessage : "Unable to unequip the item.");
         }
     }
 
@@ -787,9 +787,9 @@ public class InventoryController : MonoBehaviour
         if (APIHelper.instance.useItemResponse != null && APIHelper.instance.useItemResponse.resultCode.Equals("0"))
         {
             LobbyMutationHelper.ApplyGenericItemResponse(APIHelper.instance.useItemResponse.data);
-            // The counter check uses the currently selected item's type, while the quantity
-            // reduction uses the captured id.
-            UpdateUsedItemAccountStat(selectedAccountItemRef, pendingUseQuantity);
+            // The counter check and the quantity reduction both use the captured id, so a
+            // selection made while the request was in flight changes neither.
+            UpdateUsedItemAccountStat(AxieSessionHelper.GetAccountItemsList().Find(item => item.id == pendingUseItemId), pendingUseQuantity);
             AxieSessionHelper.ReduceAccountItemQuantityByAccountItemId(pendingUseItemId, pendingUseQuantity);
             lobbyController.RefreshUi(
                 LobbyUiScope.Header | LobbyUiScope.Quests | LobbyUiScope.Items | LobbyUiScope.Shop | LobbyUiScope.Forge | LobbyUiScope.Profile | LobbyUiScope.Season, false);
@@ -803,7 +803,7 @@ public class InventoryController : MonoBehaviour
         {
             pendingUseItemId = null;
             lobbyController.EndInlineRequest(InventoryMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.useItemResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.useItemResponse != null ? APIHelper.instance.useItemResponse.resultMessage : "Unable to use the item.");
         }
     }
 
@@ -883,7 +883,7 @@ public class InventoryController : MonoBehaviour
         else
         {
             lobbyController.EndInlineRequest(InventoryMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.upgradeItemResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.upgradeItemResponse != null ? APIHelper.instance.upgradeItemResponse.resultMessage : "Unable to upgrade the item.");
         }
     }
 
@@ -1018,7 +1018,7 @@ public class InventoryController : MonoBehaviour
         else
         {
             lobbyController.EndInlineRequest(InventoryMutationRequestKey);
-            lobbyController.DisplayErrorPanel(APIHelper.instance.salvageItemResponse.resultMessage);
+            lobbyController.DisplayErrorPanel(APIHelper.instance.salvageItemResponse != null ? APIHelper.instance.salvageItemResponse.resultMessage : "Unable to salvage the item.");
         }
     }
 
@@ -1125,12 +1125,12 @@ public class InventoryController : MonoBehaviour
 
             if (itemBase.type.Equals(ItemBaseType.PrimalCore.ToString()) || itemBase.type.Equals(ItemBaseType.ManaCore.ToString()))
             {
-                AccountItemMetadataObj gradeMetadata = accountItem.ItemMetadatas.GetMetadataByName(ItemMetadataName.Grade.ToString());
-                // A core shows its Grade value in the quantity slot when the grade factor is
-                // positive, and nothing otherwise.
-                if (gradeMetadata.factor > 0)
+                int grade = MarketplaceHelper.GetPrimalCoreGrade(accountItem);
+                // A core shows its grade in the quantity slot when it is positive, and nothing
+                // otherwise; a core without Grade metadata is at grade 0.
+                if (grade > 0)
                 {
-                    itemQuantityText.text = gradeMetadata.value;
+                    itemQuantityText.text = grade.ToString();
                 }
                 else
                 {

@@ -16,10 +16,12 @@ namespace Game.Tests
     public class ForgeTests : IClassFixture<ServerProcess>
     {
         private readonly Host host = new Host(TextWriter.Null);
+        private readonly ServerProcess server;
         private ForgeController forge;
 
         public ForgeTests(ServerProcess server)
         {
+            this.server = server;
             Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
         }
 
@@ -90,18 +92,33 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SalvagingOneAfterConfirmingGrantsItsEssence()
+        public void WithNoServerAnUpgradeShowsAnErrorAndFreesItsButton()
+        {
+            Open();
+            TapCrystal("item-21");
+            Environment.SetEnvironmentVariable("GAME_API_URL", "http://127.0.0.1:" + ServerProcess.FreePort() + "/");
+            host.Execute("click ForgeController.UpgradeMeta");
+            Environment.SetEnvironmentVariable("GAME_API_URL", server.Url);
+
+            Assert.Equal("Could not confirm the upgrade.", Object.FindObjectOfType<AxieLobbyController>().errorText.text);
+            Assert.True(forge.upgradeButtonCanvasGroup.interactable);
+        }
+
+        [Fact]
+        public void SalvagingOneAfterConfirmingGrantsItsEssenceThoughAnotherIsTappedBeforeTheReply()
         {
             Open();
             GetAccountResponseData before = Server();
             TapCrystal("item-24");
             host.Execute("click ForgeController.InitiateSalvageMeta");
-            host.Execute("click ConfirmationController.Confirm");
+            Object.FindObjectOfType<ConfirmationController>().Confirm();
+            TapCrystal("item-21");
 
             GetAccountResponseData after = Server();
             Assert.DoesNotContain(after.listAccountItems.items, i => i.id == "item-24");
             Assert.Equal(Held(before, "CresenceEssence") + 15, Held(after, "CresenceEssence"));
             Assert.DoesNotContain(forge.filteredMetaList, m => m.accountItemObj.id == "item-24");
+            Assert.Contains(forge.filteredMetaList, m => m.accountItemObj.id == "item-21");
         }
 
         [Fact]
