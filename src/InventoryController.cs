@@ -1125,12 +1125,12 @@ public class InventoryController : MonoBehaviour
 
             if (itemBase.type.Equals(ItemBaseType.PrimalCore.ToString()) || itemBase.type.Equals(ItemBaseType.ManaCore.ToString()))
             {
-                int grade = MarketplaceHelper.GetPrimalCoreGrade(accountItem);
-                // A core shows its grade in the quantity slot when it is positive, and nothing
-                // otherwise; a core without Grade metadata is at grade 0.
-                if (grade > 0)
+                AccountItemMetadataObj gradeMetadata = accountItem.ItemMetadatas.GetMetadataByName(ItemMetadataName.Grade.ToString());
+                // A core shows its Grade value in the quantity slot when the grade factor is
+                // positive, and nothing otherwise or when it has no Grade metadata.
+                if (gradeMetadata != null && gradeMetadata.factor > 0)
                 {
-                    itemQuantityText.text = grade.ToString();
+                    itemQuantityText.text = gradeMetadata.value;
                 }
                 else
                 {

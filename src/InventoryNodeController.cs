@@ -49,12 +49,12 @@ public class InventoryNodeController : MonoBehaviour
         {
             if(itemBaseRef.type.Equals(ItemBaseType.PrimalCore.ToString()))
             {
-                int grade = MarketplaceHelper.GetPrimalCoreGrade(accountItemRef);
-                // A grade of zero or below, or no Grade metadata, shows an empty label rather than
-                // a number.
-                if(grade > 0)
+                AccountItemMetadataObj accountItemMetadataObj = accountItemRef.ItemMetadatas.GetMetadataByName(ItemMetadataName.Grade.ToString());
+                // A grade whose factor is zero or below, or no Grade metadata, shows an empty label
+                // rather than its value.
+                if(accountItemMetadataObj != null && accountItemMetadataObj.factor > 0)
                 {
-                    itemCount.text = grade.ToString();
+                    itemCount.text = accountItemMetadataObj.value;
                 }
                 else
                 {
