@@ -106,6 +106,11 @@ public class ForgeController : MonoBehaviour {
     /// selection changes meanwhile.
     /// </summary>
     private AccountItemObj pendingSalvageItemRef;
+    /// <summary>
+    /// Crystal sent in the last upgrade request, so the response deducts its cost and reselects it
+    /// even if the selection changes meanwhile.
+    /// </summary>
+    private MetaObj pendingUpgradeMetaRef;
     public MetaBaseObj selectedMetaBaseRef;
     /// <summary>
     /// 0 shows the owned-crystal inventory and any other value shows the craftable recipe list.
@@ -1153,9 +1158,11 @@ public class ForgeController : MonoBehaviour {
     return;
     }
 
+    pendingUpgradeMetaRef = selectedMetaRef;
+
     GenericItemRequestData upgradeRequest = new GenericItemRequestData(
     AxieSessionHelper.GetAccountWallet().id,
-    selectedMetaRef.accountItemObj.id
+    pendingUpgradeMetaRef.accountItemObj.id
     );
 
     GenericItemRequest data = new GenericItemRequest();
@@ -1238,9 +1245,9 @@ public class ForgeController : MonoBehaviour {
     noRefreshFilter = true;
     }
 
-    craftedAccountItemRef = selectedMetaRef.accountItemObj;
+    craftedAccountItemRef = pendingUpgradeMetaRef.accountItemObj;
 
-    MetaBaseObj meta_obj = selectedMetaRef.metaBaseObj;
+    MetaBaseObj meta_obj = pendingUpgradeMetaRef.metaBaseObj;
     string metaResource = meta_obj.type + "Essence";
     ItemBaseType itemBaseType = (ItemBaseType)System.Enum.Parse(typeof(ItemBaseType), metaResource);
     int reducedQuantity = meta_obj.upgradeEssenceRequired;

@@ -130,6 +130,12 @@ public class PrimalForgeController : MonoBehaviour
     /// change meanwhile. It is cleared on both the success and failure paths.
     /// </summary>
     private AccountItemObj pendingUnequipItemRef;
+    /// <summary>
+    /// The core sent for a reset and the dust cost of the upgrade sent, kept until the response
+    /// arrives because the selection may change meanwhile.
+    /// </summary>
+    private PrimalCoreObj pendingResetPrimalCoreRef;
+    private int pendingPrimalDustRequired;
     public int filterPrimalEffectIndex, filterTierIndex, filterGradeIndex;
     public GameObject enchantButton, disenchantButton, unequipButton;
     /// <summary>
@@ -165,8 +171,8 @@ public class PrimalForgeController : MonoBehaviour
     /// </summary>
     public bool noRefreshFilter;
     /// <summary>
-    /// totalPrimalDustRequired is computed by RefreshButton for the current upgrade quantity and is
-    /// later deducted from the local dust count when an upgrade succeeds.
+    /// totalPrimalDustRequired is computed by RefreshButton for the current upgrade quantity; the
+    /// value at the time an upgrade is sent is deducted from the local dust count when it succeeds.
     /// </summary>
     public int totalPrimalDustRequired, resetPrimalDustReturn, salvagePrimalDustReturn, totalSalvageAllPrimalDustReturn;
     /// <summary>
@@ -1053,6 +1059,7 @@ public class PrimalForgeController : MonoBehaviour
 
         var accountWalletId = AxieSessionHelper.GetAccountWallet().id;
         var primalId = selectedPrimalCoreRef.accountItemObj.id;
+        pendingPrimalDustRequired = totalPrimalDustRequired;
 
         // The handler reads APIHelper's shared upgradeItemResponse field rather than a callback
         // argument.
@@ -1107,7 +1114,7 @@ public class PrimalForgeController : MonoBehaviour
             // dust shown matches without a refetch.
             AxieSessionHelper.ReduceAccountItemQuantityByType(
                 ItemBaseType.PrimalDust,
-                totalPrimalDustRequired);
+                pendingPrimalDustRequired);
 
             lobbyController.RefreshUi(LobbyUiScope.Header
                 | LobbyUiScope.Quests
@@ -1265,7 +1272,8 @@ public class PrimalForgeController : MonoBehaviour
         }
 
         var accountWalletId = AxieSessionHelper.GetAccountWallet().id;
-        var primalId = selectedPrimalCoreRef.accountItemObj.id;
+        pendingResetPrimalCoreRef = selectedPrimalCoreRef;
+        var primalId = pendingResetPrimalCoreRef.accountItemObj.id;
 
         APIHelper.ResetItem(accountWalletId, primalId, CheckResetPrimalResponseAndRefresh);
     }
@@ -1281,9 +1289,9 @@ public class PrimalForgeController : MonoBehaviour
 
             // The grade is zeroed both on the core and in its Grade metadata, value and factor,
             // because RefreshButton reads the factor while AddQuantity reads the grade field.
-            selectedPrimalCoreRef.grade = 0;
+            pendingResetPrimalCoreRef.grade = 0;
 
-            var accountItem = selectedPrimalCoreRef.accountItemObj;
+            var accountItem = pendingResetPrimalCoreRef.accountItemObj;
             var gradeMetadata = accountItem.ItemMetadatas.GetMetadataByName(
                 ItemMetadataName.Grade.ToString());
             gradeMetadata.value = "0";

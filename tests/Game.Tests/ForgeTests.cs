@@ -70,16 +70,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void UpgradingACrystalSpendsItsCostAndShowsTheOutcome()
+        public void UpgradingACrystalSpendsItsCostAndShowsTheOutcomeThoughAnotherIsTappedBeforeTheReply()
         {
             Open();
             GetAccountResponseData before = Server();
             TapCrystal("item-21");
-            host.Execute("click ForgeController.UpgradeMeta");
+            forge.UpgradeMeta();
+            TapCrystal("item-37");
 
             GetAccountResponseData after = Server();
             Assert.Equal(Held(before, "FieryEssence") - 20, Held(after, "FieryEssence"));
             Assert.Equal(before.accountWallet.shardAmount - 1000, after.accountWallet.shardAmount);
+            Assert.Equal(after.accountWallet.shardAmount.ToString(), Object.FindObjectOfType<AxieLobbyController>().shardText.text);
             if (after.listAccountItems.items.Single(i => i.id == "item-21").itemBaseID == "fiery-crystal-2")
             {
                 Assert.Equal("Success", Object.FindObjectOfType<ObtainedController>().obtainedTitleText.text);

@@ -39,14 +39,16 @@ namespace Game.Tests
             Assert.Equal("+2", forge.upgradeQuantityText.text);
             Assert.Equal(dust + "/30", forge.upgradeCostText.text);
 
-            host.Execute("click PrimalForgeController.UpgradePrimal");
+            forge.UpgradePrimal();
+            Tap("item-6");
             Assert.Equal(2, ServerGrade("item-131"));
             Assert.Equal("item-131", forge.selectedPrimalCoreRef.accountItemObj.id);
             Assert.Equal("+2", forge.primalGradeText.text);
             Assert.Equal("+24", forge.resetReturnText.text);
 
             host.Execute("click PrimalForgeController.InitiateResetItem");
-            host.Execute("click ConfirmationController.Confirm");
+            Object.FindObjectOfType<ConfirmationController>().Confirm();
+            Tap("item-6");
             Assert.Equal(0, ServerGrade("item-131"));
             Assert.Equal(dust - 30 + 24, AxieSessionHelper.GetAccountItemQuantityByType(ItemBaseType.PrimalDust));
             Assert.True(forge.salvageXButton.activeSelf);
@@ -215,9 +217,14 @@ namespace Game.Tests
 
         private void Select(string itemId)
         {
+            Tap(itemId);
+            Assert.Equal(itemId, forge.selectedPrimalCoreRef.accountItemObj.id);
+        }
+
+        private void Tap(string itemId)
+        {
             int index = Nodes().FindIndex(node => node.primalCoreRef?.accountItemObj.id == itemId);
             host.Execute("click PrimalForgeNodeController[" + index + "].SelectPrimal");
-            Assert.Equal(itemId, forge.selectedPrimalCoreRef.accountItemObj.id);
         }
 
         private List<PrimalForgeNodeController> Nodes()
