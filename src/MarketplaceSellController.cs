@@ -1699,14 +1699,14 @@ public class MarketplaceSellController : MonoBehaviour
         }
 
         selectedMarketplaceItemRef = marketplaceItem;
-        APIHelper.GetBidsByItem(CheckGetBidsByAccountResponseAndInitializeBidHistory, marketplaceItem.id);
+        APIHelper.GetBidsByItem(CheckGetBidsByItemResponseAndInitializeBidHistory, marketplaceItem.id);
     }
 
     /// <summary>
     /// Ends the bid history key in both branches. On success, the popup gets the bid data together
     /// with the stored listing.
     /// </summary>
-    public void CheckGetBidsByAccountResponseAndInitializeBidHistory()
+    public void CheckGetBidsByItemResponseAndInitializeBidHistory()
     {
         if (APIHelper.instance.getMarketplaceItemBidsResponse != null && APIHelper.instance.getMarketplaceItemBidsResponse.resultCode.Equals("0"))
         {
