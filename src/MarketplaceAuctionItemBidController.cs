@@ -169,9 +169,9 @@ public class MarketplaceAuctionItemBidController : MonoBehaviour {
 
 		// When a profile icon base is found, it supplies the display name, and the quantity is
 		// read from the listing instead of the account item.
-		var profileIconItemBase = MarketplaceHelper.GetAuctionProfileIcon(accountItemRef);
+		var profileIcon = MarketplaceHelper.GetAuctionProfileIcon(accountItemRef);
 
-		MarketplaceHelper.SetAuctionItemArt(itemRankBorder, itemImage, itemBaseRef, profileIconItemBase);
+		MarketplaceHelper.SetAuctionItemArt(itemRankBorder, itemImage, itemBaseRef, profileIcon);
 
 		sellerText.text = "Seller: " + marketplaceItemRef.AccountWallet.nickname;
 
@@ -204,11 +204,11 @@ public class MarketplaceAuctionItemBidController : MonoBehaviour {
 		}
 		else
 		{
-			var quantity = profileIconItemBase != null ? marketplaceItemRef.quantity : accountItemRef.quantity;
+			var quantity = profileIcon != null ? marketplaceItemRef.quantity : accountItemRef.quantity;
 			itemQuantityText.text = quantity.ToString();
 		}
 
-		itemNameText.text = (profileIconItemBase != null ? profileIconItemBase.name : null) ?? itemBaseRef.name;
+		itemNameText.text = (profileIcon != null ? profileIcon.name : null) ?? itemBaseRef.name;
 
 		// The popup is reused across items, so old skill rows are cleared before the MorphScroll
 		// check can repopulate them.
@@ -380,8 +380,8 @@ public class MarketplaceAuctionItemBidController : MonoBehaviour {
 		{
 			var endDate = endDateTs.UnixTimeStampToDateTime();
 			var nowDate = DateTime.Now;
-			var tsTime = endDate - nowDate;
-			var formattedTime = tsTime.GetDurationShort();
+			var remainingTime = endDate - nowDate;
+			var formattedTime = remainingTime.GetDurationShort();
 
 			timerText.text = formattedTime;
 			timerRoot.SetActive(true);
@@ -600,10 +600,10 @@ public class MarketplaceAuctionItemBidController : MonoBehaviour {
 	public void AddPrice()
 	{
 		var myAccountWallet = AxieSessionHelper.GetAccountWallet();
-		var tempVal = selectedPrice + AxieDatabaseHelper.GetMinPriceDelta();
-		if (tempVal <= myAccountWallet.gemAmount)
+		var newSelectedPrice = selectedPrice + AxieDatabaseHelper.GetMinPriceDelta();
+		if (newSelectedPrice <= myAccountWallet.gemAmount)
 		{
-			selectedPrice = tempVal;
+			selectedPrice = newSelectedPrice;
         }
 
         priceText.text = selectedPrice.ToString();
@@ -619,10 +619,10 @@ public class MarketplaceAuctionItemBidController : MonoBehaviour {
         if (marketplaceItemRef.latestBid != null && !marketplaceItemRef.latestBid.id.IsNullOrEmpty() && !marketplaceItemRef.latestBid.id.Equals(""))
         {
 			var latestPrice = marketplaceItemRef.latestBid.price;
-			var tempVal = selectedPrice - AxieDatabaseHelper.GetMinPriceDelta();
-			if (tempVal > latestPrice)
+			var newSelectedPrice = selectedPrice - AxieDatabaseHelper.GetMinPriceDelta();
+			if (newSelectedPrice > latestPrice)
 			{
-				selectedPrice = tempVal;
+				selectedPrice = newSelectedPrice;
             }
 
             priceText.text = selectedPrice.ToString();
@@ -630,10 +630,10 @@ public class MarketplaceAuctionItemBidController : MonoBehaviour {
         else
 		{
 			var minPrice = marketplaceItemRef.price;
-			var tempVal = selectedPrice - AxieDatabaseHelper.GetMinPriceDelta();
-			if (tempVal >= minPrice)
+			var newSelectedPrice = selectedPrice - AxieDatabaseHelper.GetMinPriceDelta();
+			if (newSelectedPrice >= minPrice)
 			{
-				selectedPrice = tempVal;
+				selectedPrice = newSelectedPrice;
             }
 
             priceText.text = selectedPrice.ToString();

@@ -60,17 +60,17 @@ public class MarketplaceBidHistoryController : MonoBehaviour
             // one.
             if (marketplaceItemBidRef != null)
             {
-                GameObject newNode1 = Instantiate(
+                GameObject bidNode = Instantiate(
                     bidHistoryNodePrefab,
                     contentRoot.transform.position,
                     contentRoot.transform.rotation,
                     contentRoot.transform
                 );
 
-                MarketplaceBidHistoryNodeController controller1 = newNode1.GetComponent<MarketplaceBidHistoryNodeController>();
-                controller1.SetMarketplaceItemBid(marketplaceItemBidRef);
+                MarketplaceBidHistoryNodeController bidController = bidNode.GetComponent<MarketplaceBidHistoryNodeController>();
+                bidController.SetMarketplaceItemBid(marketplaceItemBidRef);
 
-                controllers.Add(controller1);
+                controllers.Add(bidController);
             }
         }
     }

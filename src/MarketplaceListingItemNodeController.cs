@@ -155,9 +155,9 @@ public class MarketplaceListingItemNodeController : MonoBehaviour
             // The countdown is the end time minus the local clock, formatted by
             // DateUtil.GetDurationShort; it is written once per SetItem call and not refreshed by
             // this class.
-            DateTime dt = DateUtil.UnixTimeStampToDateTime(endTimestamp);
-            DateTime dtCurrent = DateTime.Now;
-            string timeLeft = DateUtil.GetDurationShort(dt - dtCurrent);
+            DateTime endDateTime = DateUtil.UnixTimeStampToDateTime(endTimestamp);
+            DateTime localTimeNow = DateTime.Now;
+            string timeLeft = DateUtil.GetDurationShort(endDateTime - localTimeNow);
             timerText.text = timeLeft;
 
             timerRoot.SetActive(true);
