@@ -381,9 +381,8 @@ public class MarketplaceAuctionItemBidController : MonoBehaviour {
 			var endDate = endDateTs.UnixTimeStampToDateTime();
 			var nowDate = DateTime.Now;
 			var remainingTime = endDate - nowDate;
-			var formattedTime = remainingTime.GetDurationShort();
 
-			timerText.text = formattedTime;
+			timerText.text = remainingTime.GetDurationShort();
 			timerRoot.SetActive(true);
 
 			//my highest

@@ -81,8 +81,7 @@ public class MarketplaceAuctionItemNodeController : MonoBehaviour
             DateTime localTimeNow = DateTime.Now;
             // The remaining time is the end date minus the current local time, formatted as a
             // short duration.
-            string timeDiffString = DateUtil.GetDurationShort(endDateTime - localTimeNow);
-            timerText.text = timeDiffString;
+            timerText.text = DateUtil.GetDurationShort(endDateTime - localTimeNow);
             timerRoot.SetActive(true);
             placeBidButtonGroup.alpha = 1;
             placeBidButtonGroup.interactable = true;

@@ -25,8 +25,7 @@ public class MarketplaceBidHistoryNodeController : MonoBehaviour
         // price.
         descText.text = marketplaceItemRef.AccountWallet.nickname + " started auction";
 
-        string marketPriceText = marketplaceItemRef.price.ToString();
-        priceText.text = marketPriceText;
+        priceText.text = marketplaceItemRef.price.ToString();
     }
 
     public void SetMarketplaceItemBid(MarketplaceItemBidObj marketplaceItemBidRef)
@@ -35,7 +34,6 @@ public class MarketplaceBidHistoryNodeController : MonoBehaviour
 
         descText.text = marketplaceItemBidRef.AccountWallet.nickname + " placed a bid";
 
-        string marketplaceItemBidPriceText = marketplaceItemBidRef.price.ToString();
-        priceText.text = marketplaceItemBidPriceText;
+        priceText.text = marketplaceItemBidRef.price.ToString();
     }
 }

@@ -87,8 +87,7 @@ public class MarketplaceBidNodeController : MonoBehaviour
         {
             DateTime endDateTime = DateUtil.UnixTimeStampToDateTime(endDate);
             DateTime localTimeNow = DateTime.Now;
-            string timeDiffString = DateUtil.GetDurationShort(endDateTime - localTimeNow);
-            timerText.text = timeDiffString;
+            timerText.text = DateUtil.GetDurationShort(endDateTime - localTimeNow);
             timerRoot.SetActive(true);
 
             if (marketplaceItemBidRef.status == 3)

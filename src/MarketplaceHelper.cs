@@ -134,8 +134,7 @@ public class MarketplaceHelper : MonoBehaviour
 
     public static string GetMarketplaceItemName(ItemBaseObj itemBaseRef)
     {
-        string result = itemBaseRef.name;
-        return result;
+        return itemBaseRef.name;
     }
 
     /// <summary>
@@ -153,8 +152,7 @@ public class MarketplaceHelper : MonoBehaviour
                 PartBase partBase = AxieDatabaseHelper.GetPartBase(accountItemMetadataObj.value);
                 if (partBase != null)
                 {
-                    string result = itemBaseRef.name + " (" + partBase.partName + ")";
-                    return result;
+                    return itemBaseRef.name + " (" + partBase.partName + ")";
                 }
             }
         }

@@ -157,8 +157,7 @@ public class MarketplaceListingItemNodeController : MonoBehaviour
             // this class.
             DateTime endDateTime = DateUtil.UnixTimeStampToDateTime(endTimestamp);
             DateTime localTimeNow = DateTime.Now;
-            string timeLeft = DateUtil.GetDurationShort(endDateTime - localTimeNow);
-            timerText.text = timeLeft;
+            timerText.text = DateUtil.GetDurationShort(endDateTime - localTimeNow);
 
             timerRoot.SetActive(true);
             statusRoot.SetActive(false);

@@ -1663,8 +1663,7 @@ public class MarketplaceSellController : MonoBehaviour
     /// </summary>
     public void AddPrice()
     {
-        int newSelectedPrice = selectedPrice + AxieDatabaseHelper.GetMinPriceDelta();
-        selectedPrice = newSelectedPrice;
+        selectedPrice += AxieDatabaseHelper.GetMinPriceDelta();
         priceText.text = selectedPrice + "";
     }
 
