@@ -236,12 +236,12 @@ public class SpiritTempleController : MonoBehaviour
             return;
         }
 
-        int currentSpiritShardRequired = AxieDatabaseHelper.GetSpiritStoneRequired(currentSpiritGrade, currentTier);
+        int currentSpiritStoneRequired = AxieDatabaseHelper.GetSpiritStoneRequired(currentSpiritGrade, currentTier);
 
         int axieShardRequired = AxieDatabaseHelper.GetSpiritShardRequired(currentSpiritGrade);
 
         // Shown as owned/required, e.g. 3 stones against a cost of 5 gives "3/5".
-        spiritStoneCountText.text = spiritStoneAmount.ToString() + "/" + currentSpiritShardRequired.ToString();
+        spiritStoneCountText.text = spiritStoneAmount.ToString() + "/" + currentSpiritStoneRequired.ToString();
         shardCountText.text = currentShardAmount.ToString() + "/" + axieShardRequired.ToString();
 
         // set button state
@@ -251,7 +251,7 @@ public class SpiritTempleController : MonoBehaviour
         }
         else
         {
-            if ((spiritStoneAmount >= currentSpiritShardRequired) && (currentShardAmount >= axieShardRequired))
+            if ((spiritStoneAmount >= currentSpiritStoneRequired) && (currentShardAmount >= axieShardRequired))
             {
                 ApplyRebornButtonState("REBORN", true, 1f);
             }
@@ -288,8 +288,8 @@ public class SpiritTempleController : MonoBehaviour
         // normalColor. toSkillText ends up showing the finalSkill difference and toSpeedText the
         // finalSpeed difference.
         int healthDiff = toAxieState.finalHealth - fromAxieState.finalHealth;
-        int speedDiff = toAxieState.finalSkill - fromAxieState.finalSkill;
-        int skillDiff = toAxieState.finalSpeed - fromAxieState.finalSpeed;
+        int skillDiff = toAxieState.finalSkill - fromAxieState.finalSkill;
+        int speedDiff = toAxieState.finalSpeed - fromAxieState.finalSpeed;
         int moraleDiff = toAxieState.finalMorale - fromAxieState.finalMorale;
         int morphDiff = toMorphPartCount - fromMorphPartCount;
 
@@ -305,25 +305,25 @@ public class SpiritTempleController : MonoBehaviour
             toHealthText.color = normalColor;
         }
 
-        if (speedDiff > 0)
+        if (skillDiff > 0)
         {
-            toSkillText.text = "+" + speedDiff.ToString();
+            toSkillText.text = "+" + skillDiff.ToString();
             toSkillText.color = positiveColor;
         }
         else
         {
-            toSkillText.text = speedDiff.ToString();
+            toSkillText.text = skillDiff.ToString();
             toSkillText.color = normalColor;
         }
 
-        if (skillDiff > 0)
+        if (speedDiff > 0)
         {
-            toSpeedText.text = "+" + skillDiff.ToString();
+            toSpeedText.text = "+" + speedDiff.ToString();
             toSpeedText.color = positiveColor;
         }
         else
         {
-            toSpeedText.text = skillDiff.ToString();
+            toSpeedText.text = speedDiff.ToString();
             toSpeedText.color = normalColor;
         }
 
