@@ -458,11 +458,11 @@ public class SpiritMorphController : MonoBehaviour
                 // capacity. Example: capacity 2 with 2 morphed gives MORPH on a morphed part and
                 // MAXED on an unmorphed one. Capacity 0 on an unmorphed part gives NO MORPH.
                 int morphablePartCount = AxieDatabaseHelper.GetMorphPartCount(axie.spiritGrade, axie.tier);
-                bool hasPendingMorphPart = StringUtil.IsNotBlank(axiePart.morphPartId);
+                bool isMorphed = StringUtil.IsNotBlank(axiePart.morphPartId);
                 int axieMorphedPartCount = AxieDatabaseHelper.GetAxieMorphedPartCount(axie);
                 bool hasRemainingMorphCapacity = axieMorphedPartCount < morphablePartCount;
 
-                if (axieMorphedPartCount <= morphablePartCount && (hasRemainingMorphCapacity || hasPendingMorphPart))
+                if (axieMorphedPartCount <= morphablePartCount && (hasRemainingMorphCapacity || isMorphed))
                 {
                     ApplyMorphButtonState("MORPH", true, 1f);
                 }

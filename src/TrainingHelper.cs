@@ -31,13 +31,13 @@ public class TrainingHelper
 
 	public static AxiePartExtDataObj BuildPartExtDataWithExpReward(
 		AxiePartExtDataObj oldPartExtData,
-		AxiePartExtDataObj fallbackPartExtData,
+		AxiePartExtDataObj newPartExtData,
 		int expReward)
 	{
 		// The new data is copied for its identity fields, or the old data is copied when there is
 		// no new data. Level and exp are then rebuilt from the old data.
 		AxiePartExtDataObj resultPartExtData = CopyPartExtData(
-			fallbackPartExtData != null ? fallbackPartExtData : oldPartExtData);
+			newPartExtData != null ? newPartExtData : oldPartExtData);
 		if (oldPartExtData == null || resultPartExtData == null)
 		{
 			return resultPartExtData;

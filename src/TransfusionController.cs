@@ -517,12 +517,12 @@ public class TransfusionController : MonoBehaviour
             if (IsExtreme(item)) { i++; continue; }   // only via the explicit Extreme action
             // The Level factor, cast to int, is the level threshold compared below; every ordinary
             // crystal is expected to carry this row.
-            int transCrystalType = (int)item.metadatas.GetItemBaseMetadataByName(ItemMetadataName.Level).factor;
+            int transCrystalLevel = (int)item.metadatas.GetItemBaseMetadataByName(ItemMetadataName.Level).factor;
             int itemQuantity = AxieSessionHelper.GetAccountItemQuantityByItemBaseId(item.id);
 
-            if(transCrystalType >= maxLevel) {
+            if(transCrystalLevel >= maxLevel) {
                 // Evolved pairs skip any crystal below the max level.
-                if (isEvolved && transCrystalType < maxAxieLevel) {
+                if (isEvolved && transCrystalLevel < maxAxieLevel) {
                     i++;
                     continue;
                 }
