@@ -223,9 +223,9 @@ public sealed class QrImageDecoder
 
         for (int dy = 0; dy < imageSize; dy++)
         {
-            for (int ddx = 0; ddx < imageSize; ddx++)
+            for (int dx = 0; dx < imageSize; dx++)
             {
-                int luminance = fallbackLuminanceBuffer[dy * imageSize + ddx];
+                int luminance = fallbackLuminanceBuffer[dy * imageSize + dx];
 
                 // Near-uniform crops would amplify noise without real data, so skip
                 // the stretch below this range.
@@ -233,7 +233,7 @@ public sealed class QrImageDecoder
                     luminance = Mathf.Clamp(Mathf.RoundToInt((luminance - min) * 255f / range), 0, 255);
 
                 // Offset by the border on both axes inside the 1000-wide output row.
-                int outputIndex = ((dy + borderSize) * outputSize + (ddx + borderSize)) * 3;
+                int outputIndex = ((dy + borderSize) * outputSize + (dx + borderSize)) * 3;
                 byte value = (byte)luminance;
                 fallbackRgbBuffer[outputIndex] = value;
                 fallbackRgbBuffer[outputIndex + 1] = value;

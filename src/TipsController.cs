@@ -42,18 +42,18 @@ public class TipsController : MonoBehaviour
 
             if (!shouldHideTips)
             {
-                int timeShow = 0;
+                int timesShown = 0;
                 if (PlayerPrefs.HasKey(tipsKey))
                 {
-                    timeShow = PlayerPrefs.GetInt(tipsKey);
+                    timesShown = PlayerPrefs.GetInt(tipsKey);
                 }
 
-                if (timeShow < timesToShow)
+                if (timesShown < timesToShow)
                 {
                     ShowTips();
                     // The counter only advances on refreshes that show the tips, so hidden
                     // refreshes never use up a showing.
-                    PlayerPrefs.SetInt(tipsKey, timeShow + 1);
+                    PlayerPrefs.SetInt(tipsKey, timesShown + 1);
                 }
                 else
                 {
