@@ -2,7 +2,7 @@
  * Runs the profile icon picker. InitializeProfileSelection rebuilds one ProfileSelectController
  * per icon, sorted newest first, and highlights the account's current icon. A tap on a cell comes
  * back through SelectProfileIndex, which moves the highlight and records selectedIconId.
- * SaveProfileIcon sends that id as an inline request guarded by a fixed key. FinishSaveProfileAxie
+ * SaveProfileIcon sends that id as an inline request guarded by a fixed key. FinishSaveProfileIcon
  * applies the change and closes the panel on result code "0", or shows an error otherwise.
  * profileSelectControllers and profileIconList share positions, so they are rebuilt together and
  * indexed by the same number.
@@ -239,10 +239,10 @@ public class ProfileController : MonoBehaviour
         }
         // The callback gets no arguments. It reads the result from APIHelper.instance.
         savingIconId = selectedIconId;
-        APIHelper.UpdateProfileIconId(AxieSessionHelper.GetAccountWallet().id, savingIconId, FinishSaveProfileAxie);
+        APIHelper.UpdateProfileIconId(AxieSessionHelper.GetAccountWallet().id, savingIconId, FinishSaveProfileIcon);
     }
 
-    public void FinishSaveProfileAxie()
+    public void FinishSaveProfileIcon()
     {
         // Success requires both a response and a resultCode of "0". A missing response counts as
         // failure.
