@@ -244,9 +244,7 @@ public class ResourceHelper : MonoBehaviour
 
         Rect rect = new Rect(0, 0, spriteTexture.width, spriteTexture.height);
         Vector2 pivot = new Vector2(0.5f, 0.5f);
-        Sprite sprite = Sprite.Create(spriteTexture, rect, pivot);
-
-        return sprite;
+        return Sprite.Create(spriteTexture, rect, pivot);
     }
 
     private static void LoadRemoteSubPathSprite(string resourcePath, string toRemove, string subPath, UnityAction<Sprite> callbackAction)
@@ -283,7 +281,6 @@ public class ResourceHelper : MonoBehaviour
     /// </summary>
     private static void LoadRemoteSpriteFinish(string resourceName, Sprite loadedSprite, UnityAction<Sprite> callbackAction)
     {
-        string resourcePath = RESOURCE_ASSETS + "/" + resourceName;
         if (callbackAction != null)
         {
             callbackAction(loadedSprite);

@@ -112,9 +112,6 @@ public class TrainingHelper
 		AxieGemType trainerType = trainerAxie.axieBase.baseAffinity;
 		bool isSameType = trainerType.Equals(axieType);
 
-		int trainerPartLevel = trainerAxie.level;
-		int axiePartLevel = axie.level;
-
 		Part mainPart = GetPartByType(targetPart.type, trainerAxie);
 		int trainerMainPartLevel = mainPart.level;
 		int axieMainPartLevel = targetPart.level;
