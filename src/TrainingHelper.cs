@@ -31,13 +31,13 @@ public class TrainingHelper
 
 	public static AxiePartExtDataObj BuildPartExtDataWithExpReward(
 		AxiePartExtDataObj oldPartExtData,
-		AxiePartExtDataObj fallbackPartExtData,
+		AxiePartExtDataObj newPartExtData,
 		int expReward)
 	{
 		// The new data is copied for its identity fields, or the old data is copied when there is
 		// no new data. Level and exp are then rebuilt from the old data.
 		AxiePartExtDataObj resultPartExtData = CopyPartExtData(
-			fallbackPartExtData != null ? fallbackPartExtData : oldPartExtData);
+			newPartExtData != null ? newPartExtData : oldPartExtData);
 		if (oldPartExtData == null || resultPartExtData == null)
 		{
 			return resultPartExtData;
@@ -111,9 +111,6 @@ public class TrainingHelper
 		AxieGemType axieType = axie.axieBase.baseAffinity;
 		AxieGemType trainerType = trainerAxie.axieBase.baseAffinity;
 		bool isSameType = trainerType.Equals(axieType);
-
-		int trainerPartLevel = trainerAxie.level;
-		int axiePartLevel = axie.level;
 
 		Part mainPart = GetPartByType(targetPart.type, trainerAxie);
 		int trainerMainPartLevel = mainPart.level;
