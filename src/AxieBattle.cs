@@ -186,8 +186,8 @@ public class NextPlayerEvent : BattleEvent
                 {
                     // currTimer is clamped into 0 to timerDuration before dividing, so alpha stays
                     // between 0 and 1; currTimer 0.3 with a duration of 0.6 gives 0.5.
-                    float displayCount = Mathf.Clamp(controller.battleTimer.currTimer, 0f, controller.battleTimer.timerDuration) / controller.battleTimer.timerDuration;
-                    controller.uiController.SetTurnIndicatorAlpha(displayCount);
+                    float alpha = Mathf.Clamp(controller.battleTimer.currTimer, 0f, controller.battleTimer.timerDuration) / controller.battleTimer.timerDuration;
+                    controller.uiController.SetTurnIndicatorAlpha(alpha);
                 }
                 else if (stage == 1)
                 {
@@ -197,8 +197,8 @@ public class NextPlayerEvent : BattleEvent
                 {
                     // Complement of the stage 0 ratio; currTimer 0.6 with a duration of 0.6 gives
                     // 0 here, where stage 0 would give 1.
-                    float displayCount = Mathf.Clamp(controller.battleTimer.timerDuration - controller.battleTimer.currTimer, 0f, controller.battleTimer.timerDuration) / controller.battleTimer.timerDuration;
-                    controller.uiController.SetTurnIndicatorAlpha(displayCount);
+                    float alpha = Mathf.Clamp(controller.battleTimer.timerDuration - controller.battleTimer.currTimer, 0f, controller.battleTimer.timerDuration) / controller.battleTimer.timerDuration;
+                    controller.uiController.SetTurnIndicatorAlpha(alpha);
                 }
             }
             else
@@ -211,8 +211,8 @@ public class NextPlayerEvent : BattleEvent
                     // The new timer is started before alpha is computed, so the ratio uses the
                     // fresh timer's duration and current value.
                     controller.battleTimer.StartTimer(fadingOutDelay);
-                    float displayCount = Mathf.Clamp(controller.battleTimer.timerDuration - controller.battleTimer.currTimer, 0f, controller.battleTimer.timerDuration) / controller.battleTimer.timerDuration;
-                    controller.uiController.SetTurnIndicatorAlpha(displayCount);
+                    float alpha = Mathf.Clamp(controller.battleTimer.timerDuration - controller.battleTimer.currTimer, 0f, controller.battleTimer.timerDuration) / controller.battleTimer.timerDuration;
+                    controller.uiController.SetTurnIndicatorAlpha(alpha);
                 }
                 else if (stage == 1)
                 {
@@ -563,7 +563,7 @@ public class StealResourcesEvent : BattleEvent
             BoardModifier gain = actionResult.stealResourcesGain[processingIndex];
 
             // Cap applied to the gain; it keeps its initial value when no reduce slot is positive.
-            int totalUniqueResource = 1000;
+            int targetResourceAmount = 1000;
             // Only the first of the three gem slots with a positive reduce is clamped to what the
             // target holds, and the loop then stops. A reduce of [0,5,0] against a target holding
             // 3 in slot 1 becomes [0,3,0].
@@ -571,10 +571,10 @@ public class StealResourcesEvent : BattleEvent
             {
                 if (reduce.gemModifiers[i] > 0)
                 {
-                    totalUniqueResource = actionResult.targetPlayer.resources[i];
+                    targetResourceAmount = actionResult.targetPlayer.resources[i];
                     // The clamp writes into the gemModifiers array of the list entry, so
                     // actionResult itself keeps the clamped amounts.
-                    reduce.gemModifiers[i] = Mathf.Clamp(reduce.gemModifiers[i], 0, totalUniqueResource);
+                    reduce.gemModifiers[i] = Mathf.Clamp(reduce.gemModifiers[i], 0, targetResourceAmount);
                     break;
                 }
             }
@@ -585,7 +585,7 @@ public class StealResourcesEvent : BattleEvent
             {
                 if (gain.gemModifiers[i] > 0)
                 {
-                    gain.gemModifiers[i] = Mathf.Clamp(gain.gemModifiers[i], 0, totalUniqueResource);
+                    gain.gemModifiers[i] = Mathf.Clamp(gain.gemModifiers[i], 0, targetResourceAmount);
                     break;
                 }
             }

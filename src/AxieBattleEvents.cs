@@ -541,16 +541,16 @@ public class ConvertResourcesEvent : BattleEvent
 
 			// Holds the source's amount of the first gem type being reduced; it keeps its starting
 			// value when no reduce entry is positive.
-			var sourceResourcesIndex = 1000;
+			var sourceResourceAmount = 1000;
 			for (var i = 0; i < 3; i++)
 			{
 				// Only the first positive type among the three is clamped.
 				if (convertResourcesReduce.gemModifiers[i] > 0)
 				{
-					sourceResourcesIndex = actionResult.sourcePlayer.resources[i];
+					sourceResourceAmount = actionResult.sourcePlayer.resources[i];
 					// The reduction is capped at what the source holds: a reduce of 5 with 3 held
 					// becomes 3.
-					convertResourcesReduce.gemModifiers[i] = Mathf.Clamp(convertResourcesReduce.gemModifiers[i], 0, sourceResourcesIndex);
+					convertResourcesReduce.gemModifiers[i] = Mathf.Clamp(convertResourcesReduce.gemModifiers[i], 0, sourceResourceAmount);
 					break;
 				}
 			}
@@ -561,7 +561,7 @@ public class ConvertResourcesEvent : BattleEvent
 				{
 					// The first positive gain is doubled and capped at twice the held amount. With
 					// 3 held, a gain of 4 becomes min(8, 6) = 6.
-					convertResourcesGain.gemModifiers[i] = Mathf.Clamp(convertResourcesGain.gemModifiers[i] * 2, 0, sourceResourcesIndex * 2);
+					convertResourcesGain.gemModifiers[i] = Mathf.Clamp(convertResourcesGain.gemModifiers[i] * 2, 0, sourceResourceAmount * 2);
 					break;
 				}
 			}
@@ -635,9 +635,9 @@ public class DamageEvent : BattleEvent
 
             // Defense negation is worked out first and passed in together with the critical and
             // dodge flags already set on the action result.
-            int damageNegated = actionResult.targetPlayer.CalculateDefenseNegation(actionResult.attackDamage, actionResult.ignoreDefense);
+            int realDamage = actionResult.targetPlayer.CalculateDefenseNegation(actionResult.attackDamage, actionResult.ignoreDefense);
             actionResult.targetPlayer.ReceiveCalculatedDamage(actionResult.attackDamage,
-				actionResult.isCritical, actionResult.isDodged, damageNegated, false);
+				actionResult.isCritical, actionResult.isDodged, realDamage, false);
 
             controller.battleTimer.StartTimer(delay);
             status = BattleEventStatus.Progressing;
