@@ -274,12 +274,12 @@ public class BattleState : MonoBehaviour
         int player2Shield = 0;
         // get shield from unit
         foreach(AxieState axieState in player1.axies){
-            BattleActionResult order = axieState.CalculateShieldEffect();
-            player1Shield += order.shieldAmount;
+            BattleActionResult shieldResult = axieState.CalculateShieldEffect();
+            player1Shield += shieldResult.shieldAmount;
         }
         foreach(AxieState axieState in player2.axies){
-            BattleActionResult order = axieState.CalculateShieldEffect();
-            player2Shield += order.shieldAmount;
+            BattleActionResult shieldResult = axieState.CalculateShieldEffect();
+            player2Shield += shieldResult.shieldAmount;
         }
         if(player1Shield > 0){
             player1.GainShield(player1Shield);
@@ -345,10 +345,10 @@ public class BattleState : MonoBehaviour
     /// Combines both players' passive board modifiers into a new modifier.
     /// </summary>
     public BoardModifier GetPassiveBoardModifiers(){
-        BoardModifier boardModifier1 = new BoardModifier();
-        boardModifier1.MergeModifier(player1.GetPassiveBoardModifiers());
-        boardModifier1.MergeModifier(player2.GetPassiveBoardModifiers());
-        return boardModifier1;
+        BoardModifier boardModifier = new BoardModifier();
+        boardModifier.MergeModifier(player1.GetPassiveBoardModifiers());
+        boardModifier.MergeModifier(player2.GetPassiveBoardModifiers());
+        return boardModifier;
     }
 
     public void InitiateSkillCast(AxieState axieState){
@@ -450,15 +450,14 @@ public class BattleState : MonoBehaviour
         battleData.player1 = player1.ConvertToStateData();
         battleData.player2 = player2.ConvertToStateData();
         battleData.turnSequence = ConvertTurnSequenceToAxieIds();
-        battleData.gemStats = this.board.gemStats;
-        // This local shadows the board field, which is reached through this.board.
-        BoardModifier board = this.board.boardModifier;
+        battleData.gemStats = board.gemStats;
+        BoardModifier boardModifier = board.boardModifier;
         // Copies the first four gem modifier values of the board.
         battleData.gemProbability = new int[] {
-            board.gemModifiers[0],
-            board.gemModifiers[1],
-            board.gemModifiers[2],
-            board.gemModifiers[3]};
+            boardModifier.gemModifiers[0],
+            boardModifier.gemModifiers[1],
+            boardModifier.gemModifiers[2],
+            boardModifier.gemModifiers[3]};
         battleData.turns = turnStateLogs;
         return battleData;
     }
