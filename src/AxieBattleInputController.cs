@@ -284,11 +284,11 @@ public class AxieBattleInputController : MonoBehaviour
         // box nor change selectedGem.
         if (selectedBox == null)
         {
-            GameObject board = this.board.gameObject;
+            GameObject boardObject = board.gameObject;
             // The box is parented to the board and then placed by local position, so the given
             // position is read in the board's local space; the AI path passes grid coordinates
             // here directly.
-            selectedBox = Instantiate(selectedBoxRef, board.transform.position, board.transform.rotation, board.transform);
+            selectedBox = Instantiate(selectedBoxRef, boardObject.transform.position, boardObject.transform.rotation, boardObject.transform);
             selectedBox.transform.localPosition = position;
             selectedGem = gemState;
         }
@@ -823,12 +823,12 @@ public class AxieBattleInputController : MonoBehaviour
                         if (!TryReadAIPriority(state.config, out int[] priorities)
                             && !TryReadAIPriority(AxieDatabaseHelper.GetDefaultConfig(), out priorities))
                         {
-                            int defaultBlockAgility = AxieDatabaseHelper.GetDefaultBlockAITypeIndex();
+                            int defaultBlockIndex = AxieDatabaseHelper.GetDefaultBlockAITypeIndex();
                             priorities = new int[] {
-                                defaultBlockAgility,
-                                defaultBlockAgility,
-                                defaultBlockAgility,
-                                defaultBlockAgility,
+                                defaultBlockIndex,
+                                defaultBlockIndex,
+                                defaultBlockIndex,
+                                defaultBlockIndex,
                                 AxieDatabaseHelper.GetDefaultSkillAITypeIndex(),
                             };
                         }
