@@ -172,32 +172,32 @@ public class BoardState : MonoBehaviour
     {
         if (gemPrefabs != null && gemPrefabs.Length > 0)
         {
-            bool generate_flag = false;
+            bool isValidBoard = false;
             int count = 0;
-            while (!generate_flag)
+            while (!isValidBoard)
             {
                 // On the first attempt gems may be null, in which case ClearBoard does nothing and
                 // the next line still provides an empty list.
                 ClearBoard();
                 gems = new List<GemState>();
-                // row walks x (columns) and col walks y, so the list is built column by column.
-                for (int row = 0; row < xCount; row++)
+                // x walks the columns and y their cells, so the list is built column by column.
+                for (int x = 0; x < xCount; x++)
                 {
-                    for (int col = 0; col < yCount; col++)
+                    for (int y = 0; y < yCount; y++)
                     {
                         // Let's randomize the gem prefab here
                         var gem = Instantiate(RandomizeGemPrefab(), gameObject.transform, false);
                         Rigidbody2D body = gem.GetComponent<Rigidbody2D>();
                         body.gravityScale = 2f;
-                        // Each gem starts above the board at yCount + col * 4 + 4, so with yCount
+                        // Each gem starts above the board at yCount + y * 4 + 4, so with yCount
                         // 6 column cells start at heights 10, 14, up to 30; the spacing of 4 keeps
                         // them landing in order.
-                        gem.transform.localPosition = new Vector3(row, yCount + (col * 4 + 4), 0);
+                        gem.transform.localPosition = new Vector3(x, yCount + (y * 4 + 4), 0);
                         GemState gem_state = gem.GetComponent<GemState>();
                         // Grid coordinates are written directly from the loop, so validation can
                         // run before anything has fallen.
-                        gem_state.gemObject.xPos = row;
-                        gem_state.gemObject.yPos = col;
+                        gem_state.gemObject.xPos = x;
+                        gem_state.gemObject.yPos = y;
                         gem_state.SetActive(true);
                         gems.Add(gem_state);
                         // Kept inactive so rejected attempts never fall or collide while
@@ -206,7 +206,7 @@ public class BoardState : MonoBehaviour
                     }
                 }
                 // Check if the board is valid
-                generate_flag = CheckValidBoard();
+                isValidBoard = CheckValidBoard();
                 count++;
                 // Gives up after maxRespawn attempts and keeps the current board as it is.
                 if (count >= maxRespawn)
@@ -1717,7 +1717,7 @@ public class BoardState : MonoBehaviour
     /// </summary>
     public void RestoreGems()
     {
-        bool res = false;
+        bool hasSpawned = false;
         int moonCount = 0, starCount = 0, sunCount = 0, powerCount = 0, rainbowCount = 0;
         if (gemPrefabs != null && gemPrefabs.Length > 0)
         {
@@ -1755,7 +1755,7 @@ public class BoardState : MonoBehaviour
                     {
                         rainbowCount++;
                     }
-                    res = true;
+                    hasSpawned = true;
                     gem.SetActive(true);
                 }
             }
@@ -1763,7 +1763,7 @@ public class BoardState : MonoBehaviour
         // Zeroed before the flags change, so a repeated refill event cannot spawn the same holes
         // twice.
         explodedCountByX = new int[xCount];
-        if (res)
+        if (hasSpawned)
         {
             gemStats[0] += moonCount;
             gemStats[1] += starCount;
