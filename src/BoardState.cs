@@ -879,8 +879,8 @@ public class BoardState : MonoBehaviour
         AxieGemObject[,] gemArray = GetGemObjectsInArray(allGemObjects);
         if (gems != null && gems.Count > 0)
         {
-            List<AxieGemObject> exploedGemList = new List<AxieGemObject>();
-            List<AxieGemObject> exploedSpecialGemList = new List<AxieGemObject>();
+            List<AxieGemObject> checkExplodedGemList = new List<AxieGemObject>();
+            List<AxieGemObject> checkExplodedSpecialGemList = new List<AxieGemObject>();
 
             foreach (AxieGemObject tmpGem in allGemObjects)
             {
@@ -895,9 +895,9 @@ public class BoardState : MonoBehaviour
                     AxieGemType rightType = rightGem.gemType;
                     if (CheckMinMatch(leftGem, tmpGem, rightGem))
                     {
-                        AddGemObjectToExplode(tmpGem, gemArray, exploedGemList, exploedSpecialGemList);
-                        AddGemObjectToExplode(leftGem, gemArray, exploedGemList, exploedSpecialGemList);
-                        AddGemObjectToExplode(rightGem, gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(tmpGem, gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
+                        AddGemObjectToExplode(leftGem, gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
+                        AddGemObjectToExplode(rightGem, gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     }
                 }
                 if (y > 0 && y < yCount - 1)
@@ -908,9 +908,9 @@ public class BoardState : MonoBehaviour
                     AxieGemType rightType = rightGem.gemType;
                     if (CheckMinMatch(leftGem, tmpGem, rightGem))
                     {
-                        AddGemObjectToExplode(tmpGem, gemArray, exploedGemList, exploedSpecialGemList);
-                        AddGemObjectToExplode(leftGem, gemArray, exploedGemList, exploedSpecialGemList);
-                        AddGemObjectToExplode(rightGem, gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(tmpGem, gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
+                        AddGemObjectToExplode(leftGem, gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
+                        AddGemObjectToExplode(rightGem, gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     }
                 }
             }
@@ -927,7 +927,7 @@ public class BoardState : MonoBehaviour
                     for (int y = 0; y < xCount; y++)
                     {
                         AxieGemObject gem = gemArray[x, y];
-                        AddGemObjectToExplode(gem, gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(gem, gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     }
                 }
                 else
@@ -936,7 +936,7 @@ public class BoardState : MonoBehaviour
                     for (int x = 0; x < yCount; x++)
                     {
                         AxieGemObject gem = gemArray[x, y];
-                        AddGemObjectToExplode(gem, gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(gem, gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     }
                 }
             }
@@ -954,25 +954,25 @@ public class BoardState : MonoBehaviour
                     if (centerY > 0)
                     {
                         int leftTopY = centerY - 1;
-                        AddGemObjectToExplode(gemArray[leftX, leftTopY], gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(gemArray[leftX, leftTopY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     }
-                    AddGemObjectToExplode(gemArray[leftX, centerY], gemArray, exploedGemList, exploedSpecialGemList);
+                    AddGemObjectToExplode(gemArray[leftX, centerY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     if (centerY < yCount - 1)
                     {
                         int leftBottomY = centerY + 1;
-                        AddGemObjectToExplode(gemArray[leftX, leftBottomY], gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(gemArray[leftX, leftBottomY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     }
                 }
                 if (centerY > 0)
                 {
                     int topY = centerY - 1;
-                    AddGemObjectToExplode(gemArray[centerX, topY], gemArray, exploedGemList, exploedSpecialGemList);
+                    AddGemObjectToExplode(gemArray[centerX, topY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                 }
-                AddGemObjectToExplode(gemArray[centerX, centerY], gemArray, exploedGemList, exploedSpecialGemList);
+                AddGemObjectToExplode(gemArray[centerX, centerY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                 if (centerY < yCount - 1)
                 {
                     int bottomY = centerY + 1;
-                    AddGemObjectToExplode(gemArray[centerX, bottomY], gemArray, exploedGemList, exploedSpecialGemList);
+                    AddGemObjectToExplode(gemArray[centerX, bottomY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                 }
                 if (centerX < xCount - 1)
                 {
@@ -980,13 +980,13 @@ public class BoardState : MonoBehaviour
                     if (centerY > 0)
                     {
                         int rightTopY = centerY - 1;
-                        AddGemObjectToExplode(gemArray[rightX, rightTopY], gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(gemArray[rightX, rightTopY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     }
-                    AddGemObjectToExplode(gemArray[rightX, centerY], gemArray, exploedGemList, exploedSpecialGemList);
+                    AddGemObjectToExplode(gemArray[rightX, centerY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     if (centerY < yCount - 1)
                     {
                         int rightBottomY = centerY + 1;
-                        AddGemObjectToExplode(gemArray[rightX, rightBottomY], gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(gemArray[rightX, rightBottomY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     }
                 }
             }
@@ -1012,44 +1012,44 @@ public class BoardState : MonoBehaviour
                 {
                     if (leftTopY >= 0)
                     {
-                        AddGemObjectToExplode(gemArray[leftTopX, leftTopY], gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(gemArray[leftTopX, leftTopY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     }
                     if (rightTopY < yCount)
                     {
-                        AddGemObjectToExplode(gemArray[leftTopX, rightTopY], gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(gemArray[leftTopX, rightTopY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     }
                 }
                 if (rightTopX < xCount)
                 {
                     if (leftTopY >= 0)
                     {
-                        AddGemObjectToExplode(gemArray[rightTopX, leftTopY], gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(gemArray[rightTopX, leftTopY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     }
                     if (rightTopY < yCount)
                     {
-                        AddGemObjectToExplode(gemArray[rightTopX, rightTopY], gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(gemArray[rightTopX, rightTopY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     }
                 }
                 if (topX >= 0)
                 {
                     if (topY >= 0)
                     {
-                        AddGemObjectToExplode(gemArray[topX, topY], gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(gemArray[topX, topY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     }
                     if (rightY < yCount)
                     {
-                        AddGemObjectToExplode(gemArray[topX, rightY], gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(gemArray[topX, rightY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     }
                 }
                 if (rightX < xCount)
                 {
                     if (topY >= 0)
                     {
-                        AddGemObjectToExplode(gemArray[rightX, topY], gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(gemArray[rightX, topY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     }
                     if (rightY < yCount)
                     {
-                        AddGemObjectToExplode(gemArray[rightX, rightY], gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(gemArray[rightX, rightY], gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                     }
                 }
             }
@@ -1059,7 +1059,7 @@ public class BoardState : MonoBehaviour
                 // Power gems already set to break are removed first, so strikes always land on
                 // fresh gems.
                 List<AxieGemObject> powerGemList = GetAxieGemObjectArrayByType(allGemObjects, AxieGemType.Power);
-                foreach (AxieGemObject exploded in exploedGemList)
+                foreach (AxieGemObject exploded in checkExplodedGemList)
                 {
                     if (exploded.gemType == AxieGemType.Power)
                     {
@@ -1075,7 +1075,7 @@ public class BoardState : MonoBehaviour
                     {
                         int randomIndex = Random.Range(0, powerGemList.Count);
                         AxieGemObject gem = powerGemList[randomIndex];
-                        AddGemObjectToExplode(gem, gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(gem, gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                         powerGemList.Remove(gem);
                     }
                 }
@@ -1088,7 +1088,7 @@ public class BoardState : MonoBehaviour
             {
                 AxieGemType enchantType = PrimalEnchantHelper.GetAxieGemTypeByEnchantType(primalEnchantType);
                 List<AxieGemObject> gemArrayByType = GetAxieGemObjectArrayByType(allGemObjects, enchantType);
-                foreach (AxieGemObject exploded in exploedGemList)
+                foreach (AxieGemObject exploded in checkExplodedGemList)
                 {
                     gemArrayByType.Remove(exploded);
                 }
@@ -1099,7 +1099,7 @@ public class BoardState : MonoBehaviour
                     {
                         int randomIndex = Random.Range(0, gemArrayByType.Count);
                         AxieGemObject gem = gemArrayByType[randomIndex];
-                        AddGemObjectToExplode(gem, gemArray, exploedGemList, exploedSpecialGemList);
+                        AddGemObjectToExplode(gem, gemArray, checkExplodedGemList, checkExplodedSpecialGemList);
                         gemArrayByType.Remove(gem);
                     }
                 }
@@ -1108,15 +1108,15 @@ public class BoardState : MonoBehaviour
             // The result array first receives the rainbow-neighbour bonuses, and then each broken
             // gem's own type is added on top. It ends up holding the same sum ActivateGemEffects
             // uses from its two separate arrays.
-            if (exploedGemList.Count > 0)
+            if (checkExplodedGemList.Count > 0)
             {
-                int[] exploedSpecialGemByType = new int[4] { 0, 0, 0, 0 };
-                CheckSpecialGemExplosion(gemArray, exploedGemList, exploedSpecialGemList, exploedSpecialGemByType);
-                foreach (AxieGemObject exploded in exploedGemList)
+                int[] checkExplodedGemByType = new int[4] { 0, 0, 0, 0 };
+                CheckSpecialGemExplosion(gemArray, checkExplodedGemList, checkExplodedSpecialGemList, checkExplodedGemByType);
+                foreach (AxieGemObject exploded in checkExplodedGemList)
                 {
-                    CheckAccumulateGems(exploded, exploedSpecialGemByType);
+                    CheckAccumulateGems(exploded, checkExplodedGemByType);
                 }
-                boardMove.explodedGemByType = exploedSpecialGemByType;
+                boardMove.explodedGemByType = checkExplodedGemByType;
             }
         }
     }
