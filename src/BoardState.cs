@@ -1174,34 +1174,34 @@ public class BoardState : MonoBehaviour
             int y = gemObject.yPos;
             if (x > 0)
             {
-                AxieGemObject leftGem = checkGemArray[x - 1, y];
-                if (checkExplodedGemList.Contains(leftGem))
+                AxieGemObject neighbourGem = checkGemArray[x - 1, y];
+                if (checkExplodedGemList.Contains(neighbourGem))
                 {
-                    AddGemToCheckExplodedSpecialGemByIndex(leftGem, checkExplodedSpecialGemList, checkExplodedSpecialGemByType);
+                    AddGemToCheckExplodedSpecialGemByIndex(neighbourGem, checkExplodedSpecialGemList, checkExplodedSpecialGemByType);
                 }
             }
             if (x < xCount - 1)
             {
-                AxieGemObject leftGem = checkGemArray[x + 1, y];
-                if (checkExplodedGemList.Contains(leftGem))
+                AxieGemObject neighbourGem = checkGemArray[x + 1, y];
+                if (checkExplodedGemList.Contains(neighbourGem))
                 {
-                    AddGemToCheckExplodedSpecialGemByIndex(leftGem, checkExplodedSpecialGemList, checkExplodedSpecialGemByType);
+                    AddGemToCheckExplodedSpecialGemByIndex(neighbourGem, checkExplodedSpecialGemList, checkExplodedSpecialGemByType);
                 }
             }
             if (y > 0)
             {
-                AxieGemObject leftGem = checkGemArray[x, y - 1];
-                if (checkExplodedGemList.Contains(leftGem))
+                AxieGemObject neighbourGem = checkGemArray[x, y - 1];
+                if (checkExplodedGemList.Contains(neighbourGem))
                 {
-                    AddGemToCheckExplodedSpecialGemByIndex(leftGem, checkExplodedSpecialGemList, checkExplodedSpecialGemByType);
+                    AddGemToCheckExplodedSpecialGemByIndex(neighbourGem, checkExplodedSpecialGemList, checkExplodedSpecialGemByType);
                 }
             }
             if (y < yCount - 1)
             {
-                AxieGemObject leftGem = checkGemArray[x, y + 1];
-                if (checkExplodedGemList.Contains(leftGem))
+                AxieGemObject neighbourGem = checkGemArray[x, y + 1];
+                if (checkExplodedGemList.Contains(neighbourGem))
                 {
-                    AddGemToCheckExplodedSpecialGemByIndex(leftGem, checkExplodedSpecialGemList, checkExplodedSpecialGemByType);
+                    AddGemToCheckExplodedSpecialGemByIndex(neighbourGem, checkExplodedSpecialGemList, checkExplodedSpecialGemByType);
                 }
             }
         }
@@ -1995,38 +1995,38 @@ public class BoardState : MonoBehaviour
             int y = gemState.gemObject.yPos;
             if (x > 0)
             {
-                GemState leftGem = gemArray[x - 1, y];
-                if (gemsExplosionList.Contains(leftGem))
+                GemState neighbourGem = gemArray[x - 1, y];
+                if (gemsExplosionList.Contains(neighbourGem))
                 {
-                    AxieGemType leftType = leftGem.gemObject.gemType;
-                    AddGemToExplodedSpecialGemByIndex(leftGem);
+                    AxieGemType neighbourType = neighbourGem.gemObject.gemType;
+                    AddGemToExplodedSpecialGemByIndex(neighbourGem);
                 }
             }
             if (x < xCount - 1)
             {
-                GemState leftGem = gemArray[x + 1, y];
-                if (gemsExplosionList.Contains(leftGem))
+                GemState neighbourGem = gemArray[x + 1, y];
+                if (gemsExplosionList.Contains(neighbourGem))
                 {
-                    AxieGemType leftType = leftGem.gemObject.gemType;
-                    AddGemToExplodedSpecialGemByIndex(leftGem);
+                    AxieGemType neighbourType = neighbourGem.gemObject.gemType;
+                    AddGemToExplodedSpecialGemByIndex(neighbourGem);
                 }
             }
             if (y > 0)
             {
-                GemState leftGem = gemArray[x, y - 1];
-                if (gemsExplosionList.Contains(leftGem))
+                GemState neighbourGem = gemArray[x, y - 1];
+                if (gemsExplosionList.Contains(neighbourGem))
                 {
-                    AxieGemType leftType = leftGem.gemObject.gemType;
-                    AddGemToExplodedSpecialGemByIndex(leftGem);
+                    AxieGemType neighbourType = neighbourGem.gemObject.gemType;
+                    AddGemToExplodedSpecialGemByIndex(neighbourGem);
                 }
             }
             if (y < yCount - 1)
             {
-                GemState leftGem = gemArray[x, y + 1];
-                if (gemsExplosionList.Contains(leftGem))
+                GemState neighbourGem = gemArray[x, y + 1];
+                if (gemsExplosionList.Contains(neighbourGem))
                 {
-                    AxieGemType leftType = leftGem.gemObject.gemType;
-                    AddGemToExplodedSpecialGemByIndex(leftGem);
+                    AxieGemType neighbourType = neighbourGem.gemObject.gemType;
+                    AddGemToExplodedSpecialGemByIndex(neighbourGem);
                 }
             }
         }
