@@ -516,15 +516,15 @@ public class InventoryController : MonoBehaviour
                 // Reads selectedItemBaseRef rather than the argument, so SelectItem must set it
                 // before calling here. A Laboratory Feature, or any Parts metadata, makes the
                 // material usable.
-                ItemBaseMetadataObj setmettaObj = selectedItemBaseRef.metadatas.GetItemBaseMetadataByName(ItemMetadataName.Feature);
-                if (setmettaObj != null && setmettaObj.value.Equals("Laboratory"))
+                ItemBaseMetadataObj featureMetadata = selectedItemBaseRef.metadatas.GetItemBaseMetadataByName(ItemMetadataName.Feature);
+                if (featureMetadata != null && featureMetadata.value.Equals("Laboratory"))
                 {
                     useButton.SetActive(true);
                 }
                 else
                 {
-                    ItemBaseMetadataObj tranScrolObj = selectedItemBaseRef.metadatas.GetItemBaseMetadataByName(ItemMetadataName.Parts);
-                    if (tranScrolObj != null)
+                    ItemBaseMetadataObj partsMetadata = selectedItemBaseRef.metadatas.GetItemBaseMetadataByName(ItemMetadataName.Parts);
+                    if (partsMetadata != null)
                     {
                         useButton.SetActive(true);
                     }
@@ -555,8 +555,8 @@ public class InventoryController : MonoBehaviour
             salvageAllButtons.SetActive(false);
 
             // Unequip shows only while the session reports this crystal in use.
-            bool check = AxieSessionHelper.IsMetaCrystalBeingUsed(accountItem.id);
-            if (check)
+            bool isBeingUsed = AxieSessionHelper.IsMetaCrystalBeingUsed(accountItem.id);
+            if (isBeingUsed)
             {
                 unequipButton.SetActive(true);
             }
@@ -577,8 +577,8 @@ public class InventoryController : MonoBehaviour
             upgradeButton.SetActive(false);
             salvageButton.SetActive(false);
 
-            bool check = AxieSessionHelper.IsPrimalCoreBeingUsed(accountItem.id);
-            if (check)
+            bool isBeingUsed = AxieSessionHelper.IsPrimalCoreBeingUsed(accountItem.id);
+            if (isBeingUsed)
             {
                 unequipButton.SetActive(true);
             }
@@ -597,8 +597,8 @@ public class InventoryController : MonoBehaviour
             upgradeButton.SetActive(false);
             salvageButton.SetActive(false);
 
-            bool check = AxieSessionHelper.IsManaCoreBeingUsed(accountItem.id);
-            if (check)
+            bool isBeingUsed = AxieSessionHelper.IsManaCoreBeingUsed(accountItem.id);
+            if (isBeingUsed)
             {
                 unequipButton.SetActive(true);
             }
@@ -738,14 +738,14 @@ public class InventoryController : MonoBehaviour
                 return;
             }
 
-            ItemBaseMetadataObj setmettaObj = selectedItemBaseRef.metadatas.GetItemBaseMetadataByName(ItemMetadataName.Feature);
-            if (setmettaObj != null && setmettaObj.value.Equals("Laboratory"))
+            ItemBaseMetadataObj featureMetadata = selectedItemBaseRef.metadatas.GetItemBaseMetadataByName(ItemMetadataName.Feature);
+            if (featureMetadata != null && featureMetadata.value.Equals("Laboratory"))
             {
                 labResearchController.DisplayLabResearch();
             }
 
-            ItemBaseMetadataObj tranScrolObj = selectedItemBaseRef.metadatas.GetItemBaseMetadataByName(ItemMetadataName.Parts);
-            if (tranScrolObj != null)
+            ItemBaseMetadataObj partsMetadata = selectedItemBaseRef.metadatas.GetItemBaseMetadataByName(ItemMetadataName.Parts);
+            if (partsMetadata != null)
             {
                 if (selectedItemBaseRef.type.Equals(ItemBaseType.TransCrystal.ToString()))
                 {
@@ -928,7 +928,7 @@ public class InventoryController : MonoBehaviour
         }
 
         // If the rank has no cores listed, this stays empty and the request is still sent with it.
-        string mcIds = "";
+        string coreIds = "";
 
         //Get the list of rank mcs / pcs
         //If mc, then get all with params select account item ids
@@ -950,10 +950,10 @@ public class InventoryController : MonoBehaviour
                 // leading or trailing separator.
                 if (i > 0)
                 {
-                    mcIds += ",";
+                    coreIds += ",";
                 }
 
-                mcIds = mcIds + mcList[i].accountItemObj.id;
+                coreIds = coreIds + mcList[i].accountItemObj.id;
             }
         }
         else
@@ -969,14 +969,14 @@ public class InventoryController : MonoBehaviour
 
                 if (i > 0)
                 {
-                    mcIds += ",";
+                    coreIds += ",";
                 }
 
-                mcIds = mcIds + pcList[i].accountItemObj.id;
+                coreIds = coreIds + pcList[i].accountItemObj.id;
             }
         }
 
-        APIHelper.SalvageItem(AxieSessionHelper.GetAccountWallet().id, mcIds, CheckSalvageItemResponseAndRefresh);
+        APIHelper.SalvageItem(AxieSessionHelper.GetAccountWallet().id, coreIds, CheckSalvageItemResponseAndRefresh);
     }
 
     /// <summary>
