@@ -349,15 +349,15 @@ public class ForgeController : MonoBehaviour {
     /// </summary>
     void SubmitMetaGroup(BatchData data, bool craft, int total, int done, GenericItemResponseData rewards) {
     APIHelper.SendLobbyRequestOnce<GenericItemResponse>(craft ? "craft-meta-batch" : "salvage-meta-batch", new BatchEnvelope { data = data }, response => {
-    GenericItemResponseData server = response != null ? response.data : null;
-    int committed = server != null ? server.committedCount : 0;
-    bool confirmed = response?.resultCode == "0" && committed > 0 && committed <= total - done && server.obtainedItems != null;
+    GenericItemResponseData responseData = response != null ? response.data : null;
+    int committed = responseData != null ? responseData.committedCount : 0;
+    bool confirmed = response?.resultCode == "0" && committed > 0 && committed <= total - done && responseData.obtainedItems != null;
     // For salvage the server must also echo exactly the first committed ids in request order, so
     // the local list can be trimmed from the front without losing track of which crystals were
     // consumed.
-    if (confirmed && !craft) confirmed = server.consumedItemIds != null && server.consumedItemIds.SequenceEqual(data.accountItemIds.Take(committed));
+    if (confirmed && !craft) confirmed = responseData.consumedItemIds != null && responseData.consumedItemIds.SequenceEqual(data.accountItemIds.Take(committed));
     if (confirmed) {
-    foreach (AccountItemObj item in server.obtainedItems) {
+    foreach (AccountItemObj item in responseData.obtainedItems) {
     // Salvage rewards that share an item id are merged by adding quantities. Crafted items are
     // always appended as separate entries.
     AccountItemObj existing = craft ? null : rewards.obtainedItems.Find(i => i.id == item.id);
@@ -779,13 +779,13 @@ public class ForgeController : MonoBehaviour {
     MetaBaseObj meta_obj = meta.metaBaseObj;
     string metaResource = meta_obj.type + "Essence";
     ItemBaseType itemBaseType = (ItemBaseType)System.Enum.Parse(typeof(ItemBaseType), metaResource);
-    ItemBaseObj e_itemBaseObj = AxieDatabaseHelper.GetItemBaseByType(itemBaseType.ToString());
+    ItemBaseObj essenceItemBaseObj = AxieDatabaseHelper.GetItemBaseByType(itemBaseType.ToString());
 
     if (meta_obj.upgradable >= 1) {
     int accountItemQuantity = AxieSessionHelper.GetAccountItemQuantityByType(itemBaseType);
     int shardAmount = AxieSessionHelper.GetAccountWallet().shardAmount;
 
-    upgradeEssenceImage.sprite = ResourceHelper.LoadItemSprite(e_itemBaseObj.imageUrl);
+    upgradeEssenceImage.sprite = ResourceHelper.LoadItemSprite(essenceItemBaseObj.imageUrl);
     upgradeEssenceCostText.text = accountItemQuantity + "/" + meta_obj.upgradeEssenceRequired;
     upgradeShardCostText.text = shardAmount + "/" + meta_obj.upgradeShardRequired;
     // The rate is formatted as a whole percentage, for example 0.75 becomes "75% Success".
@@ -808,7 +808,7 @@ public class ForgeController : MonoBehaviour {
     }
 
     if (meta_obj.salvagable >= 1) {
-    salvageEssenceImage.sprite = ResourceHelper.LoadItemSprite(e_itemBaseObj.imageUrl);
+    salvageEssenceImage.sprite = ResourceHelper.LoadItemSprite(essenceItemBaseObj.imageUrl);
     salvageGainText.text = "+" + meta_obj.salvageReturn;
 
     // An equipped crystal shows the unequip button and its salvage button is dimmed and
@@ -1076,8 +1076,8 @@ public class ForgeController : MonoBehaviour {
     craftQuantity
     );
 
-    GenericItemBaseRequest data = new GenericItemBaseRequest();
-    data.data = craftRequest;
+    GenericItemBaseRequest request = new GenericItemBaseRequest();
+    request.data = craftRequest;
 
     // Recipe, mode, quantity and costs are captured before the request, so the response is
     // reconciled against what was sent even if the selection changes meanwhile.
@@ -1086,7 +1086,7 @@ public class ForgeController : MonoBehaviour {
     int quantity = craftQuantity;
     int shardCost = (isCrystal ? recipe.shardRequired : shardRequiredPerCraft) * quantity;
     int fragmentCost = fragmentRequiredPerCraft * quantity;
-    APIHelper.CraftMeta(data, () => { FinishCraft(recipe, isCrystal, quantity, shardCost, fragmentCost); });
+    APIHelper.CraftMeta(request, () => { FinishCraft(recipe, isCrystal, quantity, shardCost, fragmentCost); });
     }
 
     /// <summary>
@@ -1165,10 +1165,10 @@ public class ForgeController : MonoBehaviour {
     pendingUpgradeMetaRef.accountItemObj.id
     );
 
-    GenericItemRequest data = new GenericItemRequest();
-    data.data = upgradeRequest;
+    GenericItemRequest request = new GenericItemRequest();
+    request.data = upgradeRequest;
 
-    APIHelper.UpgradeMeta(data, CheckUpgradeMetaResponseAndRefresh);
+    APIHelper.UpgradeMeta(request, CheckUpgradeMetaResponseAndRefresh);
     }
 
     /// <summary>
@@ -1291,10 +1291,10 @@ public class ForgeController : MonoBehaviour {
     pendingSalvageItemRef.id
     );
 
-    GenericItemRequest data = new GenericItemRequest();
-    data.data = salvageRequest;
+    GenericItemRequest request = new GenericItemRequest();
+    request.data = salvageRequest;
 
-    APIHelper.SalvageMeta(data, CheckSalvageMetaResponseAndRefresh);
+    APIHelper.SalvageMeta(request, CheckSalvageMetaResponseAndRefresh);
     }
 
     /// <summary>
@@ -1394,18 +1394,18 @@ public class ForgeController : MonoBehaviour {
 
     if (increasedTraits > 0) {
     for (int i = 0; i < increasedTraits; i++) {
-    int x = meta_obj.traitsNo + i;
+    int rowIndex = meta_obj.traitsNo + i;
 
-    traitTypeTexts[x].text = "Trait";
-    traitTypeTexts[x].color = baseColor;
+    traitTypeTexts[rowIndex].text = "Trait";
+    traitTypeTexts[rowIndex].color = baseColor;
 
-    traitValueTexts[x].text = "Random";
-    traitValueTexts[x].color = baseColor;
+    traitValueTexts[rowIndex].text = "Random";
+    traitValueTexts[rowIndex].color = baseColor;
 
-    traitBorderImages[x].sprite = baseBorder;
+    traitBorderImages[rowIndex].sprite = baseBorder;
 
-    traitRoots[x].SetActive(true);
-    traitUpgradeRoots[x].SetActive(true);
+    traitRoots[rowIndex].SetActive(true);
+    traitUpgradeRoots[rowIndex].SetActive(true);
     }
     }
 
@@ -1413,18 +1413,18 @@ public class ForgeController : MonoBehaviour {
 
     if (increasedSpecials > 0) {
     for (int i = 0; i < increasedSpecials; i++) {
-    int x = meta_obj.specialsNo + i;
+    int rowIndex = meta_obj.specialsNo + i;
 
-    specialTypeTexts[x].text = "Special Trait";
-    specialTypeTexts[x].color = specialColor;
+    specialTypeTexts[rowIndex].text = "Special Trait";
+    specialTypeTexts[rowIndex].color = specialColor;
 
-    specialValueTexts[x].text = "Random";
-    specialValueTexts[x].color = specialColor;
+    specialValueTexts[rowIndex].text = "Random";
+    specialValueTexts[rowIndex].color = specialColor;
 
-    specialBorderImages[x].sprite = specialBorder;
+    specialBorderImages[rowIndex].sprite = specialBorder;
 
-    specialRoots[x].SetActive(true);
-    specialUpgradeRoots[x].SetActive(true);
+    specialRoots[rowIndex].SetActive(true);
+    specialUpgradeRoots[rowIndex].SetActive(true);
     }
     }
     }
@@ -1808,16 +1808,16 @@ public class ForgeController : MonoBehaviour {
 
     pendingUnequipItemRef = selectedMetaRef.accountItemObj;
 
-    GenericItemRequest data = new GenericItemRequest();
+    GenericItemRequest request = new GenericItemRequest();
 
     GenericItemRequestData removeEquipRequest = new GenericItemRequestData(
     AxieSessionHelper.GetAccountWallet().id,
     pendingUnequipItemRef.id
     );
 
-    data.data = removeEquipRequest;
+    request.data = removeEquipRequest;
 
-    APIHelper.RemoveEquip(data, CheckRemoveEquipResponseAndRefresh);
+    APIHelper.RemoveEquip(request, CheckRemoveEquipResponseAndRefresh);
     }
 
     /// <summary>
