@@ -52,9 +52,9 @@ public class PrimalForgeController : MonoBehaviour
     /// </summary>
     public bool CanMultiSalvage(PrimalCoreObj core)
     {
-        var account = core?.accountItemObj;
-        return !string.IsNullOrEmpty(account?.id)
-            && account.quantity == 1
+        var item = core?.accountItemObj;
+        return !string.IsNullOrEmpty(item?.id)
+            && item.quantity == 1
             && core.primalCoreBase != null
             && IsGuidanceSalvageablePrimal(core);
     }
@@ -74,13 +74,13 @@ public class PrimalForgeController : MonoBehaviour
             {
                 continue;
             }
-            var b = core.primalCoreBase;
+            var baseObj = core.primalCoreBase;
             yield return new CoreSalvageToolbar.Entry
             {
                 id = core.accountItemObj.id,
-                dust = b.salvageDustQuantity > 0 ? b.salvageDustQuantity : 5,
-                bonus = b.salvageItemName,
-                bonusQuantity = b.salvageItemQuantity
+                dust = baseObj.salvageDustQuantity > 0 ? baseObj.salvageDustQuantity : 5,
+                bonus = baseObj.salvageItemName,
+                bonusQuantity = baseObj.salvageItemQuantity
             };
         }
     }
@@ -282,7 +282,7 @@ public class PrimalForgeController : MonoBehaviour
     public void ReloadAllPrimalList()
     {
         // The sticky item is read before RemoveAllNodes so it can be reselected after the rebuild.
-        var currentSelectedPrimal = upgradedAccountItemRef;
+        var stickyAccountItem = upgradedAccountItemRef;
         RemoveAllNodes();
 
         // primalCoreList holds the full sorted list, while the grid itself is fed by
@@ -293,7 +293,7 @@ public class PrimalForgeController : MonoBehaviour
         // selection.
         if (!IsMultiSelecting)
         {
-            SelectStickyPrimal(currentSelectedPrimal);
+            SelectStickyPrimal(stickyAccountItem);
         }
     }
 
@@ -1413,17 +1413,17 @@ public class PrimalForgeController : MonoBehaviour
 
         // Ids are sent as one comma-separated string; three cores with ids a, b and c become
         // "a,b,c".
-        var primalIdList = "";
+        var primalIds = "";
         for (var i = 0; i < eligiblePrimalList.Count; i++)
         {
             if (i > 0)
             {
-                primalIdList += ",";
+                primalIds += ",";
             }
-            primalIdList += eligiblePrimalList[i].accountItemObj.id;
+            primalIds += eligiblePrimalList[i].accountItemObj.id;
         }
 
-        APIHelper.SalvageItem(AxieSessionHelper.GetAccountWallet().id, primalIdList, CheckSalvageAllPrimalResponseAndRefresh);
+        APIHelper.SalvageItem(AxieSessionHelper.GetAccountWallet().id, primalIds, CheckSalvageAllPrimalResponseAndRefresh);
     }
 
     private void CheckSalvagePrimalResponseAndRefresh(string walletId, string itemId, int previousSalvageCount)
@@ -1809,10 +1809,10 @@ public class PrimalForgeController : MonoBehaviour
     public void FilterListByPrimalEffect()
     {
         var filteredList = new List<PrimalCoreObj>();
-        var filterObj = AxieDatabaseHelper.GetPrimalEffectFilterValue(filterPrimalEffectIndex);
+        var filterPrimalEffectType = AxieDatabaseHelper.GetPrimalEffectFilterValue(filterPrimalEffectIndex);
 
         // Not None
-        if (!filterObj.Equals(PrimalEffectType.None))
+        if (!filterPrimalEffectType.Equals(PrimalEffectType.None))
         {
             foreach (var primalCore in filteredPrimalList)
             {
@@ -1822,7 +1822,7 @@ public class PrimalForgeController : MonoBehaviour
                 {
                     foreach (var primalEffectBase in primalCore.primalEffectBases)
                     {
-                        if (filterObj.Equals(primalEffectBase.GetEffectType()))
+                        if (filterPrimalEffectType.Equals(primalEffectBase.GetEffectType()))
                         {
                             hasFilteringEffect = true;
                             break;
