@@ -1162,7 +1162,7 @@ public class ManaForgeController : MonoBehaviour
         // grade.
         ClampUpgradeQuantity(selectedGrade, maxGrade);
         int manaDustCount = AxieSessionHelper.GetAccountItemQuantityByType(ItemBaseType.ManaDust);
-        bool isManaForgeUsed = AxieSessionHelper.IsManaCoreBeingUsed(accountItemObj.id);
+        bool isManaCoreUsed = AxieSessionHelper.IsManaCoreBeingUsed(accountItemObj.id);
         bool isFavourite = IsSelectedManaFavourite();
 
         // Example with a max of 10: grade 7 and quantity 2 give target 9 and the cost
@@ -1216,23 +1216,23 @@ public class ManaForgeController : MonoBehaviour
         SetActionGroup(minusQuantityButtonGroup, minusQuantityButton, upgradeQuantity > 0);
         // Reset needs a grade above 0; salvage needs grade 0 and no favourite; both need the rune
         // to be unequipped. An equipped rune shows the unequip button instead.
-        SetActionGroup(resetButtonGroup, resetActionButton, selectedGrade > 0 && !isManaForgeUsed);
-        SetActionGroup(salvageButtonGroup, salvageActionButton, selectedGrade <= 0 && !isManaForgeUsed && !isFavourite);
+        SetActionGroup(resetButtonGroup, resetActionButton, selectedGrade > 0 && !isManaCoreUsed);
+        SetActionGroup(salvageButtonGroup, salvageActionButton, selectedGrade <= 0 && !isManaCoreUsed && !isFavourite);
 
         if (resetButtons != null)
         {
-            resetButtons.SetActive(selectedGrade > 0 && !isManaForgeUsed);
+            resetButtons.SetActive(selectedGrade > 0 && !isManaCoreUsed);
         }
         if (salvageButtons != null)
         {
             // The salvage button stays visible for any unequipped rune, faded and not clickable
             // when upgraded or favourited, while the reset button is hidden outright when not
             // allowed.
-            salvageButtons.SetActive(!isManaForgeUsed);
+            salvageButtons.SetActive(!isManaCoreUsed);
         }
         if (unequipButton != null)
         {
-            unequipButton.SetActive(isManaForgeUsed);
+            unequipButton.SetActive(isManaCoreUsed);
         }
         if (upgradeButtonRoot != null)
         {
