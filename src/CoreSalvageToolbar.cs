@@ -189,7 +189,7 @@ public sealed class CoreSalvageToolbar : MonoBehaviour
             }
             // This is the committed count so far. With a total of 10 and 6 left after a failed
             // resend, it is 4. It equals the total when every batch succeeded.
-            int attempted = total - batch.accountItemIds.Count;
+            int committed = total - batch.accountItemIds.Count;
             lobby.RefreshAccountAfterMorphExtraction(() =>
             {
                 // busy must be cleared before ResetMode is called, because ResetMode returns early
@@ -200,8 +200,8 @@ public sealed class CoreSalvageToolbar : MonoBehaviour
                 redraw();
                 // The obtained panel lists whatever was committed, even when a later batch failed.
                 // The error panel then reports how many of the total went through.
-                if (attempted > 0) { obtained.SetObtainedList(rewards); obtained.SetTitle("SALVAGED " + attempted + " / " + total); obtained.DisplayObtainedPanel(); }
-                if (!confirmed) lobby.DisplayErrorPanel(attempted + " of " + total + " confirmed. " + (response?.resultMessage ?? "Connection interrupted. Inventory refreshed."), false);
+                if (committed > 0) { obtained.SetObtainedList(rewards); obtained.SetTitle("SALVAGED " + committed + " / " + total); obtained.DisplayObtainedPanel(); }
+                if (!confirmed) lobby.DisplayErrorPanel(committed + " of " + total + " confirmed. " + (response?.resultMessage ?? "Connection interrupted. Inventory refreshed."), false);
             });
         });
     }
