@@ -155,9 +155,9 @@ public class MetaForgeNodeController : MonoBehaviour
         Color tint = dimProtected ? ProtectedTint : Color.white;
 
         // The cell's own Image, if it has one, is the card background that takes the tint.
-        if (TryGetComponent<Image>(out Image selectedCard))
+        if (TryGetComponent<Image>(out Image cardImage))
         {
-            selectedCard.color = tint;
+            cardImage.color = tint;
         }
 
         this.forgeController = forgeController;
