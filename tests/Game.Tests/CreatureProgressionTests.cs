@@ -155,7 +155,6 @@ namespace Game.Tests
             return ((TransferExpRequest)field.GetValue(transfusion))?.data.extremePreviewToken;
         }
 
-
         private void OpenSpiritMorph(string axieId, int partIndex)
         {
             Start.SignIn(host);

@@ -82,6 +82,5 @@ namespace Game.Tests
         {
             return lines.Where(l => l.Contains(pathEnd + ": ")).Select(l => l.Substring(l.IndexOf(pathEnd + ": ") + pathEnd.Length + 2)).ToArray();
         }
-
     }
 }

@@ -162,6 +162,5 @@ namespace Game.Tests
             Assert.True(obtained.obtainedPanel.activeSelf);
             Assert.Equal(3, obtained.obtainedNodeControllers.Count);
         }
-
     }
 }

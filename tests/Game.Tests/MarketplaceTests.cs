@@ -195,7 +195,6 @@ namespace Game.Tests
             return Object.FindObjectOfType<MarketplaceBuyController>();
         }
 
-
         private void SelectSellItem(MarketplaceSellController sell, string itemId)
         {
             int index = Array.FindIndex(sell.marketplaceSellItemContentRoot.GetComponentsInChildren<MarketplaceSellItemNodeController>(),

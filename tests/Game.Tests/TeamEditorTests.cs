@@ -106,7 +106,6 @@ namespace Game.Tests
             Assert.Null(ServerTeams()[0].metaIds[2]);
         }
 
-
         private void OpenEditor(int teamIndex)
         {
             Start.SignIn(host);
